@@ -1,0 +1,791 @@
+using ObdatorGenius.Desktop.Services;
+using ObdatorGenius.Desktop.Services.SavedMerchantCards.Dtos;
+using Obdator.Genius.Winform.Models;
+using FirstFloor.ModernUI.App.ApplePaySaleRequest;
+using FirstFloor.ModernUI.App.ApplePaySwipeRequest;
+using FirstFloor.ModernUI.App.CardTools;
+using FirstFloor.ModernUI.App.ComPort;
+using FirstFloor.ModernUI.App.Constants;
+using FirstFloor.ModernUI.App.DataProviders;
+using FirstFloor.ModernUI.App.Enums;
+using FirstFloor.ModernUI.App.Helpers;
+using FirstFloor.ModernUI.App.Models;
+using FirstFloor.ModernUI.App.Util;
+using FirstFloor.ModernUI.App.Models.Orders;
+using FirstFloor.ModernUI.App.Tools.BatchTools;
+using FirstFloor.ModernUI.App.Tools.DataProviders;
+using FirstFloor.ModernUI.App.Tools.LogFileGenerator;
+using FirstFloor.ModernUI.App.Tools.SecurityManager;
+using FirstFloor.ModernUI.App.TransactionsWebService;
+using FirstFloor.ModernUI.Presentation;
+using FirstFloor.ModernUI.Windows.Controls;
+using FirstFloor.ModernUI.Windows.Navigation;
+using HttpServer;
+using log4net;
+using Microsoft.Win32;
+using Org.BouncyCastle.Utilities.Encoders;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Forms;
+using System.Windows.Input;
+using System.Windows.Interop;
+using FirstFloor.ModernUI.App.Models.ModelsToObdatorAPI;
+using IControl = FirstFloor.ModernUI.Windows.Controls.IContent;
+using Application = System.Windows.Application;
+using Cursor = System.Windows.Input.Cursor;
+using FirstFloor.ModernUI.App.Tools.ImageAnnotator;
+using System.Text.RegularExpressions;
+using System.Windows.Media.Effects;
+using FirstFloor.ModernUI.App.Tools;
+using Obdator.Genius.Winform.Extentions;
+using System.Reflection.Emit;
+using System.Web.Management;
+using Bbpos.BBDevice.ClassicDesktop;
+using Services;
+using System.Linq.Expressions;
+using System.Text;
+using ObdatorGenius.Desktop.DataProviders;
+using System.Net.Sockets;
+using HttpServer.HttpModules;
+using System.Windows.Documents.DocumentStructures;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using System.Security.Policy;
+using FirstFloor.ModernUI.App.Tools.Email;
+using static FirstFloor.ModernUI.App.MainWindow;
+using System.Net.Http;
+using Renci.SshNet;
+using System.Security.Cryptography.X509Certificates;
+using FirstFloor.ModernUI.App.UIControllers;
+using System.ServiceModel.Channels;
+using System.ServiceModel;
+using InTheHand.Net.Sockets;
+using System.Xml.Serialization;
+using static FirstFloor.ModernUI.App.Tools.ExceptionTools;
+using InTheHand.Net;
+using System.Diagnostics.Eventing.Reader;
+
+namespace FirstFloor.ModernUI.App
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : ModernWindow
+    {
+        partial class MyBBDeviceControllerListener : BBDeviceControllerListener
+        {
+
+            public void onReturnBatchData(string tlv)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnBatchData]");
+
+                ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.OnReturnBatchData;
+                ObdatorStatus.CurrentBbDeviceControllerListenerStatus = BBDeviceControllerListenerStatus.OnReturnBatchData;
+
+                if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodApplePaySale || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodAndroidPay)
+                    return;
+
+                try
+                {
+                    String batchInfo = "Batch data: " + Environment.NewLine;
+
+                    Dictionary<String, String> dic = BBDeviceController.decodeTlv(tlv);
+                    List<String> keys = dic.Keys.ToList();
+                    keys.Sort();
+
+                    foreach (String key in keys)
+                    {
+                        if (!Regex.Match(key, ".*[a-z].*").Success || !dic.ContainsKey(key.ToUpper()))
+                        {
+                            String value = dic.get(key);
+                            batchInfo += key + ": " + value + Environment.NewLine;
+                        }
+
+                    }
+                    setStatus(batchInfo);
+
+                    var TLV = ProcessPaymentHelper.DecryptBatchData(dic);
+
+                    var dicc = BBDeviceController.decodeTlv(TLV);
+
+                    mainForm.CurTransactionResultToPos.ValidationKey = mainForm.TransactionDetails.ValidationKey;
+                    mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(dicc, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
+
+                    PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv complete to server");
+
+                    Console.WriteLine(mainForm.EMVComplete(mainForm.TransportKey, TLV, UserConfig.SerialNumberSha1));
+
+                    PaymentVisibleProgressBarEvent?.Invoke(false, null);
+
+                    lock (MainWindow.signLock)
+                    {
+                        mainForm.CompleteTransactionCout = mainForm.CompleteTransactionCout + 1;
+                        if (mainForm.CompleteTransactionCout == 2)
+                        {
+                            mainForm.CompleteTransactionCout = 0;
+                            mainForm.CompleteTransaction();
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    mainForm.ExceptionTransaction(e, true, true);
+                }
+
+
+            }
+
+            public void onReturnReversalData(string tlv)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnReversalData]");
+
+                String reversalInfo = "Reversal data: " + Environment.NewLine;
+
+                Dictionary<String, String> dic = BBDeviceController.decodeTlv(tlv);
+                List<String> keys = dic.Keys.ToList();
+                keys.Sort();
+
+                foreach (String key in keys)
+                {
+                    if (!Regex.Match(key, ".*[a-z].*").Success || !dic.ContainsKey(key.ToUpper()))
+                    {
+                        String value = dic.get(key);
+                        reversalInfo += key + ": " + value + Environment.NewLine;
+                    }
+
+                }
+                setStatus(reversalInfo);
+
+                _deTlv = ProcessPaymentHelper.DecryptReversalData(dic);
+
+                var dicc = BBDeviceController.decodeTlv(_deTlv);
+
+                mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(dicc, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
+
+                if (_currentTransactionResult == Bbpos.BBDevice.ClassicDesktop.TransactionResult.TRANSACTION_TERMINATED)
+                {
+                    if (_deTlv != null)
+                    {
+                        IccCardRemove();
+                    }
+                }
+            }
+
+            public void onReturnAmountConfirmResult(Boolean isConfirmed)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnAmountConfirmResult]");
+
+                if (isConfirmed)
+                {
+                    setStatus("Amount confirmed");
+                }
+                else
+                {
+                    setStatus("Amount canceled");
+                }
+            }
+
+            public void onReturnPinEntryResult(PinEntryResult pinEntryResult, Dictionary<string, string> data)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnPinEntryResult]");
+
+                switch (pinEntryResult)
+                {
+                    case PinEntryResult.ENTERED:
+                        setStatus("PIN entered");
+                        if (data != null)
+                        {
+                            String epb = data.get("epb");
+                            String ksn = data.get("ksn");
+                            String randomNumber = data.get("randomNumber");
+                            String encWorkingKey = data.get("encWorkingKey");
+                            setStatus("EPB: " + epb);
+                            setStatus("KSN: " + ksn);
+                            setStatus("Random Number : " + randomNumber);
+                            setStatus("Encrypted Working Key : " + encWorkingKey);
+                        }
+                        break;
+                    case PinEntryResult.BYPASSED:
+                        setStatus("PIN bypassed");
+                        break;
+                    case PinEntryResult.CANCEL:
+                        setStatus("PIN canceled");
+                        break;
+                    case PinEntryResult.TIMEOUT:
+                        setStatus("PIN timeout");
+                        break;
+                    case PinEntryResult.INCORRECT_LENGTH:
+                        setStatus("Wrong PIN length");
+                        break;
+                    case PinEntryResult.INCORRECT_PIN:
+                        setStatus("Incorrect PIN");
+                        break;
+                }
+            }
+
+            public void onReturnPrintResult(PrintResult printerResult)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnPrintResult]");
+                setStatus("" + printerResult);
+            }
+
+            public void onReturnAmount(Dictionary<string, string> data)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnAmount]");
+
+                String amount = data.get("amount");
+                String cashbackAmount = data.get("cashbackAmount");
+                String currencyCode = data.get("currencyCode");
+                setStatus("Amount: " + amount);
+                setStatus("Cashback Amount" + cashbackAmount);
+                setStatus("Currency Code: " + currencyCode);
+                mainForm.amount = amount;
+                mainForm.cashbackAmount = cashbackAmount;
+            }
+
+            public void onReturnUpdateTerminalSettingResult(TerminalSettingStatus terminalSettingStatus)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnUpdateTerminalSettingResult]");
+                setStatus("" + terminalSettingStatus);
+            }
+
+            public void onReturnReadTerminalSettingResult(TerminalSettingStatus terminalSettingStatus, string value)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnReadTerminalSettingResult]");
+                setStatus("" + terminalSettingStatus);
+                if (terminalSettingStatus == TerminalSettingStatus.SUCCESS)
+                {
+                    setStatus("Value: " + value);
+                }
+            }
+
+            public void onReturnEnableInputAmountResult(Boolean isSuccess)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnEnableInputAmountResult]");
+                if (isSuccess)
+                {
+                    setStatus("Enable input amount success");
+                }
+                else
+                {
+                    setStatus("Enable input amount fail");
+                }
+            }
+
+            public void onReturnDisableInputAmountResult(Boolean isSuccess)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnDisableInputAmountResult]");
+                if (isSuccess)
+                {
+                    setStatus("Disable input amount success");
+                }
+                else
+                {
+                    setStatus("Disable input amount fail");
+                }
+            }
+
+            public void onReturnPhoneNumber(PhoneEntryResult phoneEntryResult, string phoneNumber)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnPhoneNumber]");
+
+                switch (phoneEntryResult)
+                {
+                    case PhoneEntryResult.ENTERED:
+                        setStatus("Phone entered: " + phoneNumber);
+                        break;
+                    case PhoneEntryResult.TIMEOUT:
+                        setStatus("Timeout");
+                        break;
+                    case PhoneEntryResult.CANCEL:
+                        setStatus("Cancel");
+                        break;
+                    case PhoneEntryResult.INCORRECT_LENGTH:
+                        setStatus("Wrong length");
+                        break;
+                    case PhoneEntryResult.BYPASSED:
+                        setStatus("Bypass");
+                        break;
+                }
+            }
+
+            public void onReturnEmvCardDataResult(Boolean isSuccess, string tlv)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnEmvCardDataResult]");
+
+                if (isSuccess)
+                {
+                    setStatus("EMV card data result:");
+
+                    List<TLV> tlvList = TLVParser.parse(tlv);
+
+                    for (int i = 0; i < tlvList.Count; i++)
+                    {
+                        TLV _tlv = tlvList[i];
+                        TLVDescription description = TLVDescription.TLV_TABLE.get(_tlv.tag.ToUpper());
+                        setStatus(_tlv.tag + " : " + _tlv.value);
+                        if (description != null)
+                        {
+                            setStatus("Name: " + description.name);
+                            if (description.format.StartsWith("ans") || description.tag.Equals("84", StringComparison.OrdinalIgnoreCase))
+                            {
+                                setStatus("ASCII: " + UtilsData.hexString2AsciiString(_tlv.value) + Environment.NewLine);
+                            }
+                        }
+                        setStatus("");
+                    }
+                }
+                else
+                {
+                    setStatus("Get EMV card data failed");
+                }
+            }
+
+            public void onReturnEmvCardNumber(Boolean isSuccess, string cardNumber)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnEmvCardNumber]");
+
+                if (isSuccess)
+                {
+                    setStatus("Emv card number result");
+                    setStatus("PAN : " + cardNumber);
+                }
+                else
+                {
+                    setStatus("Emv card number failed");
+                }
+            }
+
+            public void onReturnPowerOnIccResult(Boolean isSuccess, string ksn, string atr, int atrLength)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnPowerOnIccResult]");
+
+                if (isSuccess)
+                {
+                    setStatus("Power on ICC Success");
+                    setStatus("KSN: " + ksn);
+                    setStatus("ATR:" + atr);
+                    setStatus("ATR Length:" + atrLength);
+                }
+                else
+                {
+                    setStatus("Power on ICC Failed");
+                }
+            }
+
+            public void onReturnPowerOffIccResult(Boolean isSuccess)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnPowerOffIccResult]");
+
+                if (isSuccess)
+                {
+                    setStatus("Power off ICC Success");
+                }
+                else
+                {
+                    setStatus("Power off ICC Failed");
+                }
+            }
+
+            public void onReturnApduResult(Boolean isSuccess, Dictionary<String, Object> data)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnApduResult]");
+
+                try
+                {
+                    string apdu = "";
+                    int apduLength = 0;
+                    if (data != null && data.ContainsKey("apduLength") && data.get("apduLength") is String)
+                    {
+                        apduLength = Convert.ToInt32((String)data.get("apduLength"));
+                    }
+                    else if (data != null && data.ContainsKey("apduLength") && data.get("apduLength") is int)
+                    {
+                        apduLength = (int)data.get("apduLength");
+                    }
+
+                    if (data != null && data.ContainsKey("apdu"))
+                    {
+
+                        apdu = (String)data.get("apdu");
+                        mainForm.handleApduResult(isSuccess, apdu, apduLength);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            public void onRequestSelectApplication(List<String> appList)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestSelectApplication]");
+
+                if (appList.Count == 1 || appList.Count == 0)
+                {
+                    mainForm.bbDeviceController.selectApplication(0);
+                }
+                else
+                {
+                    Action<string> autoSelect = new Action<string>((value) =>
+                    {
+                        int index = appList.IndexOf(value);
+
+                        mainForm.bbDeviceController.selectApplication(index);
+                    });
+
+                    var credit16BytesApp = appList.FirstOrDefault(p => p.Contains("CREDIT"));
+                    if (credit16BytesApp != null)
+                    {
+                        autoSelect(credit16BytesApp);
+                        return;
+                    }
+
+
+                    var debit16BytesApp = appList.FirstOrDefault(p => p.Contains("DEBIT") && (!p.Contains("US DEBIT") && !p.Contains("US MAESTRO")));
+
+                    if (debit16BytesApp != null)
+                    {
+                        autoSelect(debit16BytesApp);
+                        return;
+                    }
+                    mainForm.bbDeviceController.selectApplication(0);
+                }
+            }
+
+            public void onRequestSetAmount()
+            {
+                try
+                {
+                    setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestSetAmount]");
+
+                    mainForm.bbDeviceController.setAmount(TotalAmount.ToString(), "0.00", "840",
+                            TransactionType.GOODS, new CurrencyCharacter[] { CurrencyCharacter.DOLLAR });
+                }
+                catch (Exception e)
+                {
+                    mainForm.ExceptionTransaction(e, true, true);
+                }
+            }
+
+            public void onRequestPinEntry(PinEntrySource pinEntrySource)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestPinEntry]");
+                setStatus("PIN entry source: " + pinEntrySource);
+                if (pinEntrySource == PinEntrySource.KEYPAD)
+                {
+                    setStatus("Enter PIN:");
+                }
+            }
+
+            public void onRequestOnlineProcess(String tlv)
+            {
+                ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.OnRequestOnlineProcess;
+                ObdatorStatus.CurrentBbDeviceControllerListenerStatus = BBDeviceControllerListenerStatus.OnRequestOnlineProcess;
+
+                try
+                {
+                    setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestOnlineProcess]");
+
+                    String tlvInfo = "Online process requested" + Environment.NewLine;
+                    Dictionary<String, String> decodeData = BBDeviceController.decodeTlv(tlv);
+                    if (decodeData.Keys.Contains("70"))
+                    {
+                        decodeData = BBDeviceController.decodeTlv(decodeData.get("70"));
+                    }
+                    List<String> keys = decodeData.Keys.ToList();
+                    keys.Sort();
+                    foreach (String key in keys)
+                    {
+                        if (!Regex.Match(key, ".*[a-z].*").Success || !decodeData.ContainsKey(key.ToUpper()))
+                        {
+                            String value = decodeData[key];
+                            tlvInfo += key + ": " + value + Environment.NewLine;
+                        }
+                    }
+                    setStatus(tlvInfo);
+
+                    if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodApplePaySale || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodAndroidPay)
+                    {
+                        ContinuePayByCardAction = () =>
+                        {
+                            mainForm.SwipeCard(decodeData);
+                            mainForm.isApplePayStartEMV = true;
+                            mainForm.bbDeviceController.sendOnlineProcessResult(null);
+                        };
+                        mainForm.ShowTip();
+                        return;
+                    }
+                    else if (mainForm.curTransactionType == "REFUND")
+                    {
+                        ContinuePayByCardAction = () =>
+                        {
+                            mainForm.SwipeCard(decodeData);
+                        };
+
+                        ContinuePayByCardAction?.Invoke();
+                        mainForm.bbDeviceController.sendOnlineProcessResult(null);
+                        return;
+                    }
+
+
+                    String[] EMV = ProcessPaymentHelper.DecryptTLVData(decodeData);
+                    mainForm.isOnLineApproved = "";
+
+                    PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv Request to server");
+                    EmvAuthorizeResult EMVAuthorizze = mainForm.EMVAuthor(mainForm.TransportKey, EMV, "CONTACT", TipAmount.ToString(), "0", UserConfig.SerialNumberSha1);
+                    mainForm.IsEmvAuthorized = true;
+                    PaymentVisibleProgressBarEvent?.Invoke(false, null);
+
+                    mainForm.CurTransactionResultToPos.Token = EMVAuthorizze.Token;
+                    mainForm.CurTransactionResultToPos.AuthorizationCode = EMVAuthorizze.AuthorizationCode;
+                    mainForm.CurTransactionResultToPos.ErrorMessage = EMVAuthorizze.ErrorMessage;
+                    mainForm.CurTransactionResultToPos.AmountApproved = EMVAuthorizze.AmountApproved;
+                    if (EMVAuthorizze.TransactionDate != null)
+                    {
+                        mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy H:mm:s tt}", Convert.ToDateTime(EMVAuthorizze.TransactionDate.
+                        Remove(EMVAuthorizze.TransactionDate.IndexOf('.'))))).Replace("上午", "AM").Replace("下午", "PM");
+                    }
+                    mainForm.CurTransactionResultToPos.ValidationKey = EMVAuthorizze.ValidationKey;
+
+                    if (EMVAuthorizze.Status.ToUpper() == "APPROVED")
+                    {
+                        mainForm.isOnLineApproved = "true";
+                    }
+                    string TlvData = EMVAuthorizze.AdditionalParameters.TlvData;
+
+                    StringBuilder sb = new StringBuilder();
+
+                    string EncrypterdTlvData = "";
+                    if (TlvData != "" && TlvData != null)
+                    {
+                        EncrypterdTlvData = UtilsData.toHexString(Base64.Decode(TlvData));
+                    }
+
+                    if (EncrypterdTlvData.Contains("8A02"))
+                    {
+                        mainForm.bbDeviceController.sendOnlineProcessResult(EncrypterdTlvData);
+                    }
+                    else
+                    {
+                        // send 8a
+                        sb.Append(EncrypterdTlvData);
+                        if (EMVAuthorizze.Status.ToUpper() == "APPROVED")
+                        {
+                            sb.Append("8a023030");
+                        }
+                        else
+                        {
+                            sb.Append("8a023035");
+                        }
+
+                        // send 89
+                        if (mainForm.CurTransactionResultToPos.AuthorizationCode != null)
+                        {
+                            string authCode = UtilsData.toHexString(System.Text.Encoding.Default.GetBytes(mainForm.CurTransactionResultToPos.AuthorizationCode));
+                            int authCodeLength = authCode.Length / 2;
+                            sb.Append("89");
+                            sb.Append(authCodeLength.ToString("X2"));
+                            sb.Append(authCode);
+                        }
+
+                        mainForm.bbDeviceController.sendOnlineProcessResult(sb.ToString());
+                    }
+                }
+                catch (Exception e)
+                {
+                    mainForm.ExceptionTransaction(e, true, true);
+                }
+            }
+
+            public void onRequestTerminalTime()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestTerminalTime]");
+
+                //Format: YYMMDDhhmmss
+                String terminalTime = DateTime.Now.ToString("yyMMddHHmmss");
+                mainForm.bbDeviceController.sendTerminalTime(terminalTime);
+                setStatus("Terminal time requested. Replied " + terminalTime);
+            }
+
+            public void onRequestDisplayText(DisplayText displayText)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestDisplayText]");
+
+                setStatus("" + displayText);
+
+                if (!mainForm.isEMVStart)
+                {
+                    // Emv failed FALLBACK indicator
+                    if (displayText == DisplayText.CARD_BLOCKED_PLEASE_REMOVE_CARD // 22 // E2 0B 16 Card blocked, please remove  
+                    || displayText == DisplayText.DECLINED_PLEASE_REMOVE_CARD// 11 2F 06 Declined, please remove card. < --Indicator for FALLBACK
+                    || displayText == DisplayText.NO_EMV_APPS// 30// E01F17 No Compatible Applications
+                        )
+                        mainForm.TransactionEmvFallbackReason = EmvFallbackReason.TECHNICAL;
+
+                }
+
+                if (displayText == DisplayText.APPROVED || displayText == DisplayText.DECLINED)
+                {
+                    return;
+                }
+
+                ActionDeviceRequestDisplayText(displayText.ToString().Replace("_", " "), true);
+
+                if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodAndroidPay || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodApplePaySale)
+                {
+                    if (displayText == DisplayText.REMOVE_CARD || displayText == DisplayText.PROCESSING_ERROR || displayText == DisplayText.AUTHORIZING || displayText == DisplayText.PLEASE_WAIT || displayText == DisplayText.PLEASE_WAIT_PROCESSING)
+                    {
+                        if (displayText == DisplayText.AUTHORIZING)
+                            ActionDeviceRequestDisplayText("AUTHORIZING", true);
+                        else
+                            ActionDeviceRequestDisplayText(displayText.ToString().Replace("_", " "), true);
+                        return;
+                    }
+
+                }
+                else
+                {
+
+                    //after displaying 22 CARD_BLOCKED_PLEASE_REMOVE_CARD, we need to remove the card and try again to enter the card
+
+                    if (mainForm.isEMVStart && displayText == DisplayText.CARD_BLOCKED_PLEASE_REMOVE_CARD)
+                    {
+                        ActionDeviceRequestDisplayText("Error reading chip \n Please try again", false);
+
+                        mainForm.isEMVTryAnotherCard = true;
+
+                        mainForm.fallback = true;
+                        mainForm.TransactionEmvFallbackReason = EmvFallbackReason.EMPTY_CANDIDATE_LIST;
+
+                    }
+                    else if (mainForm.isEMVStart && displayText == DisplayText.INSERT_OR_SWIPE_CARD && mainForm.curPaymentMethod != PaymentMethod.PaymentMethodAndroidPay && mainForm.curPaymentMethod != PaymentMethod.PaymentMethodApplePaySale)
+                    {
+                        mainForm.CheckCard();
+                    }
+                    else
+                        ActionDeviceRequestDisplayText(displayText.ToString().Replace("_", " "), true);
+
+                }
+            }
+
+            public void onRequestClearDisplay()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestClearDisplay]");
+                setStatus("");
+            }
+
+            public void onRequestFinalConfirm()
+            {
+
+                ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.OnRequestFinalConfirm;
+                ObdatorStatus.CurrentBbDeviceControllerListenerStatus = BBDeviceControllerListenerStatus.OnRequestFinalConfirm;
+
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestFinalConfirm]");
+                mainForm.bbDeviceController.sendFinalConfirmResult(true);
+            }
+
+            public void onWaitingReprintOrPrintNext()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onWaitingReprintOrPrintNext]");
+
+                setStatus("Please press 'Re-print' or 'Print Next'");
+            }
+
+            public void onRequestPrintData(int index, bool isReprint)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestPrintData]");
+                if (isReprint)
+                {
+                    setStatus("Reprinting... Receipt: " + index);
+                }
+                else
+                {
+                    setStatus("Printing... Receipt: " + index);
+                }
+                mainForm.bbDeviceController.sendPrintData(mainForm.receipts[index]);
+            }
+
+            public void onPrintDataCancelled()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onPrintDataCancelled]");
+                setStatus("Printer operation cancelled");
+            }
+
+            public void onPrintDataEnd()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onPrintDataEnd]");
+                setStatus("Print data end");
+            }
+
+            public void onBatteryLow(BatteryStatus batteryStatus)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onBatteryLow]");
+                if (batteryStatus == BatteryStatus.CRITICALLY_LOW)
+                {
+                    setStatus("Battery critically low. Auto power off");
+                }
+                else if (batteryStatus == BatteryStatus.LOW)
+                {
+                    setStatus("Battery low. Please charge");
+                }
+            }
+
+            public void onError(Bbpos.BBDevice.ClassicDesktop.Error error, String errorMessage)
+            {
+                if (mainForm.busyIndicator != null) mainForm.Dispatcher.Invoke(() => mainForm.busyIndicator.IsBusy = false);
+
+                ActionDeviceState?.Invoke("Error: " + error + ", Error Message: " + errorMessage);
+
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onError]");
+                setStatus("Error: " + error + ", Error Message: " + errorMessage);
+
+                dismissDialog();
+            }
+
+            public void onSessionInitialized()
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onSessionInitialized]");
+            }
+
+            public void onSessionError(SessionError sessionError, String errorMessage)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onSessionError]");
+                setStatus("sessionError: " + sessionError + ", errorMessage: " + errorMessage);
+                dismissDialog();
+            }
+
+            public void onReturnReadGprsSettingsResult(bool isSuccess, Dictionary<String, Object> data)
+            {
+                setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnReadGprsSettingsResult]");
+                if (isSuccess)
+                {
+                    string result = "Read GPRS setting success";
+                    result += Environment.NewLine + "Operator: " + (string)data.get("operator");
+                    result += Environment.NewLine + "APN: " + (string)data.get("apn");
+                    result += Environment.NewLine + "Username: " + (string)data.get("username");
+                    result += Environment.NewLine + "Password: " + (string)data.get("password");
+                    setStatus(result);
+                }
+                else
+                {
+                    string result = "Read GPRS setting fail";
+                    TerminalSettingStatus terminalSettingStatus = (TerminalSettingStatus)data.get("gprs");
+                    setStatus(result + terminalSettingStatus);
+                }
+            }
+
+        }
+
+
+    }
+}
