@@ -59,7 +59,8 @@ public enum TransactionStatus
     TransactionStatusStartEMVOrMagistripe,
     TransactionStatusStartApprovedButNotSignuare,
     TransactionStatusGetSignature,
-    TransactionStatusGetAgreement
+    TransactionStatusGetAgreement,
+    TransactionStatusAgreementFinished
 }
 
 /// <summary>

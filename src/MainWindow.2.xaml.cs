@@ -6,30 +6,16 @@ namespace FirstFloor.ModernUI.App
     
     using System.Windows;
     using HttpServer;
-    using HttpServer.Headers;
     using System.Net;
     using System.Threading;
     using Obdator.Genius.Winform.Models;
-    using FirstFloor.ModernUI.App.UserControls;
-    using FirstFloor.ModernUI.Windows.Navigation;
     using FirstFloor.ModernUI.Windows.Controls;
-    using System.Xml.Serialization;
-    using System.Linq;
     using System.Collections.Generic;
     using System.Reflection;
     using Obdator.Genius.Winform.Models.Status;
-    using System.Windows.Threading;
-    using System.Windows.Controls.Primitives;
-    using System.Windows.Controls;
     using FirstFloor.ModernUI.App.Models;
     using FirstFloor.ModernUI.App.ViewModels;
     using FirstFloor.ModernUI.App.Tools.WindowsManager;
-    using HttpListenerEx;
-    using FirstFloor.ModernUI.Windows;
-    using HttpServer.Messages;
-    using Obdator.Genius.Winform.Properties;
-    using FirstFloor.ModernUI.App.Log;
-    using System.Security.Cryptography;
 
     public partial class MainWindow : ModernWindow
     {
@@ -125,7 +111,7 @@ namespace FirstFloor.ModernUI.App
                         System.Action action = () =>
                         {
                             CurrentModuleConfig.KeyedSaleFlag = null;
-                            ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.Other;
+                            ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.IdleSreen;
                             var currentKeyedSaleHomeFragementOtherFlag = CurrentModuleConfig.KeyedSaleHomeFragementOtherFlag;
                             if (currentScreenEnum == CurrentScreenEnum.PANEntryScreen)
                             {
@@ -137,7 +123,7 @@ namespace FirstFloor.ModernUI.App
                                     {
                                         MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
 
-                                        mainWindow2.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                        mainWindow2.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                     }
 
@@ -246,7 +232,7 @@ namespace FirstFloor.ModernUI.App
                                 Application.Current.Dispatcher.Invoke(delegate
                                 {
                                     MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
-                                    mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                    mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
                                 });
                                 CurrentModuleConfig.GlobalAgreementFlag = currentGlobalAgreementFlag;
 
@@ -259,10 +245,10 @@ namespace FirstFloor.ModernUI.App
 
                                 ResponseWriteJSONOrXMLToPos(agreementTextResponse, context, query);
                                 ObdatorStatus.RunTransactionStatus = TransactionStatus.TransactionStatusAgreementFinished;
-                                ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.Other;
+                                ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.IdleSreen;
 
                             };
-                            Dispatcher.Invoke(action2);
+                            action2();
                         }
                         else
                         {
@@ -305,7 +291,7 @@ namespace FirstFloor.ModernUI.App
                             {
                                 MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
 
-                                mainWindow2.ModernFrame.Source = new Uri("/AgreementSignaturePage.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                mainWindow2.ModernFrame.Source = new Uri("/PagesFlow/GetSignature.xaml", UriKind.Relative);
 
                             }
 
@@ -345,7 +331,7 @@ namespace FirstFloor.ModernUI.App
                                 {
                                     MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                    mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                    mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                 }
                             });
@@ -373,7 +359,7 @@ namespace FirstFloor.ModernUI.App
                                 {
                                     MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                    mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                    mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                 }
                             });
@@ -393,7 +379,7 @@ namespace FirstFloor.ModernUI.App
                                 {
                                     MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                    mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                    mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                 }
                             });
@@ -440,13 +426,13 @@ namespace FirstFloor.ModernUI.App
                                 {
                                     MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                    mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                    mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                 }
                             });
                             return;
                         }
-                        else if (ObdatorStatus.RunCurrentScreenEnum == CurrentScreenEnum.Other)
+                        else if (ObdatorStatus.RunCurrentScreenEnum == CurrentScreenEnum.IdleSreen)
                         {
                             cancelResult.Status = "FAILED";
                             cancelResult.ResponseMessage = "Cannot Cancel In Idle Screen";
@@ -542,7 +528,7 @@ namespace FirstFloor.ModernUI.App
                             {
                                 MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                mainWindow.ModernFrame.Source = new Uri("/SKUDisplayPage.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                mainWindow.ModernFrame.Source = new Uri("/PagesFlow/LIDMain.xaml", UriKind.Relative);
                             }
 
                         });
@@ -668,7 +654,7 @@ namespace FirstFloor.ModernUI.App
                             {
                                 MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                mainWindow.ModernFrame.Source = new Uri("/HomeScreen.xaml?var=" + Guid.NewGuid().ToString(), UriKind.Relative);
+                                mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
                             }
 
 #pragma warning restore CS0618 // Type or member is obsolete

@@ -1,36 +1,12 @@
 using System;
 using System.IO;
-using System.IO.Ports;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Collections.Generic;
-using System.ServiceModel.Channels;
-using Renci.SshNet;
 using Bbpos.BBDevice.ClassicDesktop;
-using Microsoft.Win32;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI;
-using System.Windows;
-using System.Windows.Automation;
-using System.Linq;
 using InTheHand.Net.Sockets;
 using FirstFloor.ModernUI.App.Tools.WindowsManager;
-using FirstFloor.ModernUI.App.Pages;
-using log4net;
-using FirstFloor.ModernUI.App.ObdatorExceptionHandler;
-using System.Xml.Linq;
-using System.Windows.Media.Effects;
-using System.Windows.Controls;
-using System.Windows.Input;
-using System.Runtime.Serialization.Json;
-using System.Linq.Expressions;
 using FirstFloor.ModernUI.App.Tools;
-using GeniusEverywhere.UIServices.WindowServices;
-using System.Windows.Threading;
-using FirstFloor.ModernUI.App.Tools.DeviceAPI;
-using FirstFloor.ModernUI.App.Pages_Dashboard;
-using FirstFloor.ModernUI.App.Pages_Transacting;
-using FirstFloor.ModernUI.App.Pages_Transacting_UIHanleinvoice;
 
 namespace FirstFloor.ModernUI.App
 {

@@ -2,13 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using FirstFloor.ModernUI.App.Tools.WebConfig;
-using System.Threading;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
 using FirstFloor.ModernUI.App.Tools;
-using System.ServiceModel;
 using FirstFloor.ModernUI.App.Tools.SecurityManager;
 using FirstFloor.ModernUI.App.Log;
 using Org.BouncyCastle.Security;
@@ -16,11 +13,9 @@ using System.IO;
 using System.Net;
 using System.Xml;
 using System.Xml.Serialization;
-using Bbpos.BBDevice.ClassicDesktop;
 using Obdator.Genius.Winform.Models;
 using Obdator.Genius.Winform.HTTP.TransactionsService;
 using Newtonsoft.Json;
-using log4net;
 
 namespace FirstFloor.ModernUI.App
 {
@@ -115,6 +110,7 @@ namespace FirstFloor.ModernUI.App
             additionalRequest.TipAmount = tipAmount.Equals("0") ? "0.00" : tipAmount;
             additionalRequest.IndicatorType = indicatorType;
             additionalRequest.EmvFallbackReason = TransactionEmvFallbackReason;
+            additionalRequest.EmvFallbackReasonSpecified = true;
 
             // IsCreditCardSale stays false while the request is in flight. It becomes true only
             // after a response arrives, so an exception from the SOAP call leaves it false.
@@ -495,13 +491,13 @@ namespace FirstFloor.ModernUI.App
             string pinBlock = decrypteData[1];
             string pinKsn = decrypteData[2];
             // "3.0" is sent as the kernel software version.
-            string xmlStr = GetEMVAuthorizeReqContent("3.0", pinKsn, pinBlock, entryMode, dataField, tipAmount, cashbackAmount);
+            string xmlStr = GetEMVAuthorizeReqContent("3.0", pinBlock, pinKsn, entryMode, dataField, tipAmount, cashBackAmount);
 
             //用随机数aes加密请求内容
             string encryxml = Convert.ToBase64String(AESServer.aes256cbcEncrypt( Encoding.Default.GetBytes(xmlStr) ,  randomKey1,randomKey2));
 
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.EmvAuthorizeHttpRequest;
-            ActionPaymentVisibleProgressBar?.Invoke(true);
+            PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv Request to server");
             Log4netHelper.WriteLog("ObdatorWebService", "EmvAuthorize request:", "EmvAuthorize", "<KeyIdentifier>" + 900 + "</KeyIdentifier>"
                 + "\r\n      " + "<EncryptionKey>" + encryKey + "</EncryptionKey>"
                 + "\r\n      " + "<EncryptionValidation>" + encryKey + "</EncryptionValidation>"
@@ -516,7 +512,7 @@ namespace FirstFloor.ModernUI.App
             // encryKey. It can only be decrypted with randomKey1 and randomKey2 from this same
             // call.
             emvAuthorizeResult = MustangSoapClient.EmvAuthorize(900, encryKey, encryCardNumber, serialNumberSha1, transKey, encryxml, null, TransactionsWebService.EncryptionAlgorithmType.FLE);
-            ActionPaymentVisibleProgressBar?.Invoke(false);
+            PaymentVisibleProgressBarEvent?.Invoke(false, null);
             var result = AESServer.aes256cbcDecrypt(emvAuthorizeResult,randomKey1,randomKey2);
             string json=Encoding.UTF8.GetString(result);
             var xml = new XmlDocument();

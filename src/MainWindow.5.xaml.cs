@@ -1,60 +1,17 @@
-using BBDeviceClassicDesktop;
-using Obdator.Genius.Library.BBPOSService;
-using Obdator.Genius.Library.BBPOSService.Services;
-using Obdator.Genius.Library.BBPOSService.Serializer;
-using Obdator.Genius.UI.Commands;
 using Obdator.Genius.Winform.CommonMethod;
-using Obdator.Genius.Winform.PaymentMethode;
-using Obdator.Utility.EMV;
-using Obdator.Utility.XML;
-using FirstFloor.ModernUI.App;
-using FirstFloor.ModernUI.App.Controls;
-using FirstFloor.ModernUI.App.Entites;
-using FirstFloor.ModernUI.App.Log;
-using FirstFloor.ModernUI.App.NetworkService;
-using FirstFloor.ModernUI.App.Properties;
-using FirstFloor.ModernUI.App.Tools;
-using FirstFloor.ModernUI.App.Tools.Obdator.MyDevice;
-using FirstFloor.ModernUI.App.Tools.COMWindow;
 using FirstFloor.ModernUI.App.TransactionsWebService;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI.Windows.Navigation;
-using HttpServer;
-using InTheHand.Net.Sockets;
-using Renci.SshNet;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.ServiceModel;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media.Effects;
-using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
-using Clipboard = System.Windows.Clipboard;
-using Control = System.Windows.Controls.Control;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
-using Path = System.IO.Path;
-using static Obdator.Genius.Library.BBPOSService.Services.SubmitTransactionParamsRequest;
-using System.Xml.Serialization;
 using FirstFloor.ModernUI.App.Manager;
-using Obdator.MerchantOnboarding.AppCenterExtension.Ado;
-using TransactionRequest = FirstFloor.ModernUI.App.TransactionsWebService.TransactionRequest;
-using FirstFloor.ModernUI.App.Common;
-using PreAuth = Obdator.MerchantOnboarding.AppCenterExtension.Ado.PreAuth;
-using FirstFloor.ModernUI.App.Emv;
 using Bbpos.BBDevice.ClassicDesktop;
-using CreditCardInfo = Bbpos.BBDevice.ClassicDesktop.CreditCardInfo;
 
 namespace FirstFloor.ModernUI.App
 {
@@ -262,6 +219,8 @@ namespace FirstFloor.ModernUI.App
                 setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onReturnCheckCardResult]");
                 dismissDialog();
                 setStatus(checkCardResult + "" + Environment.NewLine);
+                // A new card read starts a new transaction: no earlier reversal data is carried into it.
+                _deTlv = null;
 
                 ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.OnReturnCheckCardResult;
                 ObdatorStatus.RunTransactionStatus = TransactionStatus.TransactionStatusWaitReadCard;
@@ -322,7 +281,7 @@ namespace FirstFloor.ModernUI.App
                             Thread.Sleep(3 * 1000);
                             // The reader is re-armed only for no method, credit or debit. For any
                             // other method, checking stops after the message.
-                            if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodNull || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodCredit || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodDebit)
+                            if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodNone || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodCredit || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodDebit)
                             {
                                 mainForm.TransactionEmvFallbackReason = EmvFallbackReason.TECHNICAL;
                                 mainForm.handleFallBack();
@@ -336,7 +295,7 @@ namespace FirstFloor.ModernUI.App
                             Thread.Sleep(3 * 1000);
                             // The reader is re-armed before the prompt is sent. Other payment
                             // methods get neither.
-                            if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodNull || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodCredit || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodDebit)
+                            if (mainForm.curPaymentMethod == PaymentMethod.PaymentMethodNone || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodCredit || mainForm.curPaymentMethod == PaymentMethod.PaymentMethodDebit)
                             {
                                 mainForm.CheckCard();
                                 ActionDeviceRequestDisplayText("Insert or Swipe Card", true);

@@ -1,79 +1,15 @@
-using ObdatorGenius.Desktop.Services;
-using ObdatorGenius.Desktop.Services.SavedMerchantCards.Dtos;
-using Obdator.Genius.Winform.Models;
-using FirstFloor.ModernUI.App.ApplePaySaleRequest;
-using FirstFloor.ModernUI.App.ApplePaySwipeRequest;
-using FirstFloor.ModernUI.App.CardTools;
-using FirstFloor.ModernUI.App.ComPort;
-using FirstFloor.ModernUI.App.Constants;
-using FirstFloor.ModernUI.App.DataProviders;
-using FirstFloor.ModernUI.App.Enums;
-using FirstFloor.ModernUI.App.Helpers;
 using FirstFloor.ModernUI.App.Models;
-using FirstFloor.ModernUI.App.Util;
-using FirstFloor.ModernUI.App.Models.Orders;
-using FirstFloor.ModernUI.App.Tools.BatchTools;
-using FirstFloor.ModernUI.App.Tools.DataProviders;
-using FirstFloor.ModernUI.App.Tools.LogFileGenerator;
 using FirstFloor.ModernUI.App.Tools.SecurityManager;
 using FirstFloor.ModernUI.App.TransactionsWebService;
-using FirstFloor.ModernUI.Presentation;
 using FirstFloor.ModernUI.Windows.Controls;
-using FirstFloor.ModernUI.Windows.Navigation;
-using HttpServer;
-using log4net;
-using Microsoft.Win32;
 using Org.BouncyCastle.Utilities.Encoders;
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Security.Cryptography;
-using System.Threading;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Forms;
-using System.Windows.Input;
-using System.Windows.Interop;
-using FirstFloor.ModernUI.App.Models.ModelsToObdatorAPI;
-using IControl = FirstFloor.ModernUI.Windows.Controls.IContent;
-using Application = System.Windows.Application;
-using Cursor = System.Windows.Input.Cursor;
-using FirstFloor.ModernUI.App.Tools.ImageAnnotator;
 using System.Text.RegularExpressions;
-using System.Windows.Media.Effects;
 using FirstFloor.ModernUI.App.Tools;
-using Obdator.Genius.Winform.Extentions;
-using System.Reflection.Emit;
-using System.Web.Management;
 using Bbpos.BBDevice.ClassicDesktop;
-using Services;
-using System.Linq.Expressions;
 using System.Text;
-using ObdatorGenius.Desktop.DataProviders;
-using System.Net.Sockets;
-using HttpServer.HttpModules;
-using System.Windows.Documents.DocumentStructures;
-using System.Windows.Threading;
-using System.Xml.Linq;
-using System.Security.Policy;
-using FirstFloor.ModernUI.App.Tools.Email;
-using static FirstFloor.ModernUI.App.MainWindow;
-using System.Net.Http;
-using Renci.SshNet;
-using System.Security.Cryptography.X509Certificates;
-using FirstFloor.ModernUI.App.UIControllers;
-using System.ServiceModel.Channels;
-using System.ServiceModel;
-using InTheHand.Net.Sockets;
-using System.Xml.Serialization;
-using static FirstFloor.ModernUI.App.Tools.ExceptionTools;
-using InTheHand.Net;
-using System.Diagnostics.Eventing.Reader;
 
 namespace FirstFloor.ModernUI.App
 {
@@ -552,7 +488,7 @@ namespace FirstFloor.ModernUI.App
                     mainForm.CurTransactionResultToPos.AmountApproved = EMVAuthorizze.AmountApproved;
                     if (EMVAuthorizze.TransactionDate != null)
                     {
-                        mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy H:mm:s tt}", Convert.ToDateTime(EMVAuthorizze.TransactionDate.
+                        mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy h:mm:ss tt}", Convert.ToDateTime(EMVAuthorizze.TransactionDate.
                         Remove(EMVAuthorizze.TransactionDate.IndexOf('.'))))).Replace("上午", "AM").Replace("下午", "PM");
                     }
                     mainForm.CurTransactionResultToPos.ValidationKey = EMVAuthorizze.ValidationKey;

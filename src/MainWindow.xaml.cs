@@ -2,27 +2,11 @@ namespace FirstFloor.ModernUI.App
 {
     using BusyIndicatorCtrl;
     using Bbpos.BBDevice.ClassicDesktop;
-    using Obdator.Genius.Winform.Acceptor;
-    using Obdator.Genius.Winform.Core.Parsers;
-    using Obdator.Genius.Winform.HTTP;
     using Obdator.Genius.Winform.Models;
-    using Obdator.Genius.Winform.Models.Flows;
-    using Obdator.Genius.Winform.Winform.Setup;
-    using FirstFloor.ModernUI.App.Additional.BBDevice;
-    using FirstFloor.ModernUI.App.Models;
-    using FirstFloor.ModernUI.App.Pages;
-    using FirstFloor.ModernUI.App.Pages.Payments;
     using FirstFloor.ModernUI.App.Tools;
-    using FirstFloor.ModernUI.App.TransactionsWebService;
-    using FirstFloor.ModernUI.App.TransportWebService;
-    using FirstFloor.ModernUI.App.Winform.Settings;
-    using FirstFloor.ModernUI.Helpers;
-    using FirstFloor.ModernUI.Presentation;
     using FirstFloor.ModernUI.Windows;
     using FirstFloor.ModernUI.Windows.Controls;
-    using FirstFloor.ModernUI.Windows.Navigation;
     using HttpServer;
-    using Renci.SshNet;
     using System;
     using System.ComponentModel;
     using System.Threading.Tasks;
@@ -32,7 +16,6 @@ namespace FirstFloor.ModernUI.App
     using System.Reflection;
     using System.Diagnostics;
     using System.Collections.Generic;
-    using BBDeviceCommon;
 
 
 

@@ -5,7 +5,6 @@ namespace FirstFloor.ModernUI.App
     using System.IO;
     using System.Linq;
     using System.Reflection;
-    using System.Security;
     using System.Text;
     using System.Threading;
     using System.Windows;
@@ -17,56 +16,16 @@ namespace FirstFloor.ModernUI.App
     using FirstFloor.ModernUI.App.Tools.SecurityManager;
     using FirstFloor.ModernUI.App.TransactionsWebService;
     using FirstFloor.ModernUI.Windows.Controls;
-    using HttpServer;
-    using LogHelper;
-    using Obdator.Genius.Winform;
     using Obdator.Genius.Winform.CommonMethod;
     using Obdator.Genius.Winform.HTTP;
     using Obdator.Genius.Winform.Models;
     using Org.BouncyCastle.Security;
-    using Obdator.Genius.Winform.Models.Status;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml_WebService
     /// </summary>
     public partial class MainWindow : ModernWindow
     {
-        public HttpClientContext FlowResponse;
-        public static Action ContinuePayByCardAction;
-        public string TransportKey;
-        public UpdateSettingsResult UpdateSettingsResult;
-        public TransactionToken TransactionDetails;
-        public bool IsTrading;
-        public static decimal TotalAmount;
-        public static decimal SubAmount;
-        public static decimal TipAmount;
-        public BBDeviceController bbDeviceController;
-        public CheckCardMode checkCardMode;
-        public bool IsEmvAuthorized;
-        public bool IsTapCard;
-        public AdditionalParameters AdditionalParameters;
-        public PaymentMethod curPaymentMethod;
-        public IHttpInput FlowRequestParameter { get; set; }
-        public IHttpInput InitiateKeyedEntryRequestParameter { get; set; }
-        public TransactionResult CurTransactionResultToPos { get; set; }
-        internal static Action<string, bool> ActionDeviceRequestDisplayText { get; set; }
-        internal static Action<bool> ActionPaymentVisibleBack { get; set; }
-        internal Action<string> ActionShowHomeIndicator { get; set; }
-        internal Action ActionHideHomeIndicator { get; set; }
-        public EmvFallbackReason TransactionEmvFallbackReason { get; set; }
-        public int CompleteTransactionCout { get; set; }
-        public string curTransactionType { get; set; }
-        public bool isAutoKeyedEntry { get; set; }
-        public bool emvRefund { get; set; }
-        public bool isPartialAmountApprovedNeedSignature { get; set; }
-
-        public CreditCardSaleResult CreditCardSaleResult { get; set; }
-
-        public System.Windows.Threading.DispatcherTimer DispatcherTimerScreenTimeOut { get; set; }
-
-        public bool IsCreditCardSale { get; set; }
-
-        public bool IsCompleteTransaction { get; set; }
         #region new useGift
         /// <summary>
         /// Gift cards are read by swipe only.
@@ -476,11 +435,14 @@ namespace FirstFloor.ModernUI.App
                             this.ShowPartialApproved();
                         }));
                     }
+                    else
+                    {
                     ObdatorStatus.RunTransactionStatus = TransactionStatus.TransactionStatusStartApprovedButNotSignuare;
                     base.Dispatcher.Invoke(new Action(() =>
                     {
                         this.ShowSignature();
                     }));
+                    }
                     return;
                 }
                 else
@@ -578,7 +540,7 @@ namespace FirstFloor.ModernUI.App
             parameters.TipAmount = tip;
             parameters.IndicatorType = paymentMethodFinal;
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.KeyedCreditCardSaleHttpRequest;
-            PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Sending Keyed credit sale request to server" : "Processing...");
+            PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Keyed credit sale request to server");
             Log4netHelper.WriteLog("ObdatorWebService", "KeyedCreditCardSale request:", "KeyedCreditCardSale", "<SerialNumber>" + UserConfig.SerialNumberSha1 + "</SerialNumber>\r\n      <TransportKey>" + transKey + "</TransportKey>\r\n      " + XmlUtil.XmlContent(XmlUtil.ObjectToXmlSerializer(request, true)) + "\r\n      " + XmlUtil.XmlContent(XmlUtil.ObjectToXmlSerializer(parameters, true)) + "", null, null);
             KeyedCreditCardSaleResult result = client.KeyedCreditCardSale(UserConfig.SerialNumberSha1, transKey, request, parameters);
             Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "KeyedCreditCardSaleResponse", null, typeof(KeyedCreditCardSaleResult), result);

@@ -56,7 +56,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                             ImageSelectDevice.Source = image;
                         }
                     }
-                    if (_mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.Usb)
+                    if (_mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.USB)
                     {
                         TextBlockSelectDevice.Text = "USB Device Connected";
                         if (changcolor) {
