@@ -113,8 +113,8 @@ namespace FirstFloor.ModernUI.App
                 return _productionSftp;
             }
 
-            // Every assignment overwrites all five SFTP fields. The non-production set repeats the
-            // initial field values, so switching back restores the defaults.
+            // Every assignment overwrites all five SFTP fields. The non-production server and
+            // account come from the user config file.
             set
             {
                 _productionSftp = value;
@@ -128,11 +128,11 @@ namespace FirstFloor.ModernUI.App
                 }
                 else
                 {
-                    SFTPIp = "203.0.113.10";
-                    SFTPPort = "15022";
+                    SFTPIp = ConfigHelperUser.GetNodeValue("SFTPIp");
+                    SFTPPort = ConfigHelperUser.GetNodeValue("SFTPPort");
 
-                    SFTPUserName = "sftpuser1";
-                    SFTPPassword = "<SFTP_PASSWORD>";
+                    SFTPUserName = ConfigHelperUser.GetNodeValue("SFTPUserName");
+                    SFTPPassword = ConfigHelperUser.GetNodeValue("SFTPPassword");
                     SFTPRemotePath = @"writable/Genius by Obdator Log(Windows)/";
                 }
             }
