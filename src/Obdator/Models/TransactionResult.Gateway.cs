@@ -1,0 +1,38 @@
+using FirstFloor.ModernUI.App.TransactionsWebService;
+
+namespace Obdator.Genius.Winform.Models
+{
+    public partial class TransactionResult
+    {
+        /// <summary>
+        /// The gateway's answer to a swiped (saleResult) or keyed (keyedResult) sale; the other one
+        /// is null. The caller sets ValidationKey and TransactionType afterwards. The gateway
+        /// results name no health-care amounts, so includeHealthCare adds nothing here.
+        /// </summary>
+        public TransactionResult(CreditCardSaleResult saleResult, KeyedCreditCardSaleResult keyedResult, bool includeHealthCare)
+        {
+            if (saleResult != null)
+            {
+                Status = saleResult.Status.ToString();
+                AmountApproved = string.Format("{0:0.00}", saleResult.AmountApproved);
+                AuthorizationCode = saleResult.AuthorizationCode;
+                AccountNumber = saleResult.AccountNumber;
+                PaymentType = saleResult.PaymentType.ToString();
+                ErrorMessage = saleResult.ErrorMessage;
+                Token = saleResult.Token;
+                TransactionDate = saleResult.TransactionDate;
+            }
+            else if (keyedResult != null)
+            {
+                Status = keyedResult.Status.ToString();
+                AmountApproved = string.Format("{0:0.00}", keyedResult.AmountApproved);
+                AuthorizationCode = keyedResult.AuthorizationCode;
+                AccountNumber = keyedResult.AccountNumber;
+                PaymentType = keyedResult.PaymentType.ToString();
+                ErrorMessage = keyedResult.ErrorMessage;
+                Token = keyedResult.Token;
+                TransactionDate = keyedResult.TransactionDate;
+            }
+        }
+    }
+}
