@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 namespace FirstFloor.ModernUI.App
@@ -13,7 +14,7 @@ namespace FirstFloor.ModernUI.App
         public static string ProductionSFTP = "ProductionSFTP";
         public static string DeleteOldPFX = "DeleteOldPFX";
 
-        public static string ConfigFile = AppDomain.CurrentDomain.BaseDirectory + "User.config";
+        public static string ConfigFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "User.config");
 
         /// <summary>
         /// null when the key has no element.
