@@ -29,7 +29,9 @@ namespace Obdator.Genius.Winform.Models
         /// <summary>
         /// The EMV batch or reversal tags (tag -> hex value) laid over the previous result: what the
         /// gateway answered stays, the card adds its account number, scheme, cryptogram type and
-        /// cardholder verification. isOnLineApproved is "true" when the gateway approved online.
+        /// cardholder verification. Tags are looked up in upper case. Without a previous status, it
+        /// follows isOnLineApproved ("true" when the gateway approved online); a status the reader
+        /// already gave, such as a termination before the reversal data, stays.
         /// </summary>
         public TransactionResult(Dictionary<string, string> tags, TransactionResult previous, string isOnLineApproved)
         {
@@ -47,7 +49,7 @@ namespace Obdator.Genius.Winform.Models
                 ValidationKey = previous.ValidationKey;
                 AdditionalParameters = previous.AdditionalParameters ?? new AdditionalParameters();
             }
-            Status = isOnLineApproved == "true" ? "APPROVED" : "DECLINED";
+            Status = Status ?? (isOnLineApproved == "true" ? "APPROVED" : "DECLINED");
 
             string pan = tags.get("5A");
             if (pan != null)
