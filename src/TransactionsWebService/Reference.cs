@@ -6,117 +6,153 @@ namespace FirstFloor.ModernUI.App.TransactionsWebService {
     using System.ServiceModel;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [ServiceContractAttribute(ConfigurationName="TransactionsWebService.MustangSoap")]
+    [ServiceContractAttribute(Namespace="http://com.obdator.ws/", ConfigurationName="TransactionsWebService.MustangSoap")]
     public interface MustangSoap {
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/RetrieveTransactionDetails", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         TransactionToken RetrieveTransactionDetails(string SerialNumber, string TransportKey, AdditionalRequestParametersForRetrivel AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/RetrieveTransactionDetails", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<TransactionToken> RetrieveTransactionDetailsAsync(string SerialNumber, string TransportKey, AdditionalRequestParametersForRetrivel AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/BinLookup", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         BinLookupResult BinLookup(string SerialNumber, string TransportKey, BinLookupRequest BinLookupData, AdditionalRequestParametersForBinLookup AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/BinLookup", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<BinLookupResult> BinLookupAsync(string SerialNumber, string TransportKey, BinLookupRequest BinLookupData, AdditionalRequestParametersForBinLookup AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/CreditCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         CreditCardSaleResult CreditCardSale(string SerialNumber, string TransportKey, CreditRequest CreditCardData, AdditionalRequestParametersWithExtraData AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/CreditCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<CreditCardSaleResult> CreditCardSaleAsync(string SerialNumber, string TransportKey, CreditRequest CreditCardData, AdditionalRequestParametersWithExtraData AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/KeyedCreditCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         KeyedCreditCardSaleResult KeyedCreditCardSale(string SerialNumber, string TransportKey, KeyedCreditRequest KeyedData, AdditionalRequestParametersWithExtraData AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/KeyedCreditCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<KeyedCreditCardSaleResult> KeyedCreditCardSaleAsync(string SerialNumber, string TransportKey, KeyedCreditRequest KeyedData, AdditionalRequestParametersWithExtraData AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/SwipeSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         CreditCardSaleResult SwipeSale(string SerialNumber, string TransportKey, CreditRequest CreditCardData, AdditionalRequestParameters AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/SwipeSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<CreditCardSaleResult> SwipeSaleAsync(string SerialNumber, string TransportKey, CreditRequest CreditCardData, AdditionalRequestParameters AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/PinSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         DebitCardSaleResult PinSale(string SerialNumber, string TransportKey, DebitRequest DebitCardData, AdditionalRequestParametersForDebit AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/PinSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<DebitCardSaleResult> PinSaleAsync(string SerialNumber, string TransportKey, DebitRequest DebitCardData, AdditionalRequestParametersForDebit AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         QRSaleResult QRSale(string SerialNumber, string TransportKey, QRRequest QRCodeData, AdditionalRequestParameters AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<QRSaleResult> QRSaleAsync(string SerialNumber, string TransportKey, QRRequest QRCodeData, AdditionalRequestParameters AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/GiftRefund", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         CreditCardSaleResult GiftRefund(string SerialNumber, string TransportKey, CreditRequest GiftCardData, AdditionalRequestParameters AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/GiftRefund", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<CreditCardSaleResult> GiftRefundAsync(string SerialNumber, string TransportKey, CreditRequest GiftCardData, AdditionalRequestParameters AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRGiftRefund", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         QRSaleResult QRGiftRefund(string SerialNumber, string TransportKey, QRRequest GiftCardData, AdditionalRequestParameters AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRGiftRefund", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<QRSaleResult> QRGiftRefundAsync(string SerialNumber, string TransportKey, QRRequest GiftCardData, AdditionalRequestParameters AdditionalParameters);
         
         // CODEGEN: Generating message contract since the wrapper name (DoRewardRequest) of message DoRewardRequest does not match the default value (DoReward)
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/DoReward", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         DoRewardResponse DoReward(DoRewardRequest request);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/DoReward", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<DoRewardResponse> DoRewardAsync(DoRewardRequest request);
         
         // CODEGEN: Generating message contract since the wrapper name (EmvAuthorizeRequest) of message EmvAuthorizeRequest does not match the default value (EmvAuthorize)
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/EmvAuthorize", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         EmvAuthorizeResponse EmvAuthorize(EmvAuthorizeRequest request);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/EmvAuthorize", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<EmvAuthorizeResponse> EmvAuthorizeAsync(EmvAuthorizeRequest request);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/EmvComplete", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         EmvCompleteResult EmvComplete(int KeyIdentifier, string EncryptionKey, string EncryptionValidation, string SerialNumber, string TransportKey, string EmvCompleteRequest, string EncryptedTlvData, EncryptionAlgorithmType EncryptionAlgorithm);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/EmvComplete", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<EmvCompleteResult> EmvCompleteAsync(int KeyIdentifier, string EncryptionKey, string EncryptionValidation, string SerialNumber, string TransportKey, string EmvCompleteRequest, string EncryptedTlvData, EncryptionAlgorithmType EncryptionAlgorithm);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/DebitCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         DebitCardSaleResult DebitCardSale(string SerialNumber, string TransportKey, DebitRequest DebitCardData, AdditionalRequestParametersForDebitWithExtraData AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/DebitCardSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<DebitCardSaleResult> DebitCardSaleAsync(string SerialNumber, string TransportKey, DebitRequest DebitCardData, AdditionalRequestParametersForDebitWithExtraData AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRCodeSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         QRSaleResult QRCodeSale(string SerialNumber, string TransportKey, QRRequest QRCodeData, AdditionalRequestParameters AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/QRCodeSale", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<QRSaleResult> QRCodeSaleAsync(string SerialNumber, string TransportKey, QRRequest QRCodeData, AdditionalRequestParameters AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/SignatureCapture", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         SignatureCaptureResult SignatureCapture(string SerialNumber, string TransportKey, SignatureRequest SignatureData, AdditionalRequestParametersForSignCapt AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/SignatureCapture", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<SignatureCaptureResult> SignatureCaptureAsync(string SerialNumber, string TransportKey, SignatureRequest SignatureData, AdditionalRequestParametersForSignCapt AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/TerminalHeartbeat", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         HeartbeatResult TerminalHeartbeat(string SerialNumber, AdditionalRequestParametersForHeartBeat AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/TerminalHeartbeat", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<HeartbeatResult> TerminalHeartbeatAsync(string SerialNumber, AdditionalRequestParametersForHeartBeat AdditionalParameters);
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/UpdateSettings", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         UpdateSettingsResult UpdateSettings(string SerialNumber, AdditionalResponseParametersForUpdateSettings AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/UpdateSettings", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<UpdateSettingsResult> UpdateSettingsAsync(string SerialNumber, AdditionalResponseParametersForUpdateSettings AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/GetFTPDetails", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         FTPDetailsResponse GetFTPDetails(string SerialNumber, AdditionalRequestParametersForHeartBeat AdditionalParameters);
 
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/GetFTPDetails", ReplyAction="*")]
+        [XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<FTPDetailsResponse> GetFTPDetailsAsync(string SerialNumber, AdditionalRequestParametersForHeartBeat AdditionalParameters);
     }
 
