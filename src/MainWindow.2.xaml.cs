@@ -14,6 +14,8 @@ namespace FirstFloor.ModernUI.App
     using System.Reflection;
     using Obdator.Genius.Winform.Models.Status;
     using FirstFloor.ModernUI.App.Models;
+    using FirstFloor.ModernUI.App.Models.AddItem;
+    using TripleDES_SC = FirstFloor.ModernUI.App.Tools.SecurityManager.TripleDES;
     using FirstFloor.ModernUI.App.ViewModels;
     using FirstFloor.ModernUI.App.Tools.WindowsManager;
 
@@ -309,7 +311,7 @@ namespace FirstFloor.ModernUI.App
                         statusResult.SerialNumber = UserConfig.SerialNumber;
                         statusResult.ApplicationVersion =FirstFloor.ModernUI.App.UserConfig.FileVersion;
                         statusResult.OSVersion = new OsHelper().OSystem;
-                        statusResult.AdditionalParameters = new AdditionalParameters();
+                        statusResult.AdditionalParameters = new Obdator.Genius.Winform.Models.Status.AdditionalParameters();
                         if (absolutePath.ToLower().Contains("v2"))
                         {
                             statusResult.AdditionalParameters = AdditionalParameters;

@@ -7,6 +7,7 @@ using FirstFloor.ModernUI.Windows.Controls;
 using InTheHand.Net.Sockets;
 using FirstFloor.ModernUI.App.Tools.WindowsManager;
 using FirstFloor.ModernUI.App.Tools;
+using TripleDES_SC = FirstFloor.ModernUI.App.Tools.SecurityManager.TripleDES;
 
 namespace FirstFloor.ModernUI.App
 {
@@ -887,7 +888,7 @@ namespace FirstFloor.ModernUI.App
                                     continue;
                                 }
                                 // Get bluetooth device name.
-                                bluetoothDeviceName = new BluetoothDeviceInfo(InTheHand.Net.BluetoothAddress.CreateFromBigEndian(hexToByteArray(macAddress))).DeviceName;
+                                bluetoothDeviceName = new BluetoothDeviceInfo(InTheHand.Net.BluetoothAddress.Parse(macAddress)).DeviceName;
 
                                 portInfos.Add(new PortInfo(portName, bluetoothDeviceName));
                             }

@@ -14,8 +14,9 @@ using System.Net;
 using System.Xml;
 using System.Xml.Serialization;
 using Obdator.Genius.Winform.Models;
-using Obdator.Genius.Winform.HTTP.TransactionsService;
+using static Obdator.Genius.Winform.HTTP.TransactionsService;
 using Newtonsoft.Json;
+using JSONAndXMLManager = FirstFloor.ModernUI.App.Tools.JSONAndXMLManager;
 
 namespace FirstFloor.ModernUI.App
 {

@@ -74,7 +74,7 @@ namespace FirstFloor.ModernUI.App
                 optionsDictionary.put("cashbackAmount", "0.00");
 
                 optionsDictionary.put("currencyCode", "840");
-                optionsDictionary.put("transactionType", TransactionType.GOODS);
+                optionsDictionary.put("transactionType", Bbpos.BBDevice.ClassicDesktop.TransactionType.GOODS);
                 // A negative timeout leaves its key out, so the reader keeps its own value for
                 // that step. Zero is still sent.
                 if (MainWindow.checkCardTimeout >= 0)

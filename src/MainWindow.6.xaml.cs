@@ -405,7 +405,7 @@ namespace FirstFloor.ModernUI.App
                     setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onRequestSetAmount]");
 
                     mainForm.bbDeviceController.setAmount(TotalAmount.ToString(), "0.00", "840",
-                            TransactionType.GOODS, new CurrencyCharacter[] { CurrencyCharacter.DOLLAR });
+                            Bbpos.BBDevice.ClassicDesktop.TransactionType.GOODS, new CurrencyCharacter[] { CurrencyCharacter.DOLLAR });
                 }
                 catch (Exception e)
                 {

@@ -2,7 +2,7 @@ namespace FirstFloor.ModernUI.App
 {
     using BusyIndicatorCtrl;
     using Bbpos.BBDevice.ClassicDesktop;
-    using Obdator.Genius.Winform.Models;
+    using Status = Obdator.Genius.Winform.Models.Status;
     using FirstFloor.ModernUI.App.Tools;
     using FirstFloor.ModernUI.Windows;
     using FirstFloor.ModernUI.Windows.Controls;
@@ -38,10 +38,6 @@ namespace FirstFloor.ModernUI.App
         #endregion
 
         #region Private Members
-        /// <summary>
-        /// 接受外部请求
-        /// </summary>
-        private THttpListener _httpListener;
         /// <summary>
         /// 外部请求写入流的字符串对象
         /// </summary>
@@ -248,6 +244,7 @@ namespace FirstFloor.ModernUI.App
             this.Closed += MainWindow_Closed;
 
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(displaySettingsChanged);
+            displaySettingsChanged(this, EventArgs.Empty);
         }
 
         void displaySettingsChanged(object sender, EventArgs e)// ScreenResolutionChanged

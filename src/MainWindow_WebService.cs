@@ -386,7 +386,7 @@ namespace FirstFloor.ModernUI.App
             {
                 IsNeedSignature = false;
             }
-            TransactionResult transactionResult = new TransactionResult(null, response, IsNeedSignature);
+            Obdator.Genius.Winform.Models.TransactionResult transactionResult = new Obdator.Genius.Winform.Models.TransactionResult(null, response, IsNeedSignature);
             CurTransactionResultToPos = transactionResult;
             CurTransactionResultToPos.ValidationKey = TransactionDetails.ValidationKey;
             // Server transaction types are mapped to the names the POS expects. FORCESALE becomes
@@ -411,7 +411,7 @@ namespace FirstFloor.ModernUI.App
             {
                 CurTransactionResultToPos.TransactionType = curTransactionType;
             }
-            CurTransactionResultToPos.AdditionalParameters.KeyedDetails = new KeyedDetails();
+            CurTransactionResultToPos.AdditionalParameters.KeyedDetails = new Obdator.Genius.Winform.Models.KeyedDetails();
             // "MM/YY" is stored as "MMYY", the same form that was encrypted in KeyedEntrySale.
             CurTransactionResultToPos.AdditionalParameters.KeyedDetails.ExpirationDate = cardInfo["expDate"].Replace("/", "");
             CurTransactionResultToPos.AdditionalParameters.KeyedDetails.AvsStreetZipCode = cardInfo["zipCode"];

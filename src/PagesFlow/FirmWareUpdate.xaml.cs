@@ -30,7 +30,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             _otaController = BBDeviceOTAController.getInstance(new MyBBDeviceOTAControllerListener(this));
 
             _otaController.setBBDeviceController(_mainWindow.bbDeviceController);
-            _otaController.setOTAServerURL(UserConfig.BBPOS_OTA_SERVERURL);
+            _otaController.setOTAServerURL(UserConfig.LORBETIX_OTA_SERVERURL);
 
             // Cancelling the dialog stops any OTA run that is not idle.
             ModernWindowDialog.CancelButton.Click += CancelButton_Click;
@@ -62,10 +62,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             appendStatus("Remote updating firmware...");
             
             Dictionary<String, Object> options = new Dictionary<String, Object>();
-            options.put("vendorID", UserConfig.BBPOS_OTA_VendorID);
-            options.put("appID", UserConfig.BBPOS_OTA_APPID);
-            options.put("vendorSecret", UserConfig.BBPOS_OTA_VendorSecret);
-            options.put("appSecret", UserConfig.BBPOS_OTA_AppSecret);
+            options.put("vendorID", UserConfig.LORBETIX_OTA_VendorID);
+            options.put("appID", UserConfig.LORBETIX_OTA_APPID);
+            options.put("vendorSecret", UserConfig.LORBETIX_OTA_VendorSecret);
+            options.put("appSecret", UserConfig.LORBETIX_OTA_AppSecret);
             options.put("forceUpdate", false);
 
             // Only the light firmware type is requested.
@@ -93,10 +93,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             appendStatus("Remote updating config...");
 
             Dictionary<String, Object> options = new Dictionary<String, Object>();
-            options.put("vendorID", UserConfig.BBPOS_OTA_VendorID);
-            options.put("appID", UserConfig.BBPOS_OTA_APPID);
-            options.put("vendorSecret", UserConfig.BBPOS_OTA_VendorSecret);
-            options.put("appSecret", UserConfig.BBPOS_OTA_AppSecret);
+            options.put("vendorID", UserConfig.LORBETIX_OTA_VendorID);
+            options.put("appID", UserConfig.LORBETIX_OTA_APPID);
+            options.put("vendorSecret", UserConfig.LORBETIX_OTA_VendorSecret);
+            options.put("appSecret", UserConfig.LORBETIX_OTA_AppSecret);
             options.put("forceUpdate", 0);
 
             options.put("configType", 0);

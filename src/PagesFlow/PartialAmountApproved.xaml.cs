@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Threading;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Navigation;
-using FirstFloor.ModernUI.App.Manager.UI;
 namespace FirstFloor.ModernUI.App.PagesFlow
 {
     public partial class PartialAmountApproved : UserControl, IContent

@@ -10,14 +10,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using FirstFloor.ModernUI.App.KeyBoard;
 using FirstFloor.ModernUI.App.Log;
-using FirstFloor.ModernUI.App.Manager.UI;
 using FirstFloor.ModernUI.App.Tools;
 using FirstFloor.ModernUI.App.Tools.CardManager;
 using FirstFloor.ModernUI.App.Tools.Control;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
-using MainWindow = FirstFloor.ModernUI.App.Manager.UI.MainWindow;
 
 namespace FirstFloor.ModernUI.App.PagesFlow
 {
@@ -26,6 +24,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
     /// </summary>
     public partial class Payment : UserControl, IContent
     {
+        /// <summary>
+        /// The running window, as Manager.UI holds it.
+        /// </summary>
+        private static MainWindow MainWindow => Manager.UI.MainWindow;
+
         /// <summary>
         /// This is static and shared by every Payment instance. The timer's Tick handler reads it
         /// to decide when the idle timeout has been reached.
@@ -599,7 +602,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             try
             {
                 // Keyboard shifting is done only in landscape.
-                if (MainWindow.IsPortrait)
+                if (Manager.UI.IsPortrait)
                 {
                     return;
                 }

@@ -1,7 +1,6 @@
 using BusyIndicatorCtrl;
 using FirstFloor.ModernUI.App;
 using FirstFloor.ModernUI.App.Log;
-using FirstFloor.ModernUI.App.Manager.UI;
 using FirstFloor.ModernUI.App.Tools;
 using FirstFloor.ModernUI.Windows.Controls;
 using System;

@@ -14,7 +14,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FirstFloor.ModernUI.App.Tools.Control;
 using FirstFloor.ModernUI.App.Tools;
-using FirstFloor.ModernUI.App.SuspendWindow;
 using FirstFloor.ModernUI.App.TransactionsWebService;
 using log4net;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Navigation;
 using FirstFloor.ModernUI.App.Models;
 using FirstFloor.ModernUI.App.TransactionsWebService;
 using FirstFloor.ModernUI.Windows;

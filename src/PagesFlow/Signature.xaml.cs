@@ -11,7 +11,7 @@ using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
 using FirstFloor.ModernUI.Windows.Navigation;
 using FirstFloor.ModernUI.App.TransactionsWebService;
-using Obdator.Genius.Winform.HTTP.TransactionsService;
+using Obdator.Genius.Winform.HTTP;
 namespace FirstFloor.ModernUI.App.PagesFlow
 {
     /// <summary>
@@ -181,7 +181,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
       <AdditionalParameters />"
                       );
 
-                        SignatureCaptureResult SignatureCaptureResult = MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
+                        SignatureCaptureResult SignatureCaptureResult = TransactionsService.MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
                             _mainWindow.TransportKey, SignatrueReqeust, AdditionalRequestParameters);
 
                         Log4netHelper.WriteLog

@@ -6,7 +6,7 @@ namespace FirstFloor.ModernUI.App.TransactionsWebService {
     using System.ServiceModel;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [ServiceContractAttribute(Namespace="http://com.obdator.ws/", ConfigurationName="TransactionsWebService.MustangSoap")]
+    [ServiceContractAttribute(Namespace="http://com.obdator.ws/", ConfigurationName="FirstFloor.ModernUI.App.TransactionsWebService.MustangSoap")]
     public interface MustangSoap {
         
         [OperationContractAttribute(Action="http://com.obdator.ws/MustangSoap/RetrieveTransactionDetails", ReplyAction="*")]

@@ -2,7 +2,7 @@ namespace FirstFloor.ModernUI.App.TransportWebService {
     using System.ServiceModel;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [ServiceContractAttribute(Namespace="http://com.obdator.ws/", ConfigurationName="TransportWebService.TransportServiceSoap")]
+    [ServiceContractAttribute(Namespace="http://com.obdator.ws/", ConfigurationName="FirstFloor.ModernUI.App.TransportWebService.TransportServiceSoap")]
     public interface TransportServiceSoap {
         
         [OperationContractAttribute(Action="http://com.obdator.ws/TransportServiceSoap/CreateTransaction", ReplyAction="*")]

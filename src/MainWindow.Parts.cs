@@ -1,9 +1,15 @@
 using System;
+using System.Windows;
 
 namespace FirstFloor.ModernUI.App
 {
     public partial class MainWindow
     {
+        private void ButtonClose_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         /// <summary>
         /// How the card reader is connected.
         /// </summary>
