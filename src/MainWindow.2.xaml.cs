@@ -525,7 +525,6 @@ namespace FirstFloor.ModernUI.App
 #pragma warning disable CS0618 // Type or member is obsolete
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.SKUDisplay;
                             if (Application.Current.MainWindow is MainWindow)
                             {
                                 MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;

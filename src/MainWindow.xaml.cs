@@ -411,6 +411,7 @@ namespace FirstFloor.ModernUI.App
                     }
                     busyIndicator.IsBusy = false;
                 });
+                LoadSettingsAndLastDevice();
             });
         }
 

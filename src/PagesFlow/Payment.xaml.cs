@@ -657,7 +657,6 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
 
             SystemKeyBoardManager.IsStopListenerKeyBoard = true;
-            MainWindow.ShowTip();
 
             // Confirm does not start the payment itself. It stores the work in
             // ContinuePayByCardAction. OnNavigatedTo invokes that action on a background thread
@@ -700,6 +699,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 };
                 th.Start();
             });
+            MainWindow.ShowTip();
         }
 
         private void ButtonBack_Click(object sender, RoutedEventArgs e)
