@@ -12,7 +12,6 @@ namespace FirstFloor.ModernUI.App
     using FirstFloor.ModernUI.Windows.Controls;
     using System.Collections.Generic;
     using System.Reflection;
-    using Obdator.Genius.Winform.Models.Status;
     using FirstFloor.ModernUI.App.Models;
     using FirstFloor.ModernUI.App.Models.AddItem;
     using TripleDES_SC = FirstFloor.ModernUI.App.Tools.SecurityManager.TripleDES;
