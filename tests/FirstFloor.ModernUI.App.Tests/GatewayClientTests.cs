@@ -25,9 +25,9 @@ namespace FirstFloor.ModernUI.App.Tests
                 while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "Gateway")))
                     dir = dir.Parent;
                 string project = Path.Combine(dir.FullName, "stubs", "Gateway");
+                var address = TransactionsService.MustangSoapClient.Endpoint.Address.Uri;
                 Process.Start(new ProcessStartInfo("dotnet", "build -v q -o bin/test") { WorkingDirectory = project, UseShellExecute = false }).WaitForExit();
                 _process = Process.Start(new ProcessStartInfo("dotnet", "bin/test/Gateway.dll") { WorkingDirectory = project, UseShellExecute = false });
-                var address = TransactionsService.MustangSoapClient.Endpoint.Address.Uri;
                 for (int i = 0; i < 100; i++, Thread.Sleep(200))
                 {
                     try { new TcpClient(address.Host, address.Port).Close(); return; } catch (SocketException) { }
