@@ -286,8 +286,6 @@ namespace FirstFloor.ModernUI.App
                         GetSignatureResponse = context;
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.AgreementSignatureScreen;
-
                             if (Application.Current.MainWindow is MainWindow)
                             {
                                 MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
@@ -520,7 +518,6 @@ namespace FirstFloor.ModernUI.App
                         OrderResult orderResult = new OrderResult();
                         orderResult.Status = "Success";
                         orderResult.ResponseMessage = "";
-                        ResponseWriteJSONOrXMLToPos(orderResult, context, query);
 #pragma warning disable CS0618 // Type or member is obsolete
                         Application.Current.Dispatcher.Invoke(() =>
                         {
@@ -533,6 +530,7 @@ namespace FirstFloor.ModernUI.App
 
                         });
 #pragma warning restore CS0618 // Type or member is obsolete
+                        ResponseWriteJSONOrXMLToPos(orderResult, context, query);
                         return;
                     }
                     else if (query["Action"].Value == "AddItem")

@@ -42,7 +42,8 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public void OnNavigatedTo(NavigationEventArgs e)
         {
             // This must run before the screen is set to AgreementSignatureScreen below, or the
-            // SKUDisplay origin is lost.
+            // SKUDisplay origin is lost. The page is reused, so an earlier origin is forgotten first.
+            _backSkuDisplay = null;
             if (ObdatorStatus.RunCurrentScreenEnum == CurrentScreenEnum.SKUDisplay)
             {
                 _backSkuDisplay = () =>

@@ -490,7 +490,6 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 _orderTotal = _orderTax = "";
                 BusyIndicator.IsBusy = false;
-                ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.SKUDisplay;
                 _itemId = 0;
                 ScrollViewerProducts.Visibility = Visibility.Collapsed;
                 RectangleStackPanelSummaryTop.Visibility = Visibility.Collapsed;
@@ -501,6 +500,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 TextBlockTaxAmount.Text = "";
                 TextBlockTotalAmount.Text = "";
                 TextBlockDisplayCustomSubTotal.Text = "";
+                ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.SKUDisplay;
             }
         }
 
