@@ -710,15 +710,7 @@ namespace FirstFloor.ModernUI.App
 
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            // The HTTP server starts only when there is a real IP address. It runs on the thread
-            // pool, so device reconnection below does not wait for it.
-            if (!string.IsNullOrWhiteSpace(Tools.WindowsManager.NetworkAdapter.RealIPAddress))
-            {
-                Task.Run(() =>
-                {
-                    StartHttpServer();
-                });
-            }
+            // The HTTP server is already started by OnContentRendered, which calls this method.
 
             if (File.Exists("LastConnectedDevice.dat"))
             {

@@ -115,15 +115,16 @@ object CardSale(XElement request, string cardElement, string encryptedPan)
         sale.Token = Guid.NewGuid().ToString("N").ToUpperInvariant();
         string entryMode = cardElement == "KeyedData" ? "MANUAL" : Value(card, "EntryMode") == "proximity" ? "PROXIMITY" : "SWIPE";
         var keyed = cardElement == "KeyedData" ? Tx("KeyedDetails", Tx("CvResponse", "M"), Tx("AvsResponse", "Y")) : null;
-        return new[] { Tx("Status", "APPROVED"), Tx("AmountApproved", (sale.Amount + tip).ToString(invariant)),
+        return new[] { Tx("Status", "APPROVED"), Tx("AmountApproved", (sale.Amount + tip).ToString("0.00", invariant)),
             Tx("AuthorizationCode", AuthorizationCode()), Tx("AccountNumber", new string('*', pan.Length - 4) + pan[^4..]),
+            Tx("PaymentType", pan[0] switch { '4' => "VISA", '5' => "MASTERCARD", '3' => "AMEX", '6' => "DISCOVER", _ => "UNKNOWN" }),
             Tx("EntryMode", entryMode), Tx("ErrorMessage", ""), Tx("Token", sale.Token), Tx("TransactionDate", Now()),
             Tx("TransactionType", sale.Type), Tx("ValidationKey", sale.ValidationKey),
             Tx("AdditionalParameters", Tx("SignatureRequired", "true"), keyed) };
     }
     catch (Exception e)
     {
-        return new[] { Tx("Status", "FAILED"), Tx("ErrorMessage", "Unreadable request: " + e.Message) };
+        return new[] { Tx("Status", "FAILED"), Tx("ErrorMessage", "Unreadable request: " + e.Message), Tx("AdditionalParameters") };
     }
 }
 
@@ -142,7 +143,7 @@ object EmvAuthorize(XElement request)
         decimal tip = extra.Elements("Charge").Where(c => (string)c.Element("Type") == "UserTip")
             .Sum(c => decimal.Parse(c.Element("Amount").Value, invariant));
         sale.Token = Guid.NewGuid().ToString("N").ToUpperInvariant();
-        result.Add(new XElement("Status", "APPROVED"), new XElement("AmountApproved", (sale.Amount + tip).ToString(invariant)),
+        result.Add(new XElement("Status", "APPROVED"), new XElement("AmountApproved", (sale.Amount + tip).ToString("0.00", invariant)),
             new XElement("AuthorizationCode", AuthorizationCode()), new XElement("ErrorMessage", ""), new XElement("Token", sale.Token),
             new XElement("TransactionDate", Now()), new XElement("ValidationKey", sale.ValidationKey),
             // Issuer response: authorisation response code "00".

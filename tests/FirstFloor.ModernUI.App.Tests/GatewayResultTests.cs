@@ -16,7 +16,7 @@ namespace FirstFloor.ModernUI.App.Tests
                 AuthorizationCode = "OK1234",
                 AccountNumber = "************1111",
                 Token = "T1",
-                TransactionDate = "1/2/2024 10:00:00 AM"
+                TransactionDate = "2024-01-02T15:07:09.123"
             };
             var result = new TransactionResult(sale, null, false);
             Assert.Equal("APPROVED", result.Status);
@@ -24,6 +24,7 @@ namespace FirstFloor.ModernUI.App.Tests
             Assert.Equal("OK1234", result.AuthorizationCode);
             Assert.Equal("************1111", result.AccountNumber);
             Assert.Equal("T1", result.Token);
+            Assert.Equal(new System.DateTime(2024, 1, 2, 15, 7, 9).ToString("M/d/yyyy h:mm:ss tt"), result.TransactionDate);
             Assert.NotNull(result.AdditionalParameters);
         }
     }

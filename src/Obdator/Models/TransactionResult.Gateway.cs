@@ -20,7 +20,7 @@ namespace Obdator.Genius.Winform.Models
                 PaymentType = saleResult.PaymentType.ToString();
                 ErrorMessage = saleResult.ErrorMessage;
                 Token = saleResult.Token;
-                TransactionDate = saleResult.TransactionDate;
+                TransactionDate = PosDate(saleResult.TransactionDate);
             }
             else if (keyedResult != null)
             {
@@ -31,8 +31,22 @@ namespace Obdator.Genius.Winform.Models
                 PaymentType = keyedResult.PaymentType.ToString();
                 ErrorMessage = keyedResult.ErrorMessage;
                 Token = keyedResult.Token;
-                TransactionDate = keyedResult.TransactionDate;
+                TransactionDate = PosDate(keyedResult.TransactionDate);
             }
+        }
+
+        /// <summary>
+        /// The gateway's "2024-03-05T15:07:09.123" in the form the chip path gives the POS:
+        /// "3/5/2024 3:07:09 PM".
+        /// </summary>
+        private static string PosDate(string date)
+        {
+            if (date == null)
+            {
+                return null;
+            }
+            int dot = date.IndexOf('.');
+            return string.Format("{0:M/d/yyyy h:mm:ss tt}", System.Convert.ToDateTime(dot < 0 ? date : date.Remove(dot))).Replace("上午", "AM").Replace("下午", "PM");
         }
     }
 }

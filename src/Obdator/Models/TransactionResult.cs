@@ -57,7 +57,7 @@ namespace Obdator.Genius.Winform.Models
                 pan = pan.TrimEnd('F', 'f');
                 AccountNumber = new string('*', pan.Length - 4) + pan.Substring(pan.Length - 4);
             }
-            string aid = tags.get("4F") ?? tags.get("9F06");
+            string aid = tags.get("4F") ?? tags.get("9F06") ?? tags.get("84");
             if (aid != null)
             {
                 PaymentType = SchemeOf(aid) ?? PaymentType;
