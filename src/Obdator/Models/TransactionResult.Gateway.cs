@@ -11,27 +11,17 @@ namespace Obdator.Genius.Winform.Models
         /// </summary>
         public TransactionResult(CreditCardSaleResult saleResult, KeyedCreditCardSaleResult keyedResult, bool includeHealthCare)
         {
-            if (saleResult != null)
+            CreditCardSaleResult result = saleResult ?? keyedResult;
+            if (result != null)
             {
-                Status = saleResult.Status.ToString();
-                AmountApproved = string.Format("{0:0.00}", saleResult.AmountApproved);
-                AuthorizationCode = saleResult.AuthorizationCode;
-                AccountNumber = saleResult.AccountNumber;
-                PaymentType = saleResult.PaymentType.ToString();
-                ErrorMessage = saleResult.ErrorMessage;
-                Token = saleResult.Token;
-                TransactionDate = PosDate(saleResult.TransactionDate);
-            }
-            else if (keyedResult != null)
-            {
-                Status = keyedResult.Status.ToString();
-                AmountApproved = string.Format("{0:0.00}", keyedResult.AmountApproved);
-                AuthorizationCode = keyedResult.AuthorizationCode;
-                AccountNumber = keyedResult.AccountNumber;
-                PaymentType = keyedResult.PaymentType.ToString();
-                ErrorMessage = keyedResult.ErrorMessage;
-                Token = keyedResult.Token;
-                TransactionDate = PosDate(keyedResult.TransactionDate);
+                Status = result.Status.ToString();
+                AmountApproved = string.Format("{0:0.00}", result.AmountApproved);
+                AuthorizationCode = result.AuthorizationCode;
+                AccountNumber = result.AccountNumber;
+                PaymentType = result.PaymentType.ToString();
+                ErrorMessage = result.ErrorMessage;
+                Token = result.Token;
+                TransactionDate = PosDate(result.TransactionDate);
             }
         }
 
