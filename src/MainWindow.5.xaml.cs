@@ -752,8 +752,7 @@ namespace FirstFloor.ModernUI.App
                     busyIndicator.IsBusy = false;
                 }));
             }
-            // The elapsed time covers settings loading and the start of reconnection, but not the
-            // HTTP server started above.
+            // The elapsed time covers the start of reconnection to the last device.
             stopwatch.Stop();
             Console.WriteLine("Elapsed(TotalMilliseconds):" + stopwatch.Elapsed.TotalMilliseconds);
         }

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,8 +15,9 @@ namespace Bbpos.BBDevice.ClassicDesktop
 {
     public class BBDeviceController
     {
-        // Time the customer takes to present the card once the reader waits for it.
-        private const int CardDelay = 2000;
+        // Seconds the customer takes to present the card once the reader waits for it, from the
+        // environment variable BBDEVICE_CARD_SECONDS (default 10); "never" presents no card at all.
+        private static readonly string CardSeconds = Environment.GetEnvironmentVariable("BBDEVICE_CARD_SECONDS") ?? "10";
 
         private static BBDeviceController instance;
         private static bool debugLogEnabled;
@@ -172,7 +174,11 @@ namespace Bbpos.BBDevice.ClassicDesktop
             CheckCardMode mode = (CheckCardMode)options["checkCardMode"];
             int id = Interlocked.Increment(ref checkCardId);
             Post(l => l.onWaitingForCard(mode));
-            Task.Delay(CardDelay).ContinueWith(t =>
+            if (CardSeconds == "never")
+            {
+                return;
+            }
+            Task.Delay(TimeSpan.FromSeconds(double.Parse(CardSeconds, CultureInfo.InvariantCulture))).ContinueWith(t =>
             {
                 if (id != checkCardId)
                 {

@@ -17,6 +17,8 @@ var invariant = CultureInfo.InvariantCulture;
 var dir = AppContext.BaseDirectory;
 var rsa = RSA.Create();
 rsa.ImportFromPem(File.ReadAllText(Path.Combine(dir, "key_0900_private.pem")));
+// What the test card has available: a gateway approves no more, so a larger sale is approved in part.
+const decimal Available = 100.00m;
 // Transport key -> the sale it was made for.
 var sales = new ConcurrentDictionary<string, Sale>();
 
@@ -99,8 +101,8 @@ object Answer(string operation, XElement request)
     }
 }
 
-// CreditCardSale and KeyedCreditCardSale: approves the transport key's amount plus the tip once the
-// card data decrypts with the AES key and IV wrapped in EncryptionKey.
+// CreditCardSale and KeyedCreditCardSale: approves the transport key's amount plus the tip, up to what
+// the card has available, once the card data decrypts with the AES key and IV wrapped in EncryptionKey.
 object CardSale(XElement request, string cardElement, string encryptedPan)
 {
     try
@@ -115,7 +117,7 @@ object CardSale(XElement request, string cardElement, string encryptedPan)
         sale.Token = Guid.NewGuid().ToString("N").ToUpperInvariant();
         string entryMode = cardElement == "KeyedData" ? "MANUAL" : Value(card, "EntryMode") == "proximity" ? "PROXIMITY" : "SWIPE";
         var keyed = cardElement == "KeyedData" ? Tx("KeyedDetails", Tx("CvResponse", "M"), Tx("AvsResponse", "Y")) : null;
-        return new[] { Tx("Status", "APPROVED"), Tx("AmountApproved", (sale.Amount + tip).ToString("0.00", invariant)),
+        return new[] { Tx("Status", "APPROVED"), Tx("AmountApproved", Math.Min(sale.Amount + tip, Available).ToString("0.00", invariant)),
             Tx("AuthorizationCode", AuthorizationCode()), Tx("AccountNumber", new string('*', pan.Length - 4) + pan[^4..]),
             Tx("PaymentType", pan[0] switch { '4' => "VISA", '5' => "MASTERCARD", '3' => "AMEX", '6' => "DISCOVER", _ => "UNKNOWN" }),
             Tx("EntryMode", entryMode), Tx("ErrorMessage", ""), Tx("Token", sale.Token), Tx("TransactionDate", Now()),
@@ -143,7 +145,7 @@ object EmvAuthorize(XElement request)
         decimal tip = extra.Elements("Charge").Where(c => (string)c.Element("Type") == "UserTip")
             .Sum(c => decimal.Parse(c.Element("Amount").Value, invariant));
         sale.Token = Guid.NewGuid().ToString("N").ToUpperInvariant();
-        result.Add(new XElement("Status", "APPROVED"), new XElement("AmountApproved", (sale.Amount + tip).ToString("0.00", invariant)),
+        result.Add(new XElement("Status", "APPROVED"), new XElement("AmountApproved", Math.Min(sale.Amount + tip, Available).ToString("0.00", invariant)),
             new XElement("AuthorizationCode", AuthorizationCode()), new XElement("ErrorMessage", ""), new XElement("Token", sale.Token),
             new XElement("TransactionDate", Now()), new XElement("ValidationKey", sale.ValidationKey),
             // Issuer response: authorisation response code "00".

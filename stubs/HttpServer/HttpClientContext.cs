@@ -124,7 +124,7 @@ namespace HttpServer
                     : new Uri(target);
                 int question = target.IndexOf('?');
                 string paramString = question < 0 ? "" : target.Substring(question + 1);
-                return new HttpRequest(parts[0].ToUpperInvariant(), uri, paramString, HttpInput.Parse(paramString));
+                return new HttpRequest(parts[0].ToUpperInvariant(), uri, HttpInput.Decode(paramString), HttpInput.Parse(paramString));
             }
             catch (Exception)
             {

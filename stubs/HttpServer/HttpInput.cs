@@ -43,7 +43,8 @@ namespace HttpServer
             return input;
         }
 
-        private static string Decode(string s)
+        /// <summary>URL-decodes '+' and %XX.</summary>
+        internal static string Decode(string s)
         {
             return Uri.UnescapeDataString(s.Replace('+', ' '));
         }

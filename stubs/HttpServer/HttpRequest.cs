@@ -11,7 +11,7 @@ namespace HttpServer
         Uri Uri { get; }
         /// <summary>The URL-decoded query parameters.</summary>
         IHttpInput QueryString { get; }
-        /// <summary>The raw parameter string (the query string after '?', not decoded).</summary>
+        /// <summary>The parameter string (the query string after '?'), URL-decoded whole.</summary>
         string ParamString { get; }
         IHttpResponse CreateResponse(HttpClientContext context);
     }
