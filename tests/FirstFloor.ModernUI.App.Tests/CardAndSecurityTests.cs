@@ -62,6 +62,16 @@ namespace FirstFloor.ModernUI.App.Tests
         }
 
         [Fact]
+        public void EightByteKeyIsSingleDes()
+        {
+            // An 8-byte key K is the 3DES key K|K|K, which is single DES: FIPS 81's ECB example.
+            Assert.Equal("3fa40e8a984d4815", TripleDES.encrypt("4E6F772069732074", "0123456789ABCDEF"));
+            Assert.Equal("4e6f772069732074", TripleDES.decrypt("3FA40E8A984D4815", "0123456789ABCDEF"));
+            Assert.Equal("3fa40e8a984d4815", TripleDES.encrypt_CBC("4E6F772069732074", "0123456789ABCDEF"));
+            Assert.Equal("4e6f772069732074", TripleDES.decrypt_CBC("3FA40E8A984D4815", "0123456789ABCDEF"));
+        }
+
+        [Fact]
         public void ListenerCertificateIsSignedByTheProjectCaAndLoadsWithItsPassword()
         {
             var pfx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pfx");

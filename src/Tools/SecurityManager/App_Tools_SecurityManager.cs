@@ -38,9 +38,15 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
             return _key;
         }
 
+        // An 8-byte key K stands for the 3DES key K|K|K, which is single DES; the 3DES provider refuses it.
+        private static SymmetricAlgorithm Create(byte[] key)
+        {
+            return key.Length == 8 ? (SymmetricAlgorithm)new DESCryptoServiceProvider() : new TripleDESCryptoServiceProvider();
+        }
+
         public static byte[] encrypt(byte[] data, byte[] key)
         {
-            TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
+            SymmetricAlgorithm des = Create(key);
 
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             des.Padding = System.Security.Cryptography.PaddingMode.None;
@@ -61,7 +67,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static byte[] decrypt(byte[] data, byte[] key)
         {
-            TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
+            SymmetricAlgorithm des = Create(key);
 
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             des.Padding = System.Security.Cryptography.PaddingMode.None;
@@ -82,7 +88,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static byte[] encrypt_CBC(byte[] data, byte[] key)
         {
-            TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
+            SymmetricAlgorithm des = Create(key);
 
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             des.Padding = System.Security.Cryptography.PaddingMode.None;
@@ -118,7 +124,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static byte[] encrypt_CBC(byte[] data, byte[] key, byte[] IV)
         {
-            TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
+            SymmetricAlgorithm des = Create(key);
 
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             des.Padding = System.Security.Cryptography.PaddingMode.None;
@@ -156,12 +162,12 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static byte[] decrypt_CBC(byte[] data, byte[] key)
         {
-            TripleDESCryptoServiceProvider des = new TripleDESCryptoServiceProvider();
+            SymmetricAlgorithm des = Create(key);
 
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             des.Padding = System.Security.Cryptography.PaddingMode.None;
 
-            using (var decryptor = des.CreateDecryptor(GetKey(key), null))
+            using (var decryptor = des.CreateDecryptor(key.Length == 8 ? key : GetKey(key), null))
             {
                 byte[] buff = decryptor.TransformFinalBlock(data, 0, data.Length);
                 for (int i = 8; i < buff.Length; i++)

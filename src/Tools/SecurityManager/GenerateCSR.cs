@@ -34,8 +34,8 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
 
     private static AsymmetricCipherKeyPair generateRSAKeyPair() {
       RsaKeyPairGenerator rsaKeyPairGenerator = new RsaKeyPairGenerator();
-      // Each call makes a new 1024-bit RSA pair.
-      KeyGenerationParameters kgp = new KeyGenerationParameters(new SecureRandom(), 1024);
+      // Each call makes a new 2048-bit RSA pair.
+      KeyGenerationParameters kgp = new KeyGenerationParameters(new SecureRandom(), 2048);
       rsaKeyPairGenerator.Init(kgp);
       AsymmetricCipherKeyPair keys = rsaKeyPairGenerator.GenerateKeyPair();
       AsymmetricKeyParameter publicKey = keys.Public;
@@ -84,13 +84,13 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       using (System.IO.FileStream fs = System.IO.File.OpenRead(filename))
       {
         byte[] data = new byte[fs.Length];
-        byte[] res = null;
+        byte[] res = data;
         fs.Read(data, 0, data.Length);
         // 0x30 is the ASN.1 SEQUENCE tag that opens any DER structure, so anything else is taken
         // as PEM text.
         if (data[0] != 0x30)
         {
-          res = GetPem("RSA PRIVATE KEY", data);
+          res = GetPem("CERTIFICATE", data);
         }
         return new X509Certificate2(res);
       }
@@ -103,7 +103,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
     private static byte[] GetPem(string type, byte[] data)
     {
       string pem = UTF8Encoding.UTF8.GetString(data);
-      string header = String.Format("-----BEGIN {0}-----\\n", type);
+      string header = String.Format("-----BEGIN {0}-----", type);
       string footer = String.Format("-----END {0}-----", type);
       int start = pem.IndexOf(header) + header.Length;
       int end = pem.IndexOf(footer, start);
@@ -156,12 +156,12 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
 
     /// <summary>
     /// Reads ca_private.der from the current working directory. The XML includes every private
-    /// parameter.
+    /// parameter; null if the key does not decode.
     /// </summary>
     public static string PrivateKeyDecXml()
     {
       var privatekey = DecodeRsaPrivateKey("ca_private.der");
-      var wired = privatekey.ToXmlString(true);
+      var wired = privatekey?.ToXmlString(true);
       return wired;
     }
 
@@ -293,6 +293,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       var fs2 = new FileInfo(_caPrivateDer).OpenRead();
       byte[] data = new byte[fs2.Length];
       fs2.Read(data, 0, Convert.ToInt32(fs2.Length));
+      fs2.Close();
       RSACryptoServiceProvider privateRSA = new RSACryptoServiceProvider();
       privateRSA.PersistKeyInCsp = false;
       privateRSA.LoadPrivateKeyDER(data);
