@@ -93,16 +93,6 @@ namespace FirstFloor.ModernUI.App.MyControl
 
                         TextBlockDescription.Inlines.Add(new Run(displayOverride.Substring(displayOverride.IndexOf("_r(")).Substring(displayOverride.Substring(displayOverride.IndexOf("_r(")).IndexOf(")")+1)));
 
-
-                        System.Threading.Thread thread =new System.Threading.Thread(() =>
-                        {
-                            while (true)
-                            {
-                                System.Threading.Thread.Sleep(100);
-                            }
-                        });
-                        thread.IsBackground = true;
-                        thread.Start();
                     }
 
 

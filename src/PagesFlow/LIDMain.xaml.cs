@@ -191,13 +191,13 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // the displayed totals unchanged.
             if (string.IsNullOrWhiteSpace(product.OrderTotal))
             {
-                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.Continue,
+                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.BadRequest,
                 "Order Total is a required field.");
                 return;
             }
             if (string.IsNullOrWhiteSpace(product.OrderTax))
             {
-                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.Continue,
+                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.BadRequest,
                 "Order Tax is a required field.");
                 return;
             }
@@ -247,7 +247,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             var targetItemId = product.TargetItemID;
             if (string.IsNullOrWhiteSpace(targetItemId))
             {
-                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.Continue,
+                httpClientContext.Respond("HTTP/1.1", HttpStatusCode.BadRequest,
                     "Target Item Id is a required field.");
                 return;
             }
@@ -269,6 +269,12 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Quantity Exceeded Than Actual", "",
                         product.TargetItemID);
+                    return;
+                }
+                if (_productItemCells.Exists(p => p.TargetItemId.ToString().Equals(product.ItemID)))
+                {
+                    HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "ItemID Already Exists", "",
+                        product.ItemID);
                     return;
                 }
                 var itemId = product.ItemID;

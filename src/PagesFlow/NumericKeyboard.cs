@@ -59,9 +59,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             MathKeyBoard.input.TextChanged += (inputSender, inputE) =>
             {
-                // Whitespace-only text returns early, so the hint and the OK key keep their
-                // previous state.
-                if (MathKeyBoard.input.Text.Trim().Length == 0) return;
+                // Whitespace-only text disables the OK key and returns early, so the hint keeps
+                // its previous state.
+                if (MathKeyBoard.input.Text.Trim().Length == 0)
+                {
+                    MathKeyBoard.keyOk.IsEnabled = false;
+                    MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
+                    return;
+                }
                 try
                 {
                     // Only the first failing check sets the hint. The amount is parsed only after
@@ -72,7 +77,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         MathKeyBoard.keyOk.IsEnabled = false;
                         MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
                     }
-                    else if (MathKeyBoard.input.Text.Length > textMaxLenth)
+                    else if (textMaxLenth != 0 && MathKeyBoard.input.Text.Length > textMaxLenth)
                     {
                         MathKeyBoard.TextBlockHintInfo.Text = $"Maximum length of {textMaxLenth} characters";
                         MathKeyBoard.keyOk.IsEnabled = false;
@@ -111,16 +116,21 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 }
                 catch (Exception)
                 {
-                    // This sets only the hint and leaves the OK key as it was.
+                    // Text that doesn't parse shows the hint and disables the OK key.
                     MathKeyBoard.TextBlockHintInfo.Text = hintInfo;
+                    MathKeyBoard.keyOk.IsEnabled = false;
+                    MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
                 }
             };
             MathKeyBoard.ActionConfirm = () =>
             {
-                var price = Convert.ToDecimal(MathKeyBoard.input.Text);
-                if (price < minValue || price > maxValue)
+                // An amount that doesn't parse or lies outside min/max shows the hint and is not
+                // confirmed.
+                decimal price;
+                if (!decimal.TryParse(MathKeyBoard.input.Text, out price) || price < minValue || price > maxValue)
                 {
                     MathKeyBoard.TextBlockHintInfo.Text = hintInfo;
+                    return;
                 }
                 // The calling page must set ActionConfirm and ActionCancel before a key is
                 // pressed, because invoking a null delegate throws.

@@ -330,7 +330,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 DispatcherTimerScreenTimeOut = new DispatcherTimer();
                 // The Tick handler is attached only once, when the static timer is first created.
-                // It keeps the screenTimeOut value read on that first navigation.
+                // It reads the screenTimeOut setting on every tick, so a changed setting applies.
                 DispatcherTimerScreenTimeOut.Tick += (sdispatcherTimerScreenTimeOut, edispatcherTimerScreenTimeOut) =>
                 {
                     // Whole seconds are compared, so 30.9 s counts as 30. With screenTimeOut 30
@@ -338,7 +338,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     // passed.
                     int time = (int)_screenTimeoutStopwatch.Elapsed.TotalSeconds;
                     Console.WriteLine("tick seconds:" + time);
-                    if (time >= screenTimeOut)
+                    if (time >= Convert.ToDouble(MainWindow.UpdateSettingsResult.screenTimeOut))
                     {
                         // The timer is stopped before the timeout handlers run so that a later
                         // tick cannot fire the timeout a second time.

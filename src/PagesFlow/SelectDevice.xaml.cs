@@ -102,7 +102,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             // Removed again when the dialog closes, so a later device-info report does not reach
             // this page.
-            Manager.UI.MainWindow.OnReturnDeviceInfoEvent += MainWindow_OnReturnDeviceInfoEvent;
+            _mainWindow.OnReturnDeviceInfoEvent += MainWindow_OnReturnDeviceInfoEvent;
             this.Initialized += SelectDevice1_Initialized;
             this.Loaded += SelectDevice1_Loaded;
         }

@@ -264,10 +264,12 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 try
                 {
-                    // This parse is only a check. A failure disables OK and shows the hint.
-                    Convert.ToDecimal(TextBoxOtherAmount.Text);
+                    // This parse is only a check. A failure disables OK and shows the hint; an
+                    // amount above the cap is refused, as OK is disabled for it.
+                    if (Convert.ToDecimal(TextBoxOtherAmount.Text) > _maxTip) return;
                     SystemKeyBoardManager.HideSystemKeyBoard();
                     NextPage(Convert.ToDecimal(TextBoxOtherAmount.Text));
+                    PopupOtherAmount.IsOpen = false;
                 }
                 catch (Exception)
                 {

@@ -252,6 +252,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             Paragraph paragraph = sender as Paragraph;
 
             string title = paragraph.Name.Replace("Paragraph", "");
+            // A cell left empty has no Run to edit, and with no cached result there is nothing to
+            // store an edit in.
+            if (paragraph.Inlines.FirstInline == null || _mainwin.UpdateSettingsResult == null) return;
             // This relies on the single Run placed by SetParagraphText.
             string messageBoxText = ((Run)paragraph.Inlines.FirstInline).Text;
             string input = messageBoxText;
@@ -262,47 +265,56 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 // If the input is unchanged, nothing is written.
                 if (messageBoxText != input)
                 {
-                    // Here typeof names the type, not the field of the same name.
-                    foreach (var x in typeof (UpdateSettingsResult).GetProperties())
+                    try
                     {
-                        if (x.Name.ToLower().Equals(title.ToLower()))
+                        // Here typeof names the type, not the field of the same name.
+                        foreach (var x in typeof (UpdateSettingsResult).GetProperties())
                         {
-                            if (x.PropertyType == typeof (string))
+                            if (x.Name.ToLower().Equals(title.ToLower()))
                             {
-                                // Edits go to the main window's shared result object, not to a
-                                // copy.
-                                x.SetValue(_mainwin.UpdateSettingsResult, input);
-                            }
-                            else if (x.PropertyType == typeof (int) || x.PropertyType == typeof (int?))
-                            {
-                                // Parse throws on non-numeric input before the value or the cell
-                                // changes. The int result also fits an int? property.
-                                x.SetValue(_mainwin.UpdateSettingsResult, Int32.Parse(input));
-                            }
-                            else if (x.PropertyType == typeof(DateTime?) || x.PropertyType == typeof(DateTime))
-                            {
-                                // DateTime.Parse reads the input using the current culture.
-                                x.SetValue(_mainwin.UpdateSettingsResult, DateTime.Parse(input));
-                            }
-                            else if (x.PropertyType == typeof (float))
-                            {
-                                x.SetValue(_mainwin.UpdateSettingsResult, Single.Parse(input));
-                            }
-                            else if (x.PropertyType == typeof (double))
-                            {
-                                x.SetValue(_mainwin.UpdateSettingsResult, Double.Parse(input));
-                            }
-                            else
-                            {
-                                x.SetValue(_mainwin.UpdateSettingsResult, input);
-                            }
+                                if (x.PropertyType == typeof (string))
+                                {
+                                    // Edits go to the main window's shared result object, not to a
+                                    // copy.
+                                    x.SetValue(_mainwin.UpdateSettingsResult, input);
+                                }
+                                else if (x.PropertyType == typeof (int) || x.PropertyType == typeof (int?))
+                                {
+                                    // Parse throws on non-numeric input before the value or the cell
+                                    // changes, and the catch below shows it. The int result also
+                                    // fits an int? property.
+                                    x.SetValue(_mainwin.UpdateSettingsResult, Int32.Parse(input));
+                                }
+                                else if (x.PropertyType == typeof(DateTime?) || x.PropertyType == typeof(DateTime))
+                                {
+                                    // DateTime.Parse reads the input using the current culture.
+                                    x.SetValue(_mainwin.UpdateSettingsResult, DateTime.Parse(input));
+                                }
+                                else if (x.PropertyType == typeof (float))
+                                {
+                                    x.SetValue(_mainwin.UpdateSettingsResult, Single.Parse(input));
+                                }
+                                else if (x.PropertyType == typeof (double))
+                                {
+                                    x.SetValue(_mainwin.UpdateSettingsResult, Double.Parse(input));
+                                }
+                                else
+                                {
+                                    x.SetValue(_mainwin.UpdateSettingsResult, input);
+                                }
 
-                            ((Run) paragraph.Inlines.FirstInline).Text = input;
+                                ((Run) paragraph.Inlines.FirstInline).Text = input;
 
-                            // Only the first matching property is set. If no property matches,
-                            // nothing is stored and the cell keeps its old text.
-                            break;
+                                // Only the first matching property is set. If no property matches,
+                                // nothing is stored and the cell keeps its old text.
+                                break;
+                            }
                         }
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                    {
+                        // A value that doesn't parse is neither stored nor shown.
+                        ModernDialog.ShowMessage(title + " is not correct", "", MessageBoxButton.OK);
                     }
                 }
             }

@@ -29,8 +29,9 @@ namespace FirstFloor.ModernUI.App.Tools.Control
 
     private static Size CalculateScreenSize()
     {
-      double widthPix = SystemParameters.PrimaryScreenWidth * WidthRatio;
-      double heightPix = SystemParameters.PrimaryScreenHeight * HeightRatio;
+      // SystemParameters already gives WPF units, so no ratio applies.
+      double widthPix = SystemParameters.PrimaryScreenWidth;
+      double heightPix = SystemParameters.PrimaryScreenHeight;
       return new Size(widthPix, heightPix);
     }
 
