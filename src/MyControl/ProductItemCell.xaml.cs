@@ -93,6 +93,19 @@ namespace FirstFloor.ModernUI.App.MyControl
 
                         TextBlockDescription.Inlines.Add(new Run(displayOverride.Substring(displayOverride.IndexOf("_r(")).Substring(displayOverride.Substring(displayOverride.IndexOf("_r(")).IndexOf(")")+1)));
 
+
+                        // The thread ends once the row leaves the screen, so removed rows leave none behind.
+                        bool unloaded = false;
+                        Unloaded += (sender, e) => unloaded = true;
+                        System.Threading.Thread thread =new System.Threading.Thread(() =>
+                        {
+                            while (!unloaded)
+                            {
+                                System.Threading.Thread.Sleep(100);
+                            }
+                        });
+                        thread.IsBackground = true;
+                        thread.Start();
                     }
 
 
