@@ -231,12 +231,12 @@ namespace FirstFloor.ModernUI.App
         private void App_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("The application encountered an uncaught exception应用程序出现了未捕获的异常，{0}/n", e.Exception.Message);
+            sb.AppendFormat("The application encountered an uncaught exception应用程序出现了未捕获的异常，{0}\n", e.Exception.Message);
             if (e.Exception.InnerException != null)
             {
-                sb.AppendFormat("/n {0}", e.Exception.InnerException.Message);
+                sb.AppendFormat("\n {0}", e.Exception.InnerException.Message);
             }
-            sb.AppendFormat("/n {0}", e.Exception.StackTrace);
+            sb.AppendFormat("\n {0}", e.Exception.StackTrace);
 
         
 

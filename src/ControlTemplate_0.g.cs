@@ -78,7 +78,7 @@ namespace FirstFloor.ModernUI.App {
                     string result17 = deviceInfoData.get("trackKsn");
                     string result18 = deviceInfoData.get("terminalSettingVersion");
                     string result19 = deviceInfoData.get("deviceSettingVersion");
-                    string result20 = deviceInfoData.get("formatID");
+                    string result20 = deviceInfoData.get("formatID") ?? "";
                     string result21 = deviceInfoData.get("vendorID");
                     string result22 = deviceInfoData.get("csn");
                     string result23 = deviceInfoData.get("uid");

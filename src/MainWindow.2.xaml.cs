@@ -198,7 +198,7 @@ namespace FirstFloor.ModernUI.App
                                     }
 
                                 }));
-                                while (viewModelAgreementPage.AgreementResponse == null)
+                                while (agreementTextResponse.AgreementResultCode == null)
                                 {
                                     Thread.Sleep(1000);
                                     Application.Current.Dispatcher.Invoke(new System.Action(() =>
@@ -214,7 +214,7 @@ namespace FirstFloor.ModernUI.App
                                                 if (dataContext != null && dataContext.DataContext is AgreementPageViewModel)
                                                 {
                                                     AgreementPageViewModel agreementPageViewModel = (AgreementPageViewModel)dataContext.DataContext;
-                                                    agreementTextResponse.AgreementResultCode = agreementPageViewModel.AgreementResult.ToString();
+                                                    agreementTextResponse.AgreementResultCode = agreementPageViewModel.AgreementResponse;
                                                 }
                                             }
 
@@ -731,7 +731,7 @@ namespace FirstFloor.ModernUI.App
             {
 
                 response.Encoding = System.Text.Encoding.UTF8;
-                byte[] bodyBytes = System.Text.Encoding.Default.GetBytes(msg);
+                byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(msg);
                 response.Body.SetLength(bodyBytes.Length);
                 response.Body.Write(bodyBytes, 0, bodyBytes.Length);
 
@@ -746,7 +746,7 @@ namespace FirstFloor.ModernUI.App
             try
             {
                 response.Encoding = System.Text.Encoding.UTF8;
-                byte[] bodyBytes = System.Text.Encoding.Default.GetBytes(msg);
+                byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(msg);
                 response.Body.Write(bodyBytes, 0, bodyBytes.Length);
             }
             catch (Exception err)
@@ -803,15 +803,15 @@ namespace FirstFloor.ModernUI.App
                     String dataKey = null;
                     if (keyMode.Equals(DATA_KEY))
                     {
-                        dataKey = DUKPTServer.GetDataKey(ksn, "BDK_PLACEHOLDER");
+                        dataKey = DUKPTServer.GetDataKey(ksn, bdk);
                     }
                     else if (keyMode.Equals(DATA_KEY_VAR))
                     {
-                        dataKey = DUKPTServer.GetDataKeyVar(ksn, "BDK_PLACEHOLDER");
+                        dataKey = DUKPTServer.GetDataKeyVar(ksn, bdk);
                     }
                     else
                     {
-                        dataKey = DUKPTServer.GetPinKeyVar(ksn, "BDK_PLACEHOLDER");
+                        dataKey = DUKPTServer.GetPinKeyVar(ksn, bdk);
                     }
 
                     String dataHex = command;
@@ -867,8 +867,9 @@ namespace FirstFloor.ModernUI.App
                 values1.put("apduLength", command.Length / 2);
                 bbDeviceController.sendApdu(values1);
             }
-            catch
+            catch (Exception err)
             {
+                FirstFloor.ModernUI.App.Log.Log4netHelper.WriteLog(MethodInfo.GetCurrentMethod().Name, "", err);
             }
         }
     }

@@ -28,15 +28,15 @@ namespace FirstFloor.ModernUI.App
                         String key;
                         if (keyMode.Equals(DATA_KEY))
                         {
-                            key = DUKPTServer.GetDataKey(ksn, "0123456789ABCDEFFEDCBA9876543210");
+                            key = DUKPTServer.GetDataKey(ksn, bdk);
                         }
                         else if (keyMode.Equals(DATA_KEY_VAR))
                         {
-                            key = DUKPTServer.GetDataKeyVar(ksn, "0123456789ABCDEFFEDCBA9876543210");
+                            key = DUKPTServer.GetDataKeyVar(ksn, bdk);
                         }
                         else
                         {
-                            key = DUKPTServer.GetPinKeyVar(ksn, "0123456789ABCDEFFEDCBA9876543210");
+                            key = DUKPTServer.GetPinKeyVar(ksn, bdk);
                         }
                         if (encryptionMode.Equals(CBC))
                         {
@@ -221,8 +221,9 @@ namespace FirstFloor.ModernUI.App
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Log4netHelper.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().Name, "", ex);
             }
         }
 
@@ -621,8 +622,9 @@ namespace FirstFloor.ModernUI.App
 
                 bbDeviceController.startPrint(receipts.Count, 60);
             }
-            catch
+            catch (Exception ex)
             {
+                Log.Log4netHelper.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().Name, "", ex);
             }
         }
 

@@ -312,9 +312,11 @@ namespace FirstFloor.ModernUI.App
             try
             {
                 // The response is always read as UTF-8, whatever charset the server declares.
-                StreamReader reader = new StreamReader(((HttpWebResponse)myRequest.GetResponse()).GetResponseStream(), Encoding.UTF8);
-                responseFromServer = reader.ReadToEnd();
-                reader.Close();
+                using (StreamReader reader = new StreamReader(((HttpWebResponse)myRequest.GetResponse()).GetResponseStream(), Encoding.UTF8))
+                {
+                    responseFromServer = reader.ReadToEnd();
+                    reader.Close();
+                }
             }
             catch (Exception ex)
             {
@@ -501,7 +503,7 @@ namespace FirstFloor.ModernUI.App
             PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv Request to server");
             Log4netHelper.WriteLog("ObdatorWebService", "EmvAuthorize request:", "EmvAuthorize", "<KeyIdentifier>" + 900 + "</KeyIdentifier>"
                 + "\r\n      " + "<EncryptionKey>" + encryKey + "</EncryptionKey>"
-                + "\r\n      " + "<EncryptionValidation>" + encryKey + "</EncryptionValidation>"
+                + "\r\n      " + "<EncryptionValidation>" + encryCardNumber + "</EncryptionValidation>"
                 + "\r\n      " + "<SerialNumber>" + serialNumberSha1 + "</SerialNumber>"
                  + "\r\n      " + "<TransportKey>" + transKey + "</TransportKey>" + "\r\n      " + "<EmvAuthorizeRequest1>" + encryxml + "</EmvAuthorizeRequest1>"
                 + "\r\n      " + "<EncryptedTlvData>" + "</EncryptedTlvData>"

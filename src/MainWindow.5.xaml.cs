@@ -305,7 +305,7 @@ namespace FirstFloor.ModernUI.App
                     }
                     else if (checkCardResult == CheckCardResult.USE_ICC_CARD)
                     {
-                        ActionDeviceRequestDisplayText("Bad swipe, Please swipe again", false);
+                        ActionDeviceRequestDisplayText("Chip card detected  \n  Please insert", false);
                         mainForm.CheckCard();
                     }
                     else if (checkCardResult == CheckCardResult.MCR)
@@ -393,9 +393,8 @@ namespace FirstFloor.ModernUI.App
                         }
                         setStatus(mcr);
 
-                        // Only empty strings trigger a re-read here. Tracks that come back null
-                        // fall through to the service-code check.
-                        if (encTrack1 == "" && encTrack2 == "" && encTrack3 == "")
+                        // Tracks that come back empty or null trigger a re-read here.
+                        if (string.IsNullOrEmpty(encTrack1) && string.IsNullOrEmpty(encTrack2) && string.IsNullOrEmpty(encTrack3))
                         {
                             mainForm.CheckCard();
                             return;

@@ -357,8 +357,9 @@ namespace FirstFloor.ModernUI.App
                         mainForm.handleApduResult(isSuccess, apdu, apduLength);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    FirstFloor.ModernUI.App.Log.Log4netHelper.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().Name, "", ex);
                 }
             }
 
@@ -489,7 +490,7 @@ namespace FirstFloor.ModernUI.App
                     if (EMVAuthorizze.TransactionDate != null)
                     {
                         mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy h:mm:ss tt}", Convert.ToDateTime(EMVAuthorizze.TransactionDate.
-                        Remove(EMVAuthorizze.TransactionDate.IndexOf('.'))))).Replace("上午", "AM").Replace("下午", "PM");
+                        Split('.')[0]))).Replace("上午", "AM").Replace("下午", "PM");
                     }
                     mainForm.CurTransactionResultToPos.ValidationKey = EMVAuthorizze.ValidationKey;
 

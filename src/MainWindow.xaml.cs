@@ -150,7 +150,7 @@ namespace FirstFloor.ModernUI.App
         private string track2;
         private string pan;
         internal string uid;
-        public string bdk = "BDK_PLACEHOLDER";
+        public string bdk = ConfigHelperUser.GetNodeValue("BDK");
         internal string ksn = "";
         internal bool isApduEncrypted = true;
         internal bool isPKCS7;
@@ -399,18 +399,15 @@ namespace FirstFloor.ModernUI.App
 
             Task.Run(() =>
             {
-                base.Dispatcher.Invoke(() =>
-                {
-                    busyIndicator.BusyContent = "Loading,please wait...";
-                    GetIP();
-                    StartHttpServer();
+                base.Dispatcher.Invoke(() => busyIndicator.BusyContent = "Loading,please wait...");
+                GetIP();
+                StartHttpServer();
 
-                    foreach (var itm in Screens.GetAllScreens())
-                    {
-                        Debug.WriteLine("RW(width " + itm.WorkingArea.Width + ",height " + itm.WorkingArea.Height + "):B(" + itm.Bounds.Width + "," + itm.Bounds.Height + ") for " + itm.DeviceName);
-                    }
-                    busyIndicator.IsBusy = false;
-                });
+                foreach (var itm in Screens.GetAllScreens())
+                {
+                    Debug.WriteLine("RW(width " + itm.WorkingArea.Width + ",height " + itm.WorkingArea.Height + "):B(" + itm.Bounds.Width + "," + itm.Bounds.Height + ") for " + itm.DeviceName);
+                }
+                base.Dispatcher.Invoke(() => busyIndicator.IsBusy = false);
                 LoadSettingsAndLastDevice();
             });
         }

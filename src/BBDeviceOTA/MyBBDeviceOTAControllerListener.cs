@@ -120,7 +120,7 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
 
         void BBDeviceOTAControllerListener.onReturnTargetVersionResult(OTAResult otaResult, Dictionary<string, object> data)
         {
-            setStatus("(" + getCurrentTime() + ") [onReturnTargetVersionResult] otaResult : " + otaResult + ", data : " + data.ToString());
+            setStatus("(" + getCurrentTime() + ") [onReturnTargetVersionResult] otaResult : " + otaResult + ", data : " + string.Join(", ", data));
         }
     }
 }

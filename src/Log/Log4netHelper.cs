@@ -134,6 +134,7 @@ namespace FirstFloor.ModernUI.App.Log
         {
           
 
+            time = time.ToUniversalTime();
             // Only the date and time of day vary. The fraction and offset are fixed text.
             string dateTime = $"{time.ToString("yyyy-MM-dd")}T{time.ToString("HH:mm:ss")}.03+0000";
 

@@ -73,6 +73,8 @@ namespace FirstFloor.ModernUI.App.Tests
             {
                 Assert.False(Convert.ToBoolean(ConfigHelperUser.GetNodeValue(key)));
             }
+            // and the base derivation key the card reader's data is encrypted under.
+            Assert.Equal("0123456789ABCDEFFEDCBA9876543210", ConfigHelperUser.GetNodeValue("BDK"));
             var shipped = ConfigHelperUser.ConfigFile;
             ConfigHelperUser.ConfigFile = Path.GetTempFileName();
             try
