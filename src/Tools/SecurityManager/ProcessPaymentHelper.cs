@@ -8,7 +8,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
     /// <summary>
     /// Decrypts what the card reader returns. Contract with the reader (and its stand-in):
     /// - every encrypted field is TripleDES.encrypt_CBC (zero IV) of the plaintext with PKCS#7 padding
-    ///   to a multiple of 8 bytes, under DUKPTServer.GetDataKey(ksn, BDK) with the ANSI test BDK;
+    ///   to a multiple of 8 bytes, under DUKPTServer.GetDataKey(ksn, BDK) with the BDK of User.config;
     /// - swipe: "ksn", "encTrack1", "encTrack2" (the ASCII tracks, sentinels included);
     /// - tap: "track2EqKsn", "encTrack2Eq" (the bytes of the track-2 equivalent data);
     /// - EMV TLV (decoded): "C0" KSN, "C2" the encrypted TLV bytes, and with a PIN "C1" PIN KSN and
@@ -17,7 +17,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
     /// </summary>
     public static class ProcessPaymentHelper
     {
-        public const string BDK = "0123456789ABCDEFFEDCBA9876543210";
+        public static readonly string BDK = ConfigHelperUser.GetNodeValue("BDK");
 
         /// <summary>
         /// { raw track data, masked track data }: track 1 and track 2 as read, one after the other.
