@@ -16,7 +16,7 @@ namespace FirstFloor.ModernUI.App.Tests
         [Fact]
         public void ReplyIsWrittenAsXmlAndJson()
         {
-            // JSON, as MainWindow.4 writes it: the values a new result leaves null are dropped.
+            // JSON, as MainWindow.Gateway writes it: the values a new result leaves null are dropped.
             var reply = new TransactionResult { Status = "FAILED", ErrorMessage = "Invalid Request:Terminal Busy" };
             var json = JsonConvert.SerializeObject(reply, Formatting.None, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             Assert.Equal("{\"Status\":\"FAILED\",\"ErrorMessage\":\"Invalid Request:Terminal Busy\",\"AdditionalParameters\":{}}", json);
