@@ -25,17 +25,13 @@ namespace FirstFloor.ModernUI.App
     public partial class MainWindow : ModernWindow, IContent
     {
 
-        #region 1.FormController
         public Status.AdditionalParameters AdditionalParameters = new Status.AdditionalParameters();
-        #endregion
 
-        #region 2.BBMainForm
         [System.Runtime.InteropServices.DllImport("user32.dll ", EntryPoint = "SetWindowPos", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
         public static extern bool SetWindowPos(IntPtr hWnd, int hWndInsertAfter, int X, int Y, int cx, int cy, int uFlags);
 
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SwitchToThisWindow")]
         public static extern void SwitchToThisWindow(IntPtr hWnd, bool fAltTab);
-        #endregion
 
         #region Private Members
         /// <summary>
@@ -312,10 +308,10 @@ namespace FirstFloor.ModernUI.App
             try
             {
                 time.Start();
-                string KEYSTOREPASS = "KEYSTORE_PASSWORD";
-                Action actionCSR = () =>
+                string keyStorePassword = "KEYSTORE_PASSWORD";
+                Action addCertToKeyStore = () =>
                 {
-                    Tools.SecurityManager.GenerateCSR.AddCertToKeyStore(KEYSTOREPASS.ToCharArray(), "CN=" + Tools.WindowsManager.NetworkAdapter.RealIPAddress, Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx);
+                    Tools.SecurityManager.GenerateCSR.AddCertToKeyStore(keyStorePassword.ToCharArray(), "CN=" + Tools.WindowsManager.NetworkAdapter.RealIPAddress, Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx);
                 };
 
                 if (System.IO.File.Exists(Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx))
@@ -323,20 +319,20 @@ namespace FirstFloor.ModernUI.App
                     if (UserConfig.DeleteOldPFX)
                     {
                         ConfigHelperUser.SetNodeValue(ConfigHelperUser.DeleteOldPFX, "false");
-                        actionCSR();
+                        addCertToKeyStore();
                     }
                 }
                 else
                 {
-                    actionCSR();
+                    addCertToKeyStore();
                 }
 
                 //this cert file need create once and use until device factory reset
-                System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx, KEYSTOREPASS);
+                System.Security.Cryptography.X509Certificates.X509Certificate2 cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx, keyStorePassword);
                 if (!cert.Subject.Split('=')[1].Equals(Tools.WindowsManager.NetworkAdapter.RealIPAddress))
                 {
-                    actionCSR();
-                    cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx, KEYSTOREPASS);
+                    addCertToKeyStore();
+                    cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(Tools.SecurityManager.GenerateCSR.BbbposObdatorPfx, keyStorePassword);
                 }
                 time.Stop();
                 Console.WriteLine("X509Certificate2 Elapsed(TotalMilliseconds):" + time.Elapsed.TotalMilliseconds);
@@ -394,8 +390,8 @@ namespace FirstFloor.ModernUI.App
             busyIndicator.IsBusy = true;
             WpfApplication.DoEvents();
 
-            WinInterop.WindowInteropHelper w = new WinInterop.WindowInteropHelper(this);
-            App.AppHwnd = w.Handle;
+            WinInterop.WindowInteropHelper interopHelper = new WinInterop.WindowInteropHelper(this);
+            App.AppHwnd = interopHelper.Handle;
 
             Task.Run(() =>
             {
@@ -403,9 +399,9 @@ namespace FirstFloor.ModernUI.App
                 GetIP();
                 StartHttpServer();
 
-                foreach (var itm in Screens.GetAllScreens())
+                foreach (var screen in Screens.GetAllScreens())
                 {
-                    Debug.WriteLine("RW(width " + itm.WorkingArea.Width + ",height " + itm.WorkingArea.Height + "):B(" + itm.Bounds.Width + "," + itm.Bounds.Height + ") for " + itm.DeviceName);
+                    Debug.WriteLine("RW(width " + screen.WorkingArea.Width + ",height " + screen.WorkingArea.Height + "):B(" + screen.Bounds.Width + "," + screen.Bounds.Height + ") for " + screen.DeviceName);
                 }
                 base.Dispatcher.Invoke(() => busyIndicator.IsBusy = false);
                 LoadSettingsAndLastDevice();
@@ -433,12 +429,12 @@ namespace FirstFloor.ModernUI.App
                 }
                 else if (bbDeviceController.getConnectionMode() == Bbpos.BBDevice.ClassicDesktop.ConnectionMode.BLUETOOTH)
                 {
-                    System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                    System.Threading.Thread disconnectThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                     {
                         bbDeviceController.disconnectBT();
                     }));
-                    t.IsBackground = true;
-                    t.Start();
+                    disconnectThread.IsBackground = true;
+                    disconnectThread.Start();
                 }
             }
         }
