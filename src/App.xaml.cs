@@ -111,11 +111,11 @@ namespace FirstFloor.ModernUI.App
 
             bool isModified = false;
             DirectorySecurity dSecurity = dInfo.GetAccessControl(System.Security.AccessControl.AccessControlSections.Access);
-            FileSystemAccessRule fsar = new FileSystemAccessRule(UserName, Rights, Inherits, PropagateToChildren, AllowOrDeny);
+            FileSystemAccessRule accessRule = new FileSystemAccessRule(UserName, Rights, Inherits, PropagateToChildren, AllowOrDeny);
 
             // isModified reports whether the rule set changed, but the ACL is written back either
             // way.
-            dSecurity.ModifyAccessRule(AddResetOrRemove, fsar, out isModified);
+            dSecurity.ModifyAccessRule(AddResetOrRemove, accessRule, out isModified);
             dInfo.SetAccessControl(dSecurity);
             return isModified;
         }
@@ -146,12 +146,12 @@ namespace FirstFloor.ModernUI.App
 
         private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var mainwindow = this.MainWindow as MainWindow;
+            var mainWindow = this.MainWindow as MainWindow;
             // During a payment the window handles the exception so the transaction can be
             // cancelled. Otherwise it is only logged.
-            if (mainwindow.IsInPaymentPage == true)
+            if (mainWindow.IsInPaymentPage == true)
             {
-                mainwindow.ExceptionTransaction(e.Exception, true, true);
+                mainWindow.ExceptionTransaction(e.Exception, true, true);
             }
             else
             {
