@@ -122,9 +122,9 @@ namespace FirstFloor.ModernUI.App
                                 {
                                     if (Application.Current.MainWindow is MainWindow)
                                     {
-                                        MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
+                                        MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                        mainWindow2.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
+                                        mainWindow.ModernFrame.Source = new Uri("/PagesFlow/Home.xaml", UriKind.Relative);
 
                                     }
 
@@ -175,7 +175,7 @@ namespace FirstFloor.ModernUI.App
                             string declineLabel = query.Contains("DeclineLabel") ? query["DeclineLabel"].Value : "Decline";
                             AgreementTextResponse agreementTextResponse = new AgreementTextResponse();
                             agreementTextResponse.RequestID = requestID;
-                            Action action2 = delegate
+                            Action askAgreement = delegate
                             {
                                 ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.AgreementScreen;
                                 var currentGlobalAgreementFlag = CurrentModuleConfig.GlobalAgreementFlag;
@@ -205,15 +205,15 @@ namespace FirstFloor.ModernUI.App
                                     {
                                         if (Application.Current.MainWindow is MainWindow)
                                         {
-                                            MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
+                                            MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                            var viewModel = (FrameDataViewModel)mainWindow2.ModernFrame.DataContext;
+                                            var viewModel = (FrameDataViewModel)mainWindow.ModernFrame.DataContext;
                                             if (viewModel.Source.OriginalString.Contains("AgreementPage.xaml"))
                                             {
-                                                var dataContext = mainWindow2.ModernFrame.Content as FrameworkElement;
-                                                if (dataContext != null && dataContext.DataContext is AgreementPageViewModel)
+                                                var page = mainWindow.ModernFrame.Content as FrameworkElement;
+                                                if (page != null && page.DataContext is AgreementPageViewModel)
                                                 {
-                                                    AgreementPageViewModel agreementPageViewModel = (AgreementPageViewModel)dataContext.DataContext;
+                                                    AgreementPageViewModel agreementPageViewModel = (AgreementPageViewModel)page.DataContext;
                                                     agreementTextResponse.AgreementResultCode = agreementPageViewModel.AgreementResponse;
                                                 }
                                             }
@@ -249,7 +249,7 @@ namespace FirstFloor.ModernUI.App
                                 ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.IdleSreen;
 
                             };
-                            action2();
+                            askAgreement();
                         }
                         else
                         {
@@ -288,9 +288,9 @@ namespace FirstFloor.ModernUI.App
                         {
                             if (Application.Current.MainWindow is MainWindow)
                             {
-                                MainWindow mainWindow2 = (MainWindow)Application.Current.MainWindow;
+                                MainWindow mainWindow = (MainWindow)Application.Current.MainWindow;
 
-                                mainWindow2.ModernFrame.Source = new Uri("/PagesFlow/GetSignature.xaml", UriKind.Relative);
+                                mainWindow.ModernFrame.Source = new Uri("/PagesFlow/GetSignature.xaml", UriKind.Relative);
 
                             }
 
@@ -463,10 +463,10 @@ namespace FirstFloor.ModernUI.App
                                     var viewModel = (FrameDataViewModel)mainWindow.ModernFrame.DataContext;
                                     if (viewModel.Source.OriginalString.Contains("AgreementPage.xaml"))
                                     {
-                                        var dataContext = mainWindow.ModernFrame.Content as FrameworkElement;
-                                        if (dataContext != null && dataContext.DataContext is AgreementPageViewModel)
+                                        var page = mainWindow.ModernFrame.Content as FrameworkElement;
+                                        if (page != null && page.DataContext is AgreementPageViewModel)
                                         {
-                                            AgreementPageViewModel viewModelAgreementPage = (AgreementPageViewModel)dataContext.DataContext;
+                                            AgreementPageViewModel viewModelAgreementPage = (AgreementPageViewModel)page.DataContext;
                                             viewModelAgreementPage.AgreementResult = AgreementPageViewModel.AgreementPageResult.Cancel;
                                         }
                                     }
@@ -485,7 +485,7 @@ namespace FirstFloor.ModernUI.App
                     else if (query["Action"].Value == "InitiateKeyedEntry" || query["Action"].Value == "InitiateKeyedSale")
                     {
 
-                        InitiateKeyedEntryResult initiateKeyetEntryResult = new InitiateKeyedEntryResult();
+                        InitiateKeyedEntryResult initiateKeyedEntryResult = new InitiateKeyedEntryResult();
                         if (ActionPaymentVisibleKeyedEntry != null
                             && ObdatorStatus.RunTransactionStatus != TransactionStatus.TransactionStatusReadCard
                             && ObdatorStatus.RunTransactionStatus != TransactionStatus.TransactionStatusStartApprovedButNotSignuare)
@@ -496,9 +496,9 @@ namespace FirstFloor.ModernUI.App
                                 return;
                             }
                             ActionPaymentVisibleKeyedEntry.Invoke();
-                            initiateKeyetEntryResult.Status = "Success";
+                            initiateKeyedEntryResult.Status = "Success";
 
-                            ResponseWriteJSONOrXMLToPos(initiateKeyetEntryResult, context, query);
+                            ResponseWriteJSONOrXMLToPos(initiateKeyedEntryResult, context, query);
 
                         }
                         else
@@ -709,18 +709,18 @@ namespace FirstFloor.ModernUI.App
         {
         }
 
-        private void ResponseNotStartOrder(HttpClientContext httpListenerContext, IHttpInput requstDictionary, string status, string responseMessage)
+        private void ResponseNotStartOrder(HttpClientContext httpListenerContext, IHttpInput requestParameter, string status, string responseMessage)
         {
             OrderResult orderResult = new OrderResult();
             orderResult.Status = "Failed";
             orderResult.ResponseMessage = status;
-            ResponseWriteJSONOrXMLToPos(orderResult, httpListenerContext, requstDictionary);
+            ResponseWriteJSONOrXMLToPos(orderResult, httpListenerContext, requestParameter);
         }
 
         private void BusyResponse(HttpClientContext ctx, IHttpInput requestParameter)
         {
-            TransactionResult transactionResult = new TransactionResult();//
-            transactionResult.Status = "FAILED";//
+            TransactionResult transactionResult = new TransactionResult();
+            transactionResult.Status = "FAILED";
             transactionResult.ErrorMessage = "Invalid Request:Terminal Busy";
             ResponseWriteJSONOrXMLToPos(transactionResult, ctx, requestParameter);
         }
@@ -819,8 +819,8 @@ namespace FirstFloor.ModernUI.App
 
                     if (isPKCS7)
                     {
-                        var iv = command.Length / 2 % 8;
-                        var pad = 8 - iv;
+                        var lastBlockLength = command.Length / 2 % 8;
+                        var pad = 8 - lastBlockLength;
                         for (int i = 0; i < pad; i++)
                         {
                             dataHex += "0" + (pad);
@@ -861,11 +861,11 @@ namespace FirstFloor.ModernUI.App
                     return;
                 }
 
-                Dictionary<String, Object> values1 = new Dictionary<String, Object>();
+                Dictionary<String, Object> plainValues = new Dictionary<String, Object>();
 
-                values1.put("apdu", command);
-                values1.put("apduLength", command.Length / 2);
-                bbDeviceController.sendApdu(values1);
+                plainValues.put("apdu", command);
+                plainValues.put("apduLength", command.Length / 2);
+                bbDeviceController.sendApdu(plainValues);
             }
             catch (Exception err)
             {
