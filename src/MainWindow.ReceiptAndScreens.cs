@@ -16,7 +16,6 @@ namespace FirstFloor.ModernUI.App
     /// </summary>
     public partial class MainWindow : ModernWindow, FirstFloor.ModernUI.Windows.IContent
     {
-        #region MainWindow.cs
         private void handleApduResult(bool isSuccess, String apdu, int apduLength)
         {
             try
@@ -289,8 +288,8 @@ namespace FirstFloor.ModernUI.App
                     cardTypeLabel = "VISA";
                 }
 
-                int length = 34;
-                int left = 29;
+                int lineWidth = 34;
+                int boldLineWidth = 29;
                 String text = "";
 
                 MemoryStream ms;
@@ -317,7 +316,7 @@ namespace FirstFloor.ModernUI.App
                     if (mid != "")
                     {
                         text = "MID:";
-                        while (text.Length + mid.Length < length)
+                        while (text.Length + mid.Length < lineWidth)
                         {
                             text += " ";
                         }
@@ -328,7 +327,7 @@ namespace FirstFloor.ModernUI.App
                     if (tid != "")
                     {
                         text = "TID:";
-                        while (text.Length + tid.Length < length)
+                        while (text.Length + tid.Length < lineWidth)
                         {
                             text += " ";
                         }
@@ -338,7 +337,7 @@ namespace FirstFloor.ModernUI.App
                     }
 
                     text = "";
-                    for (int i = 0; i < length; i++)
+                    for (int i = 0; i < lineWidth; i++)
                     {
                         text += "-";
                     }
@@ -353,7 +352,7 @@ namespace FirstFloor.ModernUI.App
                     writeStream(ms, hexToByteArray("0A"));
 
                     text = cardTypeLabel;
-                    while (text.Length + ("EXPIRY:" + expiryDate).Length < left)
+                    while (text.Length + ("EXPIRY:" + expiryDate).Length < boldLineWidth)
                     {
                         text += " ";
                     }
@@ -368,7 +367,7 @@ namespace FirstFloor.ModernUI.App
                     writeStream(ms, hexToByteArray("1D2111"));
 
                     text = transactionDateTime;
-                    while (text.Length + ("BATCH:" + batchNum).Length < length)
+                    while (text.Length + ("BATCH:" + batchNum).Length < lineWidth)
                     {
                         text += " ";
                     }
@@ -378,7 +377,7 @@ namespace FirstFloor.ModernUI.App
 
                     writeStream(ms, hexToByteArray("1B4501"));
                     text = "TOTAL:";
-                    while (text.Length + ("USD" + amount).Length < left)
+                    while (text.Length + ("USD" + amount).Length < boldLineWidth)
                     {
                         text += " ";
                     }
@@ -388,7 +387,7 @@ namespace FirstFloor.ModernUI.App
                     writeStream(ms, hexToByteArray("1B4500"));
 
                     text = "";
-                    for (int i = 0; i < length; i++)
+                    for (int i = 0; i < lineWidth; i++)
                     {
                         text += "-";
                     }
@@ -405,7 +404,7 @@ namespace FirstFloor.ModernUI.App
 
                         writeStream(ms, hexToByteArray("1B2180"));
                         text = "X";
-                        while (text.Length < length)
+                        while (text.Length < lineWidth)
                         {
                             text += " ";
                         }
@@ -414,7 +413,7 @@ namespace FirstFloor.ModernUI.App
 
                         writeStream(ms, hexToByteArray("1B2100"));
                         text = "";
-                        for (int i = 0; i < length; i++)
+                        for (int i = 0; i < lineWidth; i++)
                         {
                             text += "-";
                         }
@@ -474,7 +473,7 @@ namespace FirstFloor.ModernUI.App
                 if (mid != "")
                 {
                     text = "MID:";
-                    while (text.Length + mid.Length < length)
+                    while (text.Length + mid.Length < lineWidth)
                     {
                         text += " ";
                     }
@@ -485,7 +484,7 @@ namespace FirstFloor.ModernUI.App
                 if (tid != "")
                 {
                     text = "TID:";
-                    while (text.Length + tid.Length < length)
+                    while (text.Length + tid.Length < lineWidth)
                     {
                         text += " ";
                     }
@@ -495,7 +494,7 @@ namespace FirstFloor.ModernUI.App
                 }
 
                 text = "";
-                for (int i = 0; i < length; i++)
+                for (int i = 0; i < lineWidth; i++)
                 {
                     text += "-";
                 }
@@ -510,7 +509,7 @@ namespace FirstFloor.ModernUI.App
                 writeStream(ms, hexToByteArray("0A"));
 
                 text = cardTypeLabel;
-                while (text.Length + ("EXPIRY:" + expiryDate).Length < left)
+                while (text.Length + ("EXPIRY:" + expiryDate).Length < boldLineWidth)
                 {
                     text += " ";
                 }
@@ -525,7 +524,7 @@ namespace FirstFloor.ModernUI.App
                 writeStream(ms, hexToByteArray("1D2111"));
 
                 text = transactionDateTime;
-                while (text.Length + ("BATCH:" + batchNum).Length < length)
+                while (text.Length + ("BATCH:" + batchNum).Length < lineWidth)
                 {
                     text += " ";
                 }
@@ -535,7 +534,7 @@ namespace FirstFloor.ModernUI.App
 
                 writeStream(ms, hexToByteArray("1B4501"));
                 text = "TOTAL:";
-                while (text.Length + ("USD" + amount).Length < left)
+                while (text.Length + ("USD" + amount).Length < boldLineWidth)
                 {
                     text += " ";
                 }
@@ -545,7 +544,7 @@ namespace FirstFloor.ModernUI.App
                 writeStream(ms, hexToByteArray("1B4500"));
 
                 text = "";
-                for (int i = 0; i < length; i++)
+                for (int i = 0; i < lineWidth; i++)
                 {
                     text += "-";
                 }
@@ -578,7 +577,7 @@ namespace FirstFloor.ModernUI.App
                     writeStream(ms, hexToByteArray("1D2111"));
 
                     text = "";
-                    for (int i = 0; i < length; i++)
+                    for (int i = 0; i < lineWidth; i++)
                     {
                         text += "-";
                     }
@@ -818,7 +817,7 @@ namespace FirstFloor.ModernUI.App
         {
             if (string.IsNullOrWhiteSpace(UpdateSettingsResult.Tip))
             {
-                // Ignora esta típtela e vai para o pagameto
+                // Skip the tip screen and go on to payment
                 ContinuePayByCardAction?.Invoke();
             }
             else
@@ -853,15 +852,15 @@ namespace FirstFloor.ModernUI.App
             try
             {
                 portInfos.Clear();
-                using (var getPortInfo = new System.Management.ManagementObjectSearcher(
+                using (var portSearcher = new System.Management.ManagementObjectSearcher(
                         string.Format("select Name,PNPDeviceID from {0} WHERE Name LIKE '%(COM%'",
                         OsHelper.HardwareEnum.Win32_PnPEntity)))
                 {
 
-                    var searechPort = getPortInfo.Get();
+                    var ports = portSearcher.Get();
 
                     // Find all port
-                    foreach (System.Management.ManagementBaseObject item in searechPort)
+                    foreach (System.Management.ManagementBaseObject item in ports)
                     {
                         try
                         {
@@ -872,14 +871,14 @@ namespace FirstFloor.ModernUI.App
                                 // Find port number.
                                 portName = ObdatorRegex.GetMiddleText(portName, @"\(", @"\)");
                                 // Get MAC address.
-                                String SystemPortDetails = item["PNPDeviceID"].ToString();
+                                String pnpDeviceId = item["PNPDeviceID"].ToString();
                                 String macAddress;
                                 String bluetoothDeviceName;
                                 try
                                 {
-                                    int left = SystemPortDetails.LastIndexOf('&') + 1;
-                                    int right = SystemPortDetails.LastIndexOf('_');
-                                    macAddress = (SystemPortDetails.Substring(left, right - left));
+                                    int left = pnpDeviceId.LastIndexOf('&') + 1;
+                                    int right = pnpDeviceId.LastIndexOf('_');
+                                    macAddress = (pnpDeviceId.Substring(left, right - left));
                                 }
                                 catch
                                 {
@@ -1008,6 +1007,5 @@ namespace FirstFloor.ModernUI.App
             isApplePayStartEMV = false;
             CheckCard();
         }
-        #endregion
     }
 }
