@@ -40,43 +40,42 @@ namespace FirstFloor.ModernUI.App
             // A fresh 32-byte AES-256 key, a 16-byte IV and a 16-byte validation prefix are made
             // for each request. Key and IV are joined into 48 bytes and RSA-encrypted with
             // key_0900.pem, so the server receives both in one EncryptionKey value.
-            var randomKey1 = new byte[32];
-            var randomKey2 = new byte[16];
-            var randomKey3 = new byte[16];
-            secureRandom.NextBytes(randomKey1);
-            secureRandom.NextBytes(randomKey2);
-            secureRandom.NextBytes(randomKey3);
+            var aesKey = new byte[32];
+            var aesIv = new byte[16];
+            var validationPrefix = new byte[16];
+            secureRandom.NextBytes(aesKey);
+            secureRandom.NextBytes(aesIv);
+            secureRandom.NextBytes(validationPrefix);
             // Encoding.Default is the machine's ANSI code page, so any non-ASCII track characters
             // would give different bytes on differently configured machines.
             var trackDataBytes = Encoding.Default.GetBytes(rawTrackData);
 
             //2 利用发票RSA公钥加密随机数
-            string encryKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(randomKey1, randomKey2), "key_0900.pem"));
+            string encryptedKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(aesKey, aesIv), "key_0900.pem"));
 
             //3 用随机数aes加密track2数据
-            string encryTrackData = Convert.ToBase64String(AESServer.aes256cbcEncrypt(trackDataBytes, randomKey1, randomKey2));
+            string encryptedTrackData = Convert.ToBase64String(AESServer.aes256cbcEncrypt(trackDataBytes, aesKey, aesIv));
             //4 用随机数aes加密bin
-            string encryCardNumber =Convert.ToBase64String( AESServer.aes256cbcEncrypt(concat(randomKey3, Encoding.Default.GetBytes(transKey)), randomKey1, randomKey2));
+            string encryptedValidation =Convert.ToBase64String( AESServer.aes256cbcEncrypt(concat(validationPrefix, Encoding.Default.GetBytes(transKey)), aesKey, aesIv));
 
             //构建刷卡请求
 
-            TransactionsWebService.CreditRequest cre = new TransactionsWebService.CreditRequest();
+            TransactionsWebService.CreditRequest creditRequest = new TransactionsWebService.CreditRequest();
 
             // Only the masked track is sent in clear. The raw track goes only inside
             // EncryptedTrackData.
-            cre.TrackData = maskedTrackData;
+            creditRequest.TrackData = maskedTrackData;
 
             // Identifier 900 is kept in step with the key_0900.pem file used to wrap the AES key
             // above; change both together.
-            cre.KeyIdentifier = 900;
-            cre.EntryMode = entryMode;
-            cre.EncryptionKey = encryKey;
+            creditRequest.KeyIdentifier = 900;
+            creditRequest.EntryMode = entryMode;
+            creditRequest.EncryptionKey = encryptedKey;
             // The validation value is the 16 random bytes followed by the transport key, encrypted
             // under the same key and IV as the track data.
-            cre.EncryptionValidation = encryCardNumber;
-            cre.EncryptedTrackData = encryTrackData;
+            creditRequest.EncryptionValidation = encryptedValidation;
+            creditRequest.EncryptedTrackData = encryptedTrackData;
 
-            #region 第十六条需求
             // A finished BIN lookup takes priority over the payment method. Apple Pay, Android
             // Pay, debit and any other method send an empty indicator.
             string indicatorType = "";
@@ -103,7 +102,6 @@ namespace FirstFloor.ModernUI.App
                 indicatorType = "";
             }
 
-            #endregion
             TransactionsWebService.AdditionalRequestParametersWithExtraData additionalRequest = new TransactionsWebService.AdditionalRequestParametersWithExtraData();
 
             // Only the exact string "0" is rewritten to "0.00"; other values pass unchanged, e.g.
@@ -118,7 +116,7 @@ namespace FirstFloor.ModernUI.App
             IsCreditCardSale = false;
             #region 记录刷卡请求日志
             // This XML exists only for the log. The cashback amount is always logged as 0.00.
-            string additionalRequstStr = string.Concat("<AdditionalParameters>\r\n",
+            string additionalRequestXml = string.Concat("<AdditionalParameters>\r\n",
                    "<CashbackAmount>" + "0.00" + "</CashbackAmount>\r\n",
                    "<TipAmount>", additionalRequest.TipAmount, "</TipAmount>\r\n",
                    "<IndicatorType>", indicatorType, "</IndicatorType>\r\n",
@@ -133,12 +131,12 @@ namespace FirstFloor.ModernUI.App
 
             Log4netHelper.WriteLog("ObdatorWebService", "CreditCardSale request:", "CreditCardSale", "<SerialNumber>" + UserConfig.SerialNumberSha1 + "</SerialNumber>"
                 + "\r\n      " + "<TransportKey>" + transKey + "</TransportKey>"
-                + "\r\n      " + JSONAndXMLManager.XmlUtil.XmlContent(JSONAndXMLManager.XmlUtil.ObjectToXmlSerializer(cre, true)) + "\r\n      " + additionalRequstStr ?? "");
+                + "\r\n      " + JSONAndXMLManager.XmlUtil.XmlContent(JSONAndXMLManager.XmlUtil.ObjectToXmlSerializer(creditRequest, true)) + "\r\n      " + additionalRequestXml ?? "");
             #endregion
 
             // This call blocks until the gateway answers. Screen changes below go through
             // Dispatcher.Invoke so the method can run off the UI thread.
-            CreditCardSaleResult = MustangSoapClient.CreditCardSale(UserConfig.SerialNumberSha1, transKey, cre, additionalRequest);
+            CreditCardSaleResult = MustangSoapClient.CreditCardSale(UserConfig.SerialNumberSha1, transKey, creditRequest, additionalRequest);
             Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "CreditCardSaleResponse", null, typeof(TransactionsWebService.CreditCardSaleResult), CreditCardSaleResult);
 
             if (PaymentVisibleProgressBarEvent != null)
@@ -158,8 +156,7 @@ namespace FirstFloor.ModernUI.App
             {
                 isReturnHealthCareAmount = false;
             }
-            TransactionResult transactionResultToPos = new TransactionResult(CreditCardSaleResult, null, isReturnHealthCareAmount);
-            CurTransactionResultToPos = transactionResultToPos;
+            CurTransactionResultToPos = new TransactionResult(CreditCardSaleResult, null, isReturnHealthCareAmount);
             // The validation key from the request is copied back so the POS can match this
             // response to its request.
             CurTransactionResultToPos.ValidationKey = TransactionDetails.ValidationKey;
@@ -279,10 +276,10 @@ namespace FirstFloor.ModernUI.App
         public static string HttpConnectToServer(string ServerPage, string strXml, string strData)
         {
             // Create POST data and convert it to a byte array.
-            string hackXMLValidition = "strXml=" + strXml;
+            string postData = "strXml=" + strXml;
             // strXml is not URL-encoded, so it must not contain characters such as '&', '+' or '%'
             // that form decoding treats specially.
-            byte[] byteArray = Encoding.Default.GetBytes(hackXMLValidition);
+            byte[] byteArray = Encoding.Default.GetBytes(postData);
 
             // Prepare web request...
             HttpWebRequest myRequest =
@@ -363,19 +360,19 @@ namespace FirstFloor.ModernUI.App
             }
             if (requestParameter == null) { return; }
             #region Respond SRC Code
-            string ResponseType = "XML";
+            string responseType = "XML";
             // Without a Format parameter the reply is XML. The value is upper-cased, so "json"
             // also works, but any other value, such as "TEXT", writes no reply.
             if (requestParameter.Contains("Format") == true)
             {
-                ResponseType = requestParameter["Format"].Value.ToUpper();
+                responseType = requestParameter["Format"].Value.ToUpper();
             }
-            if (ResponseType == "XML")
+            if (responseType == "XML")
             {
                 string responseXmlString = JSONAndXMLManager.XmlUtil.ObjectToXmlSerializer(obj, false);
                 httpClientContext.Respond(responseXmlString, "application/xml");
             }
-            else if (ResponseType == "JSON")
+            else if (responseType == "JSON")
             {
                 // JSON leaves out null members entirely.
                 var convertSetting = new JsonSerializerSettings
@@ -469,63 +466,62 @@ namespace FirstFloor.ModernUI.App
 
         #region 反射mustangservice EmvAuthorize 方法
 
-        public Models.EmvAuthorizeResult EMVAuthor(string transKey, string[] decrypteData, string entryMode, string tipAmount, string cashBackAmount, string serialNumberSha1)
+        public Models.EmvAuthorizeResult EMVAuthor(string transKey, string[] decryptedData, string entryMode, string tipAmount, string cashBackAmount, string serialNumberSha1)
         {
 
             //1 加密生成的随机数a，b
             var secureRandom = new SecureRandom();
 
 
-            var randomKey1 = new byte[32];
-            var randomKey2 = new byte[16];
-            var randomKey3 = new byte[16];
-            secureRandom.NextBytes(randomKey1);
-            secureRandom.NextBytes(randomKey2);
-            secureRandom.NextBytes(randomKey3);
+            var aesKey = new byte[32];
+            var aesIv = new byte[16];
+            var validationPrefix = new byte[16];
+            secureRandom.NextBytes(aesKey);
+            secureRandom.NextBytes(aesIv);
+            secureRandom.NextBytes(validationPrefix);
             //2 利用发票RSA公钥加密随机数
-            string encryKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(randomKey1, randomKey2), "key_0900.pem"));
+            string encryptedKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(aesKey, aesIv), "key_0900.pem"));
 
             //4 用随机数aes加密bin
-            string encryCardNumber = Convert.ToBase64String(AESServer.aes256cbcEncrypt(concat(randomKey3, Encoding.Default.GetBytes(transKey)), randomKey1, randomKey2));
+            string encryptedValidation = Convert.ToBase64String(AESServer.aes256cbcEncrypt(concat(validationPrefix, Encoding.Default.GetBytes(transKey)), aesKey, aesIv));
 
-            // decrypteData must hold at least three items, in this order: TLV data as hex, PIN
+            // decryptedData must hold at least three items, in this order: TLV data as hex, PIN
             // block, PIN KSN.
-            string dataField = decrypteData[0];
-            string pinBlock = decrypteData[1];
-            string pinKsn = decrypteData[2];
+            string dataField = decryptedData[0];
+            string pinBlock = decryptedData[1];
+            string pinKsn = decryptedData[2];
             // "3.0" is sent as the kernel software version.
             string xmlStr = GetEMVAuthorizeReqContent("3.0", pinBlock, pinKsn, entryMode, dataField, tipAmount, cashBackAmount);
 
             //用随机数aes加密请求内容
-            string encryxml = Convert.ToBase64String(AESServer.aes256cbcEncrypt( Encoding.Default.GetBytes(xmlStr) ,  randomKey1,randomKey2));
+            string encryptedXml = Convert.ToBase64String(AESServer.aes256cbcEncrypt( Encoding.Default.GetBytes(xmlStr) ,  aesKey,aesIv));
 
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.EmvAuthorizeHttpRequest;
             PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv Request to server");
             Log4netHelper.WriteLog("ObdatorWebService", "EmvAuthorize request:", "EmvAuthorize", "<KeyIdentifier>" + 900 + "</KeyIdentifier>"
-                + "\r\n      " + "<EncryptionKey>" + encryKey + "</EncryptionKey>"
-                + "\r\n      " + "<EncryptionValidation>" + encryCardNumber + "</EncryptionValidation>"
+                + "\r\n      " + "<EncryptionKey>" + encryptedKey + "</EncryptionKey>"
+                + "\r\n      " + "<EncryptionValidation>" + encryptedValidation + "</EncryptionValidation>"
                 + "\r\n      " + "<SerialNumber>" + serialNumberSha1 + "</SerialNumber>"
-                 + "\r\n      " + "<TransportKey>" + transKey + "</TransportKey>" + "\r\n      " + "<EmvAuthorizeRequest1>" + encryxml + "</EmvAuthorizeRequest1>"
+                 + "\r\n      " + "<TransportKey>" + transKey + "</TransportKey>" + "\r\n      " + "<EmvAuthorizeRequest1>" + encryptedXml + "</EmvAuthorizeRequest1>"
                 + "\r\n      " + "<EncryptedTlvData>" + "</EncryptedTlvData>"
                 + "\r\n      " + "<EncryptionAlgorithm>" + "FLE" + "</EncryptionAlgorithm>"
                 );
 
-            byte[] emvAuthorizeResult = null;
             // The reply is encrypted with the same AES key and IV that were sent wrapped in
-            // encryKey. It can only be decrypted with randomKey1 and randomKey2 from this same
+            // encryptedKey. It can only be decrypted with aesKey and aesIv from this same
             // call.
-            emvAuthorizeResult = MustangSoapClient.EmvAuthorize(900, encryKey, encryCardNumber, serialNumberSha1, transKey, encryxml, null, TransactionsWebService.EncryptionAlgorithmType.FLE);
+            byte[] emvAuthorizeResult = MustangSoapClient.EmvAuthorize(900, encryptedKey, encryptedValidation, serialNumberSha1, transKey, encryptedXml, null, TransactionsWebService.EncryptionAlgorithmType.FLE);
             PaymentVisibleProgressBarEvent?.Invoke(false, null);
-            var result = AESServer.aes256cbcDecrypt(emvAuthorizeResult,randomKey1,randomKey2);
-            string json=Encoding.UTF8.GetString(result);
+            var decryptedReply = AESServer.aes256cbcDecrypt(emvAuthorizeResult,aesKey,aesIv);
+            string replyText=Encoding.UTF8.GetString(decryptedReply);
             var xml = new XmlDocument();
             // Text before the first '<' is dropped before parsing. If the decrypted text holds no
             // '<', IndexOf returns -1 and Substring throws ArgumentOutOfRangeException.
-            xml.LoadXml(json.Substring(json.IndexOf('<')));
+            xml.LoadXml(replyText.Substring(replyText.IndexOf('<')));
             
-            var EmvAuthResult = (Models.EmvAuthorizeResult)JSONAndXMLManager.XmlUtil.Deserialize(typeof(Models.EmvAuthorizeResult), xml.InnerXml);
-            Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "EmvAuthorizeResponse", null, typeof(Models.EmvAuthorizeResult), EmvAuthResult);
-            return EmvAuthResult;
+            var emvAuthResult = (Models.EmvAuthorizeResult)JSONAndXMLManager.XmlUtil.Deserialize(typeof(Models.EmvAuthorizeResult), xml.InnerXml);
+            Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "EmvAuthorizeResponse", null, typeof(Models.EmvAuthorizeResult), emvAuthResult);
+            return emvAuthResult;
         }
 
         /// <summary>
@@ -569,14 +565,14 @@ namespace FirstFloor.ModernUI.App
         /// <summary>
         /// 构造EMVAuthorizeReqContent请求
         /// </summary>
-        /// <param name="keynelSwVer">Key内核软件版本号</param>
+        /// <param name="kernelSwVersion">Key内核软件版本号</param>
         /// <param name="pinBlock">EMV事务中，获取从设备中发送的pinblock用于借记卡交易</param>
         /// <param name="pinKsn">EMV事务中，获取从设备中发送的pinksn用于借记卡交易</param>
         /// <param name="entryMode">EMV事务中，MagneticStripe（刷卡）,EMV（插卡）,FallBackMagneticStripe（不写IC降级成刷卡）</param>
         /// <param name="tipAmount">小费金额</param>
         /// <param name="cashBackAmount">返现金额</param>
         /// <returns>返回EMVAuthorizeReqContent请求字符串</returns>
-        private string GetEMVAuthorizeReqContent(string keynelSwVer, string pinBlock, string pinKsn, string entryMode, string tlvString, string tipAmount, string cashBackAmount)
+        private string GetEMVAuthorizeReqContent(string kernelSwVersion, string pinBlock, string pinKsn, string entryMode, string tlvString, string tipAmount, string cashBackAmount)
         {
             string tlvBase64 = Convert.ToBase64String(hexToByteArray(tlvString));
 
@@ -591,7 +587,7 @@ namespace FirstFloor.ModernUI.App
             // Element order is EntryMode, KernelSoftwareVersion, AdditionalParameters, then PinKsn
             // and PinBlock when present.
             CreateNode(xmlDoc, xmlEmvAuthorizeNode, "EntryMode", entryMode);
-            CreateNode(xmlDoc, xmlEmvAuthorizeNode, "KernelSoftwareVersion", keynelSwVer);
+            CreateNode(xmlDoc, xmlEmvAuthorizeNode, "KernelSoftwareVersion", kernelSwVersion);
 
             XmlNode xmlExtraInfoNode = CreateNode(xmlDoc, xmlEmvAuthorizeNode, "AdditionalParameters", "");
             // A UserTip charge is added only for a non-empty tip. AdditionalParameters and TlvData
@@ -640,35 +636,35 @@ namespace FirstFloor.ModernUI.App
         {
             //1 加密生成的随机数a，b
             var secureRandom = new SecureRandom();
-            var randomKey1 = new byte[32];
-            var randomKey2 = new byte[16];
-            var randomKey3 = new byte[16];
-            secureRandom.NextBytes(randomKey1);
-            secureRandom.NextBytes(randomKey2);
-            secureRandom.NextBytes(randomKey3);
+            var aesKey = new byte[32];
+            var aesIv = new byte[16];
+            var validationPrefix = new byte[16];
+            secureRandom.NextBytes(aesKey);
+            secureRandom.NextBytes(aesIv);
+            secureRandom.NextBytes(validationPrefix);
 
             //2 利用发票RSA公钥加密随机数
-            string encryKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(randomKey1, randomKey2), "key_0900.pem"));
+            string encryptedKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(aesKey, aesIv), "key_0900.pem"));
 
             //4 用随机数aes加密bin
-            string encryCardNumber = Convert.ToBase64String(
-                                   AESServer.aes256cbcEncrypt(concat(randomKey3, Encoding.Default.GetBytes(transKey)), randomKey1, randomKey2)
+            string encryptedValidation = Convert.ToBase64String(
+                                   AESServer.aes256cbcEncrypt(concat(validationPrefix, Encoding.Default.GetBytes(transKey)), aesKey, aesIv)
             );
 
             string xmlStr = GetEMVCompleteReqContent(tlvData);
 
             //用随机数aes加密请求内容
-            string encryxml = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(xmlStr), randomKey1, randomKey2));
+            string encryptedXml = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(xmlStr), aesKey, aesIv));
 
             #region 记录刷卡请求日志
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.EmvCompleteHttpRequest;
 
             Log4netHelper.WriteLog("ObdatorWebService", "EmvComplete request:", "EmvComplete", "<KeyIdentifier>" + 900 + "</KeyIdentifier>"
-                + "\r\n            " + "<EncryptionKey> " + encryKey + " </EncryptionKey>"
-                + "\r\n            " + "<EncryptionValidation>" + encryCardNumber + "</EncryptionValidation>"
+                + "\r\n            " + "<EncryptionKey> " + encryptedKey + " </EncryptionKey>"
+                + "\r\n            " + "<EncryptionValidation>" + encryptedValidation + "</EncryptionValidation>"
                 + "\r\n            " + "<SerialNumber>" + serialNumberSha1 + "</SerialNumber>"
                 + "\r\n            " + "<TransportKey>" + transKey + "</TransportKey>"
-                + "\r\n            " + "<EmvCompleteRequest>" + encryxml + "</EmvCompleteRequest>"
+                + "\r\n            " + "<EmvCompleteRequest>" + encryptedXml + "</EmvCompleteRequest>"
                 + "\r\n            " + "<EncryptedTlvData />"
                 + "\r\n            " + "<EncryptionAlgorithm>" + "FLE" + "</EncryptionAlgorithm>"
                 );
@@ -678,10 +674,10 @@ namespace FirstFloor.ModernUI.App
             #endregion
 
 
-            TransactionsWebService.EmvCompleteResult requestSuccess = null;
+            TransactionsWebService.EmvCompleteResult emvCompleteResult = null;
             // Dispatcher.Invoke waits until the modal dialog is closed, so the calling thread
             // stays blocked until the user presses OK.
-            Action netWorkError = new Action(() =>
+            Action showUnknownStatusDialog = new Action(() =>
             {
                 this.Dispatcher.Invoke(new Action(
              () => { ModernDialog.ShowMessage("Noted that you may need to void the transaction as final status of the transaction is unknown", "Fail to complete transaction", MessageBoxButton.OK, false, null); return; }
@@ -689,7 +685,7 @@ namespace FirstFloor.ModernUI.App
             });
 
 
-            Action netWorkError_Common = new Action(() =>
+            Action markResultFailed = new Action(() =>
             {
                 this.curTransactionResultToPos.Status = "FAILED";
                 this.curTransactionResultToPos.ErrorMessage = "Fail to complete transaction";
@@ -705,7 +701,7 @@ namespace FirstFloor.ModernUI.App
             {
                 try
                 {
-                    requestSuccess = MustangSoapClient.EmvComplete(900, encryKey, encryCardNumber, serialNumberSha1, transKey, encryxml, "", TransactionsWebService.EncryptionAlgorithmType.FLE);
+                    emvCompleteResult = MustangSoapClient.EmvComplete(900, encryptedKey, encryptedValidation, serialNumberSha1, transKey, encryptedXml, "", TransactionsWebService.EncryptionAlgorithmType.FLE);
                 }
                 catch (Exception ex)
                 {
@@ -736,9 +732,9 @@ namespace FirstFloor.ModernUI.App
                         if (failCount >= 3)
                         {
                             //弹出网络异常的提示
-                            netWorkError();
+                            showUnknownStatusDialog();
 
-                            netWorkError_Common();
+                            markResultFailed();
                             break;
                         }
                         failCount += 1;
@@ -749,24 +745,24 @@ namespace FirstFloor.ModernUI.App
                     if (failCount > 0)
                     {
                         //弹出网络异常的提示
-                        netWorkError();
+                        showUnknownStatusDialog();
                     }
                     // Any other failure ends the loop at once. The unknown-status dialog appears
                     // only if earlier attempts were already retried; the result is marked failed
                     // either way.
-                    netWorkError_Common();
+                    markResultFailed();
                     break;
                 }
                 break;
             }
             // A null return means EmvComplete never succeeded, and curTransactionResultToPos has
             // already been set to FAILED.
-            if (requestSuccess != null)
+            if (emvCompleteResult != null)
             {
-                Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "EmvCompleteResponse", null, typeof(TransactionsWebService.EmvCompleteResult), requestSuccess);
+                Log4netHelper.WriteLog("ObdatorWebService", "server response: ", "EmvCompleteResponse", null, typeof(TransactionsWebService.EmvCompleteResult), emvCompleteResult);
             }
 
-            return requestSuccess;
+            return emvCompleteResult;
         }
 
         /// <summary>
@@ -791,7 +787,6 @@ namespace FirstFloor.ModernUI.App
         /// </summary>
         public void CompleteTransaction()
         {
-            #region 因数据问题修改的部分String Legth Not Greater Than
             // A missing type defaults to REFUND for refunds and to SALE otherwise.
             if (CurTransactionResultToPos.TransactionType == null)
             {
@@ -804,11 +799,10 @@ namespace FirstFloor.ModernUI.App
                     CurTransactionResultToPos.TransactionType = "SALE";
                 }
             }
-            #endregion
 
             string signatureLimit = (UpdateSettingsResult.OptionalSettings.ToList().Find(p => p.Key == "signature_limit")).Value;
 
-            bool SignatureRequired = false;
+            bool signatureRequired = false;
 
 
             // The status comparison ignores case; a null Status throws.
@@ -817,10 +811,10 @@ namespace FirstFloor.ModernUI.App
                 //判断刷卡返回的SignatureRequired是否为true
                 if (CurTransactionResultToPos.AdditionalParameters.EMV.CvmMethod.Contains("Signature"))
                 {
-                    SignatureRequired = true;
+                    signatureRequired = true;
                 }
                 // The same strictly-greater signature limit rule applies as for swiped sales.
-                if (SignatureRequired && TotalAmount > Convert.ToDecimal(signatureLimit))
+                if (signatureRequired && TotalAmount > Convert.ToDecimal(signatureLimit))
                 {
                     //该流程由部分授权流程控制，此处不能更改授权状态，否则部分授权按钮将获得使用权 2015年9月9日
                     if (Convert.ToDecimal(CurTransactionResultToPos.AmountApproved) < TotalAmount)
@@ -967,7 +961,6 @@ namespace FirstFloor.ModernUI.App
         }
 
 
-        #region MyRegion
         /// <summary>
         /// 异常处理
         /// </summary>
@@ -1053,6 +1046,5 @@ namespace FirstFloor.ModernUI.App
         {
 
         }
-        #endregion
     }
 }
