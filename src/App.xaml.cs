@@ -26,7 +26,7 @@ namespace FirstFloor.ModernUI.App
         public static extern bool SetForegroundWindow(IntPtr hWnd);
         [DllImport("user32.dll", SetLastError = true)] private static extern bool IsIconic(IntPtr hWnd);
         public static IntPtr AppHwnd;
-        private const int WS_SHOWNORMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
         const int SW_RESTORE = 9;
 
         public EventWaitHandle ProgramStarted { get; set; }

@@ -109,7 +109,7 @@ namespace FirstFloor.ModernUI.App
                         GetAgreementRequestParameter = query;
                         GetAgreementResponse = context;
                         var currentScreenEnum = ObdatorStatus.RunCurrentScreenEnum;
-                        System.Action action = () =>
+                        System.Action returnToIdleScreen = () =>
                         {
                             CurrentModuleConfig.KeyedSaleFlag = null;
                             ObdatorStatus.RunCurrentScreenEnum = CurrentScreenEnum.IdleSreen;
@@ -256,7 +256,7 @@ namespace FirstFloor.ModernUI.App
 
                             context.Respond(HttpStatusCode.NotFound, "");
                         }
-                        action?.Invoke();
+                        returnToIdleScreen?.Invoke();
                         return;
                     }
                 }
