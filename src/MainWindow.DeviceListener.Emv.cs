@@ -35,35 +35,35 @@ namespace FirstFloor.ModernUI.App
                 {
                     String batchInfo = "Batch data: " + Environment.NewLine;
 
-                    Dictionary<String, String> dic = BBDeviceController.decodeTlv(tlv);
-                    List<String> keys = dic.Keys.ToList();
+                    Dictionary<String, String> tags = BBDeviceController.decodeTlv(tlv);
+                    List<String> keys = tags.Keys.ToList();
                     keys.Sort();
 
                     foreach (String key in keys)
                     {
-                        if (!Regex.Match(key, ".*[a-z].*").Success || !dic.ContainsKey(key.ToUpper()))
+                        if (!Regex.Match(key, ".*[a-z].*").Success || !tags.ContainsKey(key.ToUpper()))
                         {
-                            String value = dic.get(key);
+                            String value = tags.get(key);
                             batchInfo += key + ": " + value + Environment.NewLine;
                         }
 
                     }
                     setStatus(batchInfo);
 
-                    var TLV = ProcessPaymentHelper.DecryptBatchData(dic);
+                    var decryptedTlv = ProcessPaymentHelper.DecryptBatchData(tags);
 
-                    var dicc = BBDeviceController.decodeTlv(TLV);
+                    var decryptedTags = BBDeviceController.decodeTlv(decryptedTlv);
 
                     mainForm.CurTransactionResultToPos.ValidationKey = mainForm.TransactionDetails.ValidationKey;
-                    mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(dicc, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
+                    mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(decryptedTags, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
 
                     PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv complete to server");
 
-                    Console.WriteLine(mainForm.EMVComplete(mainForm.TransportKey, TLV, UserConfig.SerialNumberSha1));
+                    Console.WriteLine(mainForm.EMVComplete(mainForm.TransportKey, decryptedTlv, UserConfig.SerialNumberSha1));
 
                     PaymentVisibleProgressBarEvent?.Invoke(false, null);
 
-                    lock (MainWindow.signLock)
+                    lock (MainWindow.completeTransactionLock)
                     {
                         mainForm.CompleteTransactionCout = mainForm.CompleteTransactionCout + 1;
                         if (mainForm.CompleteTransactionCout == 2)
@@ -87,30 +87,30 @@ namespace FirstFloor.ModernUI.App
 
                 String reversalInfo = "Reversal data: " + Environment.NewLine;
 
-                Dictionary<String, String> dic = BBDeviceController.decodeTlv(tlv);
-                List<String> keys = dic.Keys.ToList();
+                Dictionary<String, String> tags = BBDeviceController.decodeTlv(tlv);
+                List<String> keys = tags.Keys.ToList();
                 keys.Sort();
 
                 foreach (String key in keys)
                 {
-                    if (!Regex.Match(key, ".*[a-z].*").Success || !dic.ContainsKey(key.ToUpper()))
+                    if (!Regex.Match(key, ".*[a-z].*").Success || !tags.ContainsKey(key.ToUpper()))
                     {
-                        String value = dic.get(key);
+                        String value = tags.get(key);
                         reversalInfo += key + ": " + value + Environment.NewLine;
                     }
 
                 }
                 setStatus(reversalInfo);
 
-                _deTlv = ProcessPaymentHelper.DecryptReversalData(dic);
+                _decryptedReversalTlv = ProcessPaymentHelper.DecryptReversalData(tags);
 
-                var dicc = BBDeviceController.decodeTlv(_deTlv);
+                var decryptedTags = BBDeviceController.decodeTlv(_decryptedReversalTlv);
 
-                mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(dicc, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
+                mainForm.CurTransactionResultToPos = new Obdator.Genius.Winform.Models.TransactionResult(decryptedTags, mainForm.CurTransactionResultToPos, mainForm.isOnLineApproved);
 
                 if (_currentTransactionResult == Bbpos.BBDevice.ClassicDesktop.TransactionResult.TRANSACTION_TERMINATED)
                 {
-                    if (_deTlv != null)
+                    if (_decryptedReversalTlv != null)
                     {
                         IccCardRemove();
                     }
@@ -267,15 +267,15 @@ namespace FirstFloor.ModernUI.App
 
                     for (int i = 0; i < tlvList.Count; i++)
                     {
-                        TLV _tlv = tlvList[i];
-                        TLVDescription description = TLVDescription.TLV_TABLE.get(_tlv.tag.ToUpper());
-                        setStatus(_tlv.tag + " : " + _tlv.value);
+                        TLV tlvEntry = tlvList[i];
+                        TLVDescription description = TLVDescription.TLV_TABLE.get(tlvEntry.tag.ToUpper());
+                        setStatus(tlvEntry.tag + " : " + tlvEntry.value);
                         if (description != null)
                         {
                             setStatus("Name: " + description.name);
                             if (description.format.StartsWith("ans") || description.tag.Equals("84", StringComparison.OrdinalIgnoreCase))
                             {
-                                setStatus("ASCII: " + UtilsData.hexString2AsciiString(_tlv.value) + Environment.NewLine);
+                                setStatus("ASCII: " + UtilsData.hexString2AsciiString(tlvEntry.value) + Environment.NewLine);
                             }
                         }
                         setStatus("");
@@ -475,48 +475,48 @@ namespace FirstFloor.ModernUI.App
                     }
 
 
-                    String[] EMV = ProcessPaymentHelper.DecryptTLVData(decodeData);
+                    String[] emvData = ProcessPaymentHelper.DecryptTLVData(decodeData);
                     mainForm.isOnLineApproved = "";
 
                     PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Emv Request to server");
-                    EmvAuthorizeResult EMVAuthorizze = mainForm.EMVAuthor(mainForm.TransportKey, EMV, "CONTACT", TipAmount.ToString(), "0", UserConfig.SerialNumberSha1);
+                    EmvAuthorizeResult emvAuthorizeResult = mainForm.EMVAuthor(mainForm.TransportKey, emvData, "CONTACT", TipAmount.ToString(), "0", UserConfig.SerialNumberSha1);
                     mainForm.IsEmvAuthorized = true;
                     PaymentVisibleProgressBarEvent?.Invoke(false, null);
 
-                    mainForm.CurTransactionResultToPos.Token = EMVAuthorizze.Token;
-                    mainForm.CurTransactionResultToPos.AuthorizationCode = EMVAuthorizze.AuthorizationCode;
-                    mainForm.CurTransactionResultToPos.ErrorMessage = EMVAuthorizze.ErrorMessage;
-                    mainForm.CurTransactionResultToPos.AmountApproved = EMVAuthorizze.AmountApproved;
-                    if (EMVAuthorizze.TransactionDate != null)
+                    mainForm.CurTransactionResultToPos.Token = emvAuthorizeResult.Token;
+                    mainForm.CurTransactionResultToPos.AuthorizationCode = emvAuthorizeResult.AuthorizationCode;
+                    mainForm.CurTransactionResultToPos.ErrorMessage = emvAuthorizeResult.ErrorMessage;
+                    mainForm.CurTransactionResultToPos.AmountApproved = emvAuthorizeResult.AmountApproved;
+                    if (emvAuthorizeResult.TransactionDate != null)
                     {
-                        mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy h:mm:ss tt}", Convert.ToDateTime(EMVAuthorizze.TransactionDate.
+                        mainForm.CurTransactionResultToPos.TransactionDate = (String.Format("{0:M/d/yyyy h:mm:ss tt}", Convert.ToDateTime(emvAuthorizeResult.TransactionDate.
                         Split('.')[0]))).Replace("上午", "AM").Replace("下午", "PM");
                     }
-                    mainForm.CurTransactionResultToPos.ValidationKey = EMVAuthorizze.ValidationKey;
+                    mainForm.CurTransactionResultToPos.ValidationKey = emvAuthorizeResult.ValidationKey;
 
-                    if (EMVAuthorizze.Status.ToUpper() == "APPROVED")
+                    if (emvAuthorizeResult.Status.ToUpper() == "APPROVED")
                     {
                         mainForm.isOnLineApproved = "true";
                     }
-                    string TlvData = EMVAuthorizze.AdditionalParameters.TlvData;
+                    string tlvDataBase64 = emvAuthorizeResult.AdditionalParameters.TlvData;
 
                     StringBuilder sb = new StringBuilder();
 
-                    string EncrypterdTlvData = "";
-                    if (TlvData != "" && TlvData != null)
+                    string tlvDataHex = "";
+                    if (tlvDataBase64 != "" && tlvDataBase64 != null)
                     {
-                        EncrypterdTlvData = UtilsData.toHexString(Base64.Decode(TlvData));
+                        tlvDataHex = UtilsData.toHexString(Base64.Decode(tlvDataBase64));
                     }
 
-                    if (EncrypterdTlvData.Contains("8A02"))
+                    if (tlvDataHex.Contains("8A02"))
                     {
-                        mainForm.bbDeviceController.sendOnlineProcessResult(EncrypterdTlvData);
+                        mainForm.bbDeviceController.sendOnlineProcessResult(tlvDataHex);
                     }
                     else
                     {
                         // send 8a
-                        sb.Append(EncrypterdTlvData);
-                        if (EMVAuthorizze.Status.ToUpper() == "APPROVED")
+                        sb.Append(tlvDataHex);
+                        if (emvAuthorizeResult.Status.ToUpper() == "APPROVED")
                         {
                             sb.Append("8a023030");
                         }

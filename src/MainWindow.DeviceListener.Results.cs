@@ -32,8 +32,8 @@ namespace FirstFloor.ModernUI.App {
                     }
                     UserConfig.LastConnectedDevice.PortInfo = mainForm.ConnectingPortInfo;
                     mainForm.ConnectedPortInfo = mainForm.ConnectingPortInfo;
-                    Obdator.Genius.Winform.CommonMethod.DataPersistence dp = new Obdator.Genius.Winform.CommonMethod.DataPersistence();
-                    dp.SaveSerializeObject("LastConnectedDevice.dat", UserConfig.LastConnectedDevice);
+                    Obdator.Genius.Winform.CommonMethod.DataPersistence dataPersistence = new Obdator.Genius.Winform.CommonMethod.DataPersistence();
+                    dataPersistence.SaveSerializeObject("LastConnectedDevice.dat", UserConfig.LastConnectedDevice);
                     mainForm.DeviceInfo = FirstFloor.ModernUI.App.Tools.TypeConvert.DictionaryToObject<Models.DeviceInfo>(deviceInfoData);
                     UserConfig.ActualSerialNumber = mainForm.DeviceInfo.serialNumber;
                     if (UserConfig.ProductionMode)
@@ -59,205 +59,205 @@ namespace FirstFloor.ModernUI.App {
                     mainForm.uid = deviceInfoData.get("uid");
                     dismissDialog();
 
-                    string result1 = deviceInfoData.get("isSupportedTrack1");
-                    string result2 = deviceInfoData.get("isSupportedTrack2");
-                    string result3 = deviceInfoData.get("isSupportedTrack3");
-                    string result4 = deviceInfoData.get("bootloaderVersion");
-                    string result5 = deviceInfoData.get("firmwareVersion");
-                    string result6 = deviceInfoData.get("mainProcessorVersion");
-                    string result7 = deviceInfoData.get("coprocessorVersion");
-                    string result8 = deviceInfoData.get("coprocessorBootloaderVersion");
-                    string result9 = deviceInfoData.get("isUsbConnected");
-                    string result10 = deviceInfoData.get("isCharging");
-                    string result11 = deviceInfoData.get("batteryLevel");
-                    string result12 = deviceInfoData.get("batteryPercentage");
-                    string result13 = deviceInfoData.get("hardwareVersion");
-                    string result14 = deviceInfoData.get("productId");
-                    string result15 = deviceInfoData.get("pinKsn");
-                    string result16 = deviceInfoData.get("emvKsn");
-                    string result17 = deviceInfoData.get("trackKsn");
-                    string result18 = deviceInfoData.get("terminalSettingVersion");
-                    string result19 = deviceInfoData.get("deviceSettingVersion");
-                    string result20 = deviceInfoData.get("formatID") ?? "";
-                    string result21 = deviceInfoData.get("vendorID");
-                    string result22 = deviceInfoData.get("csn");
-                    string result23 = deviceInfoData.get("uid");
-                    string result24 = deviceInfoData.get("serialNumber");
-                    string result25 = deviceInfoData.get("modelName");
-                    string result26 = deviceInfoData.get("macKsn");
-                    string result27 = deviceInfoData.get("nfcKsn");
-                    string result28 = deviceInfoData.get("messageKsn");
-                    string result29 = deviceInfoData.get("bID");
-                    string result30 = deviceInfoData.get("publicKeyVersion");
+                    string isSupportedTrack1 = deviceInfoData.get("isSupportedTrack1");
+                    string isSupportedTrack2 = deviceInfoData.get("isSupportedTrack2");
+                    string isSupportedTrack3 = deviceInfoData.get("isSupportedTrack3");
+                    string bootloaderVersion = deviceInfoData.get("bootloaderVersion");
+                    string firmwareVersion = deviceInfoData.get("firmwareVersion");
+                    string mainProcessorVersion = deviceInfoData.get("mainProcessorVersion");
+                    string coprocessorVersion = deviceInfoData.get("coprocessorVersion");
+                    string coprocessorBootloaderVersion = deviceInfoData.get("coprocessorBootloaderVersion");
+                    string isUsbConnected = deviceInfoData.get("isUsbConnected");
+                    string isCharging = deviceInfoData.get("isCharging");
+                    string batteryLevel = deviceInfoData.get("batteryLevel");
+                    string batteryPercentage = deviceInfoData.get("batteryPercentage");
+                    string hardwareVersion = deviceInfoData.get("hardwareVersion");
+                    string productId = deviceInfoData.get("productId");
+                    string pinKsn = deviceInfoData.get("pinKsn");
+                    string emvKsn = deviceInfoData.get("emvKsn");
+                    string trackKsn = deviceInfoData.get("trackKsn");
+                    string terminalSettingVersion = deviceInfoData.get("terminalSettingVersion");
+                    string deviceSettingVersion = deviceInfoData.get("deviceSettingVersion");
+                    string formatId = deviceInfoData.get("formatID") ?? "";
+                    string vendorId = deviceInfoData.get("vendorID");
+                    string csn = deviceInfoData.get("csn");
+                    string uid = deviceInfoData.get("uid");
+                    string serialNumber = deviceInfoData.get("serialNumber");
+                    string modelName = deviceInfoData.get("modelName");
+                    string macKsn = deviceInfoData.get("macKsn");
+                    string nfcKsn = deviceInfoData.get("nfcKsn");
+                    string messageKsn = deviceInfoData.get("messageKsn");
+                    string bId = deviceInfoData.get("bID");
+                    string publicKeyVersion = deviceInfoData.get("publicKeyVersion");
 
-                    string vendorID2 = "";
-                    if (result21 != null && !result21.Equals("", StringComparison.OrdinalIgnoreCase) && !result21.JavaSubString(0, 2).Equals("00", StringComparison.OrdinalIgnoreCase))
+                    string vendorIdAscii = "";
+                    if (vendorId != null && !vendorId.Equals("", StringComparison.OrdinalIgnoreCase) && !vendorId.JavaSubString(0, 2).Equals("00", StringComparison.OrdinalIgnoreCase))
                     {
-                        vendorID2 = UtilsData.hexString2AsciiString(result21);
+                        vendorIdAscii = UtilsData.hexString2AsciiString(vendorId);
                     }
 
                     string result = "";
 
-                    if (result20 != null && !result20.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (formatId != null && !formatId.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Format ID: " + result20 + System.Environment.NewLine;
+                        result = result + "Format ID: " + formatId + System.Environment.NewLine;
                     }
-                    if (result21 != null && !result21.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (vendorId != null && !vendorId.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Vender ID: " + result21 + System.Environment.NewLine;
+                        result = result + "Vender ID: " + vendorId + System.Environment.NewLine;
                     }
-                    if (vendorID2 != null && !vendorID2.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (vendorIdAscii != null && !vendorIdAscii.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Vender ID (ASCII): " + vendorID2 + System.Environment.NewLine;
+                        result = result + "Vender ID (ASCII): " + vendorIdAscii + System.Environment.NewLine;
                     }
-                    if (result4 != null && !result4.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (bootloaderVersion != null && !bootloaderVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Bootloader Version: " + result4 + System.Environment.NewLine;
+                        result = result + "Bootloader Version: " + bootloaderVersion + System.Environment.NewLine;
                     }
-                    if (result5 != null && !result5.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (firmwareVersion != null && !firmwareVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Firmware Version: " + result5 + System.Environment.NewLine;
+                        result = result + "Firmware Version: " + firmwareVersion + System.Environment.NewLine;
                     }
-                    if (result6 != null && !result6.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (mainProcessorVersion != null && !mainProcessorVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Main Processor Version: " + result6 + System.Environment.NewLine;
+                        result = result + "Main Processor Version: " + mainProcessorVersion + System.Environment.NewLine;
                     }
-                    if (result7 != null && !result7.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (coprocessorVersion != null && !coprocessorVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Coprocessor Version: " + result7 + System.Environment.NewLine;
+                        result = result + "Coprocessor Version: " + coprocessorVersion + System.Environment.NewLine;
                     }
-                    if (result8 != null && !result8.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (coprocessorBootloaderVersion != null && !coprocessorBootloaderVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Coprocessor Bootloader Version: " + result8 + System.Environment.NewLine;
+                        result = result + "Coprocessor Bootloader Version: " + coprocessorBootloaderVersion + System.Environment.NewLine;
                     }
-                    if (result9 != null && !result9.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (isUsbConnected != null && !isUsbConnected.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "USB Connected: " + result9 + System.Environment.NewLine;
+                        result = result + "USB Connected: " + isUsbConnected + System.Environment.NewLine;
                     }
-                    if (result10 != null && !result10.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (isCharging != null && !isCharging.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Charging: " + result10 + System.Environment.NewLine;
+                        result = result + "Charging: " + isCharging + System.Environment.NewLine;
                     }
-                    if (result11 != null && !result11.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (batteryLevel != null && !batteryLevel.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Battery Level: " + result11 + System.Environment.NewLine;
+                        result = result + "Battery Level: " + batteryLevel + System.Environment.NewLine;
                     }
-                    if (result12 != null && !result12.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (batteryPercentage != null && !batteryPercentage.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Battery Percentage: " + result12 + System.Environment.NewLine;
+                        result = result + "Battery Percentage: " + batteryPercentage + System.Environment.NewLine;
                     }
-                    if (result13 != null && !result13.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (hardwareVersion != null && !hardwareVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Hardware Version: " + result13 + System.Environment.NewLine;
+                        result = result + "Hardware Version: " + hardwareVersion + System.Environment.NewLine;
                     }
-                    if (result1 != null && !result1.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (isSupportedTrack1 != null && !isSupportedTrack1.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Track 1 Supported: " + result1 + System.Environment.NewLine;
+                        result = result + "Track 1 Supported: " + isSupportedTrack1 + System.Environment.NewLine;
                     }
-                    if (result2 != null && !result2.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (isSupportedTrack2 != null && !isSupportedTrack2.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Track 2 Supported: " + result2 + System.Environment.NewLine;
+                        result = result + "Track 2 Supported: " + isSupportedTrack2 + System.Environment.NewLine;
                     }
-                    if (result3 != null && !result3.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (isSupportedTrack3 != null && !isSupportedTrack3.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Track 3 Supported: " + result3 + System.Environment.NewLine;
+                        result = result + "Track 3 Supported: " + isSupportedTrack3 + System.Environment.NewLine;
                     }
-                    if (result14 != null && !result14.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (productId != null && !productId.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Product ID: " + result14 + System.Environment.NewLine;
+                        result = result + "Product ID: " + productId + System.Environment.NewLine;
                     }
-                    if (result15 != null && !result15.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (pinKsn != null && !pinKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "PIN KSN: " + result15 + System.Environment.NewLine;
+                        result = result + "PIN KSN: " + pinKsn + System.Environment.NewLine;
                     }
-                    if (result16 != null && !result16.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (emvKsn != null && !emvKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "EMV KSN: " + result16 + System.Environment.NewLine;
+                        result = result + "EMV KSN: " + emvKsn + System.Environment.NewLine;
                     }
-                    if (result17 != null && !result17.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (trackKsn != null && !trackKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Track KSN: " + result17 + System.Environment.NewLine;
+                        result = result + "Track KSN: " + trackKsn + System.Environment.NewLine;
                     }
-                    if (result18 != null && !result18.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (terminalSettingVersion != null && !terminalSettingVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Terminal Setting Version: " + result18 + System.Environment.NewLine;
+                        result = result + "Terminal Setting Version: " + terminalSettingVersion + System.Environment.NewLine;
                     }
-                    if (result19 != null && !result19.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (deviceSettingVersion != null && !deviceSettingVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Device Setting Version: " + result19 + System.Environment.NewLine;
+                        result = result + "Device Setting Version: " + deviceSettingVersion + System.Environment.NewLine;
                     }
-                    if (result22 != null && !result22.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (csn != null && !csn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "CSN: " + result22 + System.Environment.NewLine;
+                        result = result + "CSN: " + csn + System.Environment.NewLine;
                     }
-                    if (result23 != null && !result23.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (uid != null && !uid.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "UID: " + result23 + System.Environment.NewLine;
+                        result = result + "UID: " + uid + System.Environment.NewLine;
                     }
-                    if (result24 != null && !result24.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (serialNumber != null && !serialNumber.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Serial Number: " + result24 + System.Environment.NewLine;
+                        result = result + "Serial Number: " + serialNumber + System.Environment.NewLine;
                     }
-                    if (result25 != null && !result25.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (modelName != null && !modelName.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Model Name: " + result25 + System.Environment.NewLine;
+                        result = result + "Model Name: " + modelName + System.Environment.NewLine;
                     }
-                    if (result26 != null && !result26.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (macKsn != null && !macKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "MAC KSN: " + result26 + System.Environment.NewLine;
+                        result = result + "MAC KSN: " + macKsn + System.Environment.NewLine;
                     }
-                    if (result27 != null && !result27.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (nfcKsn != null && !nfcKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "NFC KSN: " + result27 + System.Environment.NewLine;
+                        result = result + "NFC KSN: " + nfcKsn + System.Environment.NewLine;
                     }
-                    if (result28 != null && !result28.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (messageKsn != null && !messageKsn.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Message KSN: " + result28 + System.Environment.NewLine;
+                        result = result + "Message KSN: " + messageKsn + System.Environment.NewLine;
                     }
-                    if (result29 != null && !result29.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (bId != null && !bId.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "B ID: " + result29 + System.Environment.NewLine;
+                        result = result + "B ID: " + bId + System.Environment.NewLine;
                     }
-                    if (result30 != null && !result30.Equals("", StringComparison.OrdinalIgnoreCase))
+                    if (publicKeyVersion != null && !publicKeyVersion.Equals("", StringComparison.OrdinalIgnoreCase))
                     {
-                        result = result + "Public Key Version: " + result30 + System.Environment.NewLine;
+                        result = result + "Public Key Version: " + publicKeyVersion + System.Environment.NewLine;
                     }
 
                     setStatus(result);
 
-                    if (result20.Equals("22"))
+                    if (formatId.Equals("22"))
                     {
                         mainForm.setFormatID(0);
                     }
-                    else if (result20.Equals("36"))
+                    else if (formatId.Equals("36"))
                     {
                         mainForm.setFormatID(1);
                     }
-                    else if (result20.Equals("46"))
+                    else if (formatId.Equals("46"))
                     {
                         mainForm.setFormatID(2);
                     }
-                    else if (result20.Equals("54"))
+                    else if (formatId.Equals("54"))
                     {
                         mainForm.setFormatID(3);
                     }
-                    else if (result20.Equals("55"))
+                    else if (formatId.Equals("55"))
                     {
                         mainForm.setFormatID(4);
                     }
-                    else if (result20.Equals("60"))
+                    else if (formatId.Equals("60"))
                     {
                         mainForm.setFormatID(5);
                     }
-                    else if (result20.Equals("61"))
+                    else if (formatId.Equals("61"))
                     {
                         mainForm.setFormatID(6);
                     }
-                    else if (result20.Equals("64"))
+                    else if (formatId.Equals("64"))
                     {
                         mainForm.setFormatID(7);
                     }
-                    else if (result20.Equals("65"))
+                    else if (formatId.Equals("65"))
                     {
                         mainForm.setFormatID(8);
                     }
@@ -267,9 +267,9 @@ namespace FirstFloor.ModernUI.App {
                     }
 
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    FirstFloor.ModernUI.App.Log.Log4netHelper.WriteLog("Exception", "" ,exception1);
+                    FirstFloor.ModernUI.App.Log.Log4netHelper.WriteLog("Exception", "" ,exception);
                 }
 
             }
@@ -346,7 +346,7 @@ namespace FirstFloor.ModernUI.App {
             {
                 setStatus("[onReturnEncryptPinResult]");
                 string ksn = data.get("ksn");
-                string encyptedPinBlock = data.get("epb");
+                string encryptedPinBlock = data.get("epb");
                 string randomNumber = data.get("randomNumber");
                 string encryptWorkingKey = data.get("encWorkingKey");
                 string errorMessage = data.get("errorMessage");
@@ -361,7 +361,7 @@ namespace FirstFloor.ModernUI.App {
                     tempResult = tempResult + "Encrypt PIN fail. " + ksn + System.Environment.NewLine;
                 }
                 tempResult = tempResult + "KSN: " + ksn + System.Environment.NewLine;
-                tempResult = tempResult + "EPB: " + encyptedPinBlock + System.Environment.NewLine;
+                tempResult = tempResult + "EPB: " + encryptedPinBlock + System.Environment.NewLine;
                 tempResult = tempResult + "Random number: " + randomNumber + System.Environment.NewLine;
                 tempResult = tempResult + "Encrypted working key: " + encryptWorkingKey + System.Environment.NewLine;
                 tempResult = tempResult + "Error message: " + errorMessage;
@@ -473,17 +473,17 @@ namespace FirstFloor.ModernUI.App {
 
                         if (tag.ToUpper().Equals(TagList.EMV_REPORT_TEMPLATE, StringComparison.OrdinalIgnoreCase))
                         {
-                            Dictionary<string, string> tVtags = Bbpos.BBDevice.ClassicDesktop.BBDeviceController.decodeTlv(value);
+                            Dictionary<string, string> templateTags = Bbpos.BBDevice.ClassicDesktop.BBDeviceController.decodeTlv(value);
 
-                            List<string> tlvList2 = new List<string>(tVtags.Keys).ToList();
-                            tlvList2.Sort();
-                            foreach (String tVtag in tlvList2)
+                            List<string> templateTagList = new List<string>(templateTags.Keys).ToList();
+                            templateTagList.Sort();
+                            foreach (String templateTag in templateTagList)
                             {
-                                if (!Regex.Match(tVtag, ".*[a-z].*").Success || !tVtags.ContainsKey(tVtag.ToUpper()))
+                                if (!Regex.Match(templateTag, ".*[a-z].*").Success || !templateTags.ContainsKey(templateTag.ToUpper()))
                                 {
-                                    String tVvalue = tVtags.get(tVtag);
+                                    String templateValue = templateTags.get(templateTag);
 
-                                    result = result + System.Environment.NewLine + tVtag + ": " + tVvalue;
+                                    result = result + System.Environment.NewLine + templateTag + ": " + templateValue;
                                 }
                             }
                         }
@@ -651,13 +651,13 @@ namespace FirstFloor.ModernUI.App {
                             }
                         }
 
-                        if (_currentTransactionResult == Bbpos.BBDevice.ClassicDesktop.TransactionResult.CARD_REMOVED && _deTlv != null)
+                        if (_currentTransactionResult == Bbpos.BBDevice.ClassicDesktop.TransactionResult.CARD_REMOVED && _decryptedReversalTlv != null)
                         {
 
                             IccCardRemove();
 
                         }
-                        lock (MainWindow.signLock)
+                        lock (MainWindow.completeTransactionLock)
                         {
                             mainForm.CompleteTransactionCout++;
                             if (mainForm.CompleteTransactionCout == 2)
@@ -687,7 +687,7 @@ namespace FirstFloor.ModernUI.App {
                         }
                     ));
                 MainWindow.PaymentVisibleProgressBarEvent?.Invoke(true, (UserConfig.ProductionMode) ? "Processing..." : "Sending Emv complete to server");
-                mainForm.EMVComplete(mainForm.TransportKey, _deTlv, UserConfig.SerialNumberSha1);
+                mainForm.EMVComplete(mainForm.TransportKey, _decryptedReversalTlv, UserConfig.SerialNumberSha1);
                 mainForm.Dispatcher.Invoke(
                     new Action(
                         () =>

@@ -31,7 +31,7 @@ namespace FirstFloor.ModernUI.App
             private readonly Object sharedMonitor = new Object();
             private readonly int DELAY_CONSTANT = 2000;
 
-            private string _deTlv;
+            private string _decryptedReversalTlv;
             private TransactionResult _currentTransactionResult;
 
             public MyBBDeviceControllerListener(MainWindow mainForm)
@@ -220,7 +220,7 @@ namespace FirstFloor.ModernUI.App
                 dismissDialog();
                 setStatus(checkCardResult + "" + Environment.NewLine);
                 // A new card read starts a new transaction: no earlier reversal data is carried into it.
-                _deTlv = null;
+                _decryptedReversalTlv = null;
 
                 ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.OnReturnCheckCardResult;
                 ObdatorStatus.RunTransactionStatus = TransactionStatus.TransactionStatusWaitReadCard;
@@ -335,7 +335,7 @@ namespace FirstFloor.ModernUI.App
                         string productType = decodeData.get("productType");
                         string trackEncoding = decodeData.get("trackEncoding");
 
-                        string randomNumber1 = decodeData.get("randomNumber");
+                        string randomNumber = decodeData.get("randomNumber");
                         string finalMessage = decodeData.get("finalMessage");
                         string encWorkingKey = decodeData.get("encWorkingKey");
                         string mac = decodeData.get("mac");
@@ -365,7 +365,7 @@ namespace FirstFloor.ModernUI.App
                         mcr += ("Partial Track: " + partialTrack + Environment.NewLine);
                         mcr += ("Product Type: " + productType + Environment.NewLine);
                         mcr += ("Track Encoding: " + trackEncoding + Environment.NewLine);
-                        mcr += ("Random Number: " + randomNumber1 + Environment.NewLine);
+                        mcr += ("Random Number: " + randomNumber + Environment.NewLine);
                         mcr += ("Final Message: " + finalMessage + Environment.NewLine);
                         mcr += ("Encrypted Working Key: " + encWorkingKey + Environment.NewLine);
                         mcr += ("MAC: " + mac + Environment.NewLine);
@@ -405,10 +405,10 @@ namespace FirstFloor.ModernUI.App
                         // add a check to check if the card is a contact chip
                         if (serviceCode.Length == 3)
                         {
-                            int i = Convert.ToInt16(serviceCode.Substring(0, 1));
+                            int firstServiceCodeDigit = Convert.ToInt16(serviceCode.Substring(0, 1));
                             // A first service-code digit of 2 or 6 marks a chip-capable card, so
                             // the swipe is refused and the customer is asked to insert.
-                            if (i == 2 || i == 6)
+                            if (firstServiceCodeDigit == 2 || firstServiceCodeDigit == 6)
                             {
                                 isContactChip = true;
                             }
@@ -466,13 +466,13 @@ namespace FirstFloor.ModernUI.App
                                 // whichever button is pressed.
                                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    ModernDialog mdExecuteRefundCardPayment = new ModernDialog
+                                    ModernDialog debitNotSupportedDialog = new ModernDialog
                                     {
                                         Title = "Tips",
                                         Content = "Debit Card Not Support!"
                                     };
-                                    mdExecuteRefundCardPayment.Buttons = new Button[] { mdExecuteRefundCardPayment.OkButton, mdExecuteRefundCardPayment.CancelButton };
-                                    mdExecuteRefundCardPayment.ShowDialog();
+                                    debitNotSupportedDialog.Buttons = new Button[] { debitNotSupportedDialog.OkButton, debitNotSupportedDialog.CancelButton };
+                                    debitNotSupportedDialog.ShowDialog();
 
                                     mainForm.CheckCard();
                                 }));
@@ -517,9 +517,9 @@ namespace FirstFloor.ModernUI.App
                             string productType = decodeData.get("productType");
                             string trackEncoding = decodeData.get("trackEncoding");
 
-                            string randomNumber1 = decodeData.get("randomNumber");
+                            string randomNumber = decodeData.get("randomNumber");
                             string encWorkingKey = decodeData.get("encWorkingKey");
-                            string mac1 = decodeData.get("mac");
+                            string mac = decodeData.get("mac");
 
                             NFCTransData += ("Format ID: " + formatId + Environment.NewLine);
                             NFCTransData += ("Masked PAN: " + maskedPAN + Environment.NewLine);
@@ -540,9 +540,9 @@ namespace FirstFloor.ModernUI.App
                             NFCTransData += ("Partial Track: " + partialTrack + Environment.NewLine);
                             NFCTransData += ("Product Type: " + productType + Environment.NewLine);
                             NFCTransData += ("Track Encoding: " + trackEncoding + Environment.NewLine);
-                            NFCTransData += ("Random Number: " + randomNumber1 + Environment.NewLine);
+                            NFCTransData += ("Random Number: " + randomNumber + Environment.NewLine);
                             NFCTransData += ("Encrypted Working Key: " + encWorkingKey + Environment.NewLine);
-                            NFCTransData += ("MAC: " + mac1 + Environment.NewLine);
+                            NFCTransData += ("MAC: " + mac + Environment.NewLine);
                         }
                         setStatus(NFCTransData);
 
@@ -571,12 +571,12 @@ namespace FirstFloor.ModernUI.App
                         {
                             // The keys are sorted so the log lists them in a fixed order. This
                             // result only logs and does not re-arm the reader.
-                            List<string> list1 = decodeData.Keys.ToList();
-                            list1.Sort();
-                            foreach (string key in list1)
+                            List<string> keys = decodeData.Keys.ToList();
+                            keys.Sort();
+                            foreach (string key in keys)
                             {
-                                string value1 = decodeData.get(key);
-                                result += key + ": " + value1 + Environment.NewLine;
+                                string value = decodeData.get(key);
+                                result += key + ": " + value + Environment.NewLine;
                             }
                         }
                         setStatus(result);
@@ -605,7 +605,7 @@ namespace FirstFloor.ModernUI.App
         public static string DeviceState = "2344234";
 
 
-        private static object signLock = new object();
+        private static object completeTransactionLock = new object();
 
         public static bool Paymenting = false;
 
