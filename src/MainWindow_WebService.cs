@@ -26,7 +26,6 @@ namespace FirstFloor.ModernUI.App
     /// </summary>
     public partial class MainWindow : ModernWindow
     {
-        #region new useGift
         /// <summary>
         /// Gift cards are read by swipe only.
         /// </summary>
@@ -37,13 +36,12 @@ namespace FirstFloor.ModernUI.App
             this.checkCardMode = CheckCardMode.SWIPE;
             this.CheckCard();
         }
-        #endregion
 
-        public void SetCloseButtonIsEnabled(bool IsEnabled)
+        public void SetCloseButtonIsEnabled(bool isEnabled)
         {
             if (this.closeButton != null)
             {
-                closeButton.IsEnabled = IsEnabled;
+                closeButton.IsEnabled = isEnabled;
             }
         }
 
@@ -102,7 +100,6 @@ namespace FirstFloor.ModernUI.App
                 return;
             }
         }
-        #region Complete1
         /// <summary>
         /// Returns "" on success, or the service's error text. Any exception, including a null
         /// CurTransactionResultToPos or null settings, becomes "Network failure".
@@ -192,7 +189,6 @@ namespace FirstFloor.ModernUI.App
                 return "Network failure";
             }
         }
-        #endregion
 
         public void UpdateSettingsTimeOut()
         {
@@ -299,7 +295,6 @@ namespace FirstFloor.ModernUI.App
             { IsBackground = true }).Start();
         }
 
-        #region Complete2
         private void SwipeCard(Dictionary<string, string> decodeData)
         {
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.SwipeCard;
@@ -314,20 +309,20 @@ namespace FirstFloor.ModernUI.App
             {
                 if (!decodeData.Keys.Contains("track2EqKsn") && !decodeData.Keys.Contains("encTrack2Eq"))
                 {
-                    string decrData = ProcessPaymentHelper.DecryptTLVData(decodeData)[0];
-                    var collectionTLV = TLVParser.parse(decrData);
+                    string decryptedTlv = ProcessPaymentHelper.DecryptTLVData(decodeData)[0];
+                    var tlvList = TLVParser.parse(decryptedTlv);
                     string tagEqTrack = "";
-                    foreach (var item in collectionTLV)
+                    foreach (var item in tlvList)
                     {
                         if (item.tag == "9F6B")
                         {
                             tagEqTrack = item.value;
                         }
                     }
-                    string[] temp = EmvSwipeDecrypt.eqTrack2ToTrackData(tagEqTrack);
+                    string[] eqTrackData = EmvSwipeDecrypt.eqTrack2ToTrackData(tagEqTrack);
                     // Only the first element returned is used, and it is passed as both track
                     // arguments to CreditCardSale.
-                    trackData = new string[] { temp[0], temp[0] };
+                    trackData = new string[] { eqTrackData[0], eqTrackData[0] };
                 }
                 // When track2EqKsn is present, the tapped-data decryption replaces anything taken
                 // from TLV above.
@@ -339,18 +334,18 @@ namespace FirstFloor.ModernUI.App
             }
             else if (emvRefund)
             {
-                string decrData = ProcessPaymentHelper.DecryptTLVData(decodeData)[0];
-                var collectionTLV = TLVParser.parse(decrData);
+                string decryptedTlv = ProcessPaymentHelper.DecryptTLVData(decodeData)[0];
+                var tlvList = TLVParser.parse(decryptedTlv);
                 string tagEqTrack = "";
-                foreach (var item in collectionTLV)
+                foreach (var item in tlvList)
                 {
                     if (item.tag == "57")
                     {
                         tagEqTrack = item.value;
                     }
                 }
-                string[] temp = EmvSwipeDecrypt.eqTrack2ToTrackData(tagEqTrack);
-                trackData = new string[] { temp[0], temp[0] };
+                string[] eqTrackData = EmvSwipeDecrypt.eqTrack2ToTrackData(tagEqTrack);
+                trackData = new string[] { eqTrackData[0], eqTrackData[0] };
             }
             else
             {
@@ -360,7 +355,6 @@ namespace FirstFloor.ModernUI.App
 
             this.CreditCardSale(trackData[0], trackData[1], type, TransportKey, false, this.curPaymentMethod, TipAmount.ToString());
         }
-        #endregion
 
         public void KeyedEntry(Dictionary<string, string> cardInfo)
         {
@@ -375,18 +369,18 @@ namespace FirstFloor.ModernUI.App
             // cardInfo must hold accountNumber, expDate, cvv and zipCode, or the indexer throws
             // KeyNotFoundException.
             var response = this.KeyedEntrySale(paymentMethod, TransportKey, cardInfo["accountNumber"], cardInfo["expDate"], cardInfo["cvv"], cardInfo["zipCode"], TipAmount.ToString());
-            bool IsNeedSignature = true;
-            // The signature flag passed to TransactionResult is set only for a healthcare total
+            bool includeHealthCare = true;
+            // The health-care flag passed to TransactionResult is set only for a healthcare total
             // above zero.
             if (TransactionDetails.HealthCareAmountDetails.HealthCareTotalAmount > decimal.Zero)
             {
-                IsNeedSignature = true;
+                includeHealthCare = true;
             }
             else
             {
-                IsNeedSignature = false;
+                includeHealthCare = false;
             }
-            Obdator.Genius.Winform.Models.TransactionResult transactionResult = new Obdator.Genius.Winform.Models.TransactionResult(null, response, IsNeedSignature);
+            Obdator.Genius.Winform.Models.TransactionResult transactionResult = new Obdator.Genius.Winform.Models.TransactionResult(null, response, includeHealthCare);
             CurTransactionResultToPos = transactionResult;
             CurTransactionResultToPos.ValidationKey = TransactionDetails.ValidationKey;
             // Server transaction types are mapped to the names the POS expects. FORCESALE becomes
@@ -418,12 +412,12 @@ namespace FirstFloor.ModernUI.App
             CurTransactionResultToPos.AdditionalParameters.KeyedDetails.CvResponse = response.AdditionalParameters.KeyedDetails == null ? "" : response.AdditionalParameters.KeyedDetails.CvResponse;
             CurTransactionResultToPos.AdditionalParameters.KeyedDetails.AvsResponse = response.AdditionalParameters.KeyedDetails == null ? "" : response.AdditionalParameters.KeyedDetails.AvsResponse;
             // The signature_limit entry must exist in the optional settings.
-            var value = UpdateSettingsResult.OptionalSettings.ToList().Find(p => p.Key == "signature_limit").Value;
+            var signatureLimit = UpdateSettingsResult.OptionalSettings.ToList().Find(p => p.Key == "signature_limit").Value;
             if (response.Status == StatusType.APPROVED)
             {
                 // A signature is asked for only when the server requires one and the total is
                 // above signature_limit. This path writes no reply to the POS.
-                if (response.AdditionalParameters.SignatureRequired && TotalAmount > Convert.ToDecimal(value))
+                if (response.AdditionalParameters.SignatureRequired && TotalAmount > Convert.ToDecimal(signatureLimit))
                 {
                     // Less approved than requested means a partial approval. The flag tells the
                     // partial-approval screen that a signature screen follows.
@@ -501,31 +495,31 @@ namespace FirstFloor.ModernUI.App
             // bytes. Each card field after it is encrypted separately under the same session keys.
             string encryptionValidation = Convert.ToBase64String(AESServer.aes256cbcEncrypt(concat(iv, Encoding.Default.GetBytes(transKey)), aesKey, aesHmacKey));
             string encryptedAccountNumber = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(accountNumber), aesKey, aesHmacKey));
-            var expDateReplace = expDate.Replace("/", "");
-            string encryptedExpirationDate = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(expDateReplace), aesKey, aesHmacKey));
+            var expDateDigits = expDate.Replace("/", "");
+            string encryptedExpirationDate = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(expDateDigits), aesKey, aesHmacKey));
             string encryptedCardSecurityCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(cardSecCode), aesKey, aesHmacKey));
             string encryptedAvsStreetZipCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(zipCode), aesKey, aesHmacKey));
 
-            var paymentMethodFinal = "";
+            var indicatorType = "";
             if (paymentMethod == "")
             {
-                paymentMethodFinal = "MANUAL_KEYED";
+                indicatorType = "MANUAL_KEYED";
             }
             else
             {
-                paymentMethodFinal = paymentMethod;
+                indicatorType = paymentMethod;
             }
 
             // Keeps the first six characters and everything from index 12 on, with six zeros
             // between. A 16-digit number "4111111111111111" becomes "411111" + "000000" + "1111",
             // still 16 digits. Numbers shorter than 12 characters make Substring throw
             // ArgumentOutOfRangeException.
-            var last6Digits = accountNumber.Substring(0, 6);
-            var secondLast6Digits = accountNumber.Substring(12);
-            var maskCardNumber = last6Digits + "000000" + secondLast6Digits;
+            var first6Digits = accountNumber.Substring(0, 6);
+            var lastDigits = accountNumber.Substring(12);
+            var maskedCardNumber = first6Digits + "000000" + lastDigits;
             KeyedCreditRequest request = new KeyedCreditRequest
             {
-                AccountNumber = maskCardNumber,
+                AccountNumber = maskedCardNumber,
                 KeyIdentifier = 900,
                 EncryptionKey = encryptionKey,
                 EncryptionValidation = encryptionValidation,
@@ -538,7 +532,7 @@ namespace FirstFloor.ModernUI.App
             MustangSoapClient client = TransactionsService.MustangSoapClient;
             AdditionalRequestParametersWithExtraData parameters = new AdditionalRequestParametersWithExtraData();
             parameters.TipAmount = tip;
-            parameters.IndicatorType = paymentMethodFinal;
+            parameters.IndicatorType = indicatorType;
             ObdatorStatus.CurrenTransactionFlowState = TransactionFlowState.KeyedCreditCardSaleHttpRequest;
             PaymentVisibleProgressBarEvent?.Invoke(true, UserConfig.ProductionMode ? "Processing..." : "Sending Keyed credit sale request to server");
             Log4netHelper.WriteLog("ObdatorWebService", "KeyedCreditCardSale request:", "KeyedCreditCardSale", "<SerialNumber>" + UserConfig.SerialNumberSha1 + "</SerialNumber>\r\n      <TransportKey>" + transKey + "</TransportKey>\r\n      " + XmlUtil.XmlContent(XmlUtil.ObjectToXmlSerializer(request, true)) + "\r\n      " + XmlUtil.XmlContent(XmlUtil.ObjectToXmlSerializer(parameters, true)) + "", null, null);
