@@ -14,7 +14,7 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
     /// </summary>
     public class MyBBDeviceOTAControllerListener : BBDeviceOTAControllerListener
     {
-        FirmWareUpdate mainForm;
+        FirmWareUpdate firmwareUpdatePage;
         internal string getCurrentTime()
         {
             // Uses a fixed culture so the timestamp does not change with the machine's regional
@@ -28,12 +28,12 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
         }
         internal void setStatus(string s)
         {
-            mainForm.appendStatus(s);
+            firmwareUpdatePage.appendStatus(s);
         }
 
-        public MyBBDeviceOTAControllerListener(FirmWareUpdate mainForm)
+        public MyBBDeviceOTAControllerListener(FirmWareUpdate firmwareUpdatePage)
         {
-            this.mainForm = mainForm;
+            this.firmwareUpdatePage = firmwareUpdatePage;
         }
         void BBDeviceOTAControllerListener.onReturnOTAProgress(double percentage)
         {
@@ -43,7 +43,7 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
             {
                 // At most two decimals with no trailing zeros: 42.5 gives "42.5%", 33.333 gives
                 // "33.33%", 100 gives "100%".
-                mainForm.BusyIndicatorFullTransparent.Text = percentage.ToString("0.##") + "%";
+                firmwareUpdatePage.BusyIndicatorFullTransparent.Text = percentage.ToString("0.##") + "%";
             });
             setStatus("(" + getCurrentTime() + ") [onReturnOTAProgress] percentage : " + percentage);
         }
@@ -56,7 +56,7 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    mainForm.BusyIndicatorFullTransparent.IsBusy = false;
+                    firmwareUpdatePage.BusyIndicatorFullTransparent.IsBusy = false;
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
                     // The message line is added only when it has visible text, so an empty or
@@ -85,7 +85,7 @@ namespace FirstFloor.ModernUI.App.BBDeviceOTA
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    mainForm.BusyIndicatorFullTransparent.IsBusy = false;
+                    firmwareUpdatePage.BusyIndicatorFullTransparent.IsBusy = false;
                     System.Text.StringBuilder sb = new System.Text.StringBuilder();
 
                     if (!string.IsNullOrWhiteSpace(message))

@@ -40,7 +40,7 @@ namespace FirstFloor.ModernUI.App.Log
         /// Formatting and writing are queued on the UI dispatcher, so this returns before anything
         /// is written and can be called from worker threads.
         /// </summary>
-        public static void WriteLog(string description, string header, string methodName = null, string content = null, Type type = null, object obj = null )
+        public static void WriteLog(string description, string header, string methodName = null, string content = null, Type type = null, object responseObject = null )
         {
             Application.Current.Dispatcher.InvokeAsync((() =>
             {
@@ -51,10 +51,10 @@ namespace FirstFloor.ModernUI.App.Log
                 }
 
          
-                // obj is serialized only when type is non-null. The type value itself is not used.
+                // responseObject is serialized only when type is non-null. The type value itself is not used.
                 if (type!=null)
                 {
-                    string responseXmlRawContent = XmlUtil.ObjectToXmlSerializer(obj,true); //response raw xml
+                    string responseXmlRawContent = XmlUtil.ObjectToXmlSerializer(responseObject,true); //response raw xml
                     header += JoinSoapXML(methodName, responseXmlRawContent);
 
                 }
@@ -140,10 +140,9 @@ namespace FirstFloor.ModernUI.App.Log
 
             // The header fields are separated by spaces and the detail starts on the next line,
             // which is why callers end their detail with a newline.
-            string content = $"{"<134>1"} {dateTime} - {"com.lorbetix.www.obdator"} - {description} [{"MW@55555"} EventClass=\"{"CED"}\" EventSeverity=\"{"134"}\" ApplicationVersion=\"{UserConfig.FileVersion}\" SerialNumber=\"{UserConfig.SerialNumber}\" ] {Environment.NewLine}{detail}" ;
+            return $"{"<134>1"} {dateTime} - {"com.lorbetix.www.obdator"} - {description} [{"MW@55555"} EventClass=\"{"CED"}\" EventSeverity=\"{"134"}\" ApplicationVersion=\"{UserConfig.FileVersion}\" SerialNumber=\"{UserConfig.SerialNumber}\" ] {Environment.NewLine}{detail}";
 
 
-            return content;
         }
     }
 }
