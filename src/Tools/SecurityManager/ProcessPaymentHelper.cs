@@ -68,7 +68,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
 
         private static string Decrypt(string data, string ksn)
         {
-            return Utils1.removePKCS7(TripleDES.decrypt_CBC(data, DUKPTServer.GetDataKey(ksn, BDK)).ToUpper());
+            return CardUtils.removePKCS7(TripleDES.decrypt_CBC(data, DUKPTServer.GetDataKey(ksn, BDK)).ToUpper());
         }
 
         /// <summary>

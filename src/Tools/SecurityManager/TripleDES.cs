@@ -9,33 +9,33 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
     {
         private static byte[] GetKey(byte[] key)
         {//24  16  8
-            byte[] _key = new byte[24];
+            byte[] fullKey = new byte[24];
             if (key.Length == 8)
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    _key[i] = key[i];
-                    _key[i + 8] = key[i];
-                    _key[i + 16] = key[i];
+                    fullKey[i] = key[i];
+                    fullKey[i + 8] = key[i];
+                    fullKey[i + 16] = key[i];
                 }
             }
             else if (key.Length == 16)
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    _key[i] = key[i];
-                    _key[i + 8] = key[i + 8];
-                    _key[i + 16] = key[i];
+                    fullKey[i] = key[i];
+                    fullKey[i + 8] = key[i + 8];
+                    fullKey[i + 16] = key[i];
                 }
             }
             else if (key.Length == 24)
             {
                 for (int i = 0; i < 24; i++)
                 {
-                    _key[i] = key[i];
+                    fullKey[i] = key[i];
                 }
             }
-            return _key;
+            return fullKey;
         }
 
         // An 8-byte key K stands for the 3DES key K|K|K, which is single DES; the 3DES provider refuses it.
@@ -186,10 +186,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static string encrypt(string data, string key)
         {
-            byte[] data_ = String2Hex(data);
-            byte[] key_ = String2Hex(key);
+            byte[] dataBytes = String2Hex(data);
+            byte[] keyBytes = String2Hex(key);
 
-            return Hex2String(encrypt(data_, key_));
+            return Hex2String(encrypt(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -200,10 +200,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static string decrypt(string data, string key)
         {
-            byte[] data_ = String2Hex(data);
-            byte[] key_ = String2Hex(key);
+            byte[] dataBytes = String2Hex(data);
+            byte[] keyBytes = String2Hex(key);
 
-            return Hex2String(decrypt(data_, key_));
+            return Hex2String(decrypt(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -214,10 +214,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static string encrypt_CBC(string data, string key)
         {
-            byte[] data_ = String2Hex(data);
-            byte[] key_ = String2Hex(key);
+            byte[] dataBytes = String2Hex(data);
+            byte[] keyBytes = String2Hex(key);
 
-            return Hex2String(encrypt_CBC(data_, key_));
+            return Hex2String(encrypt_CBC(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -228,10 +228,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static string decrypt_CBC(string data, string key)
         {
-            byte[] data_ = String2Hex(data);
-            byte[] key_ = String2Hex(key);
+            byte[] dataBytes = String2Hex(data);
+            byte[] keyBytes = String2Hex(key);
 
-            return Hex2String(decrypt_CBC(data_, key_));
+            return Hex2String(decrypt_CBC(dataBytes, keyBytes));
         }
 
         public static string Hex2String(byte[] data)
@@ -257,7 +257,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
             return data;
         }
     }
-    public class Utils1
+    public class CardUtils
     {
         static Dictionary<String, String> paymentTypeTable;
         static Dictionary<String, String[]> TACTable;
@@ -306,14 +306,14 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
 
         static public String removePKCS7(String tlv)
         {
-            byte[] b = hexToByteArray(tlv);
-            int pkcs7Length = b[b.Length - 1];
+            byte[] bytes = hexToByteArray(tlv);
+            int pkcs7Length = bytes[bytes.Length - 1];
 
             try
             {
-                for (int i = b.Length - pkcs7Length; i < b.Length; i++)
+                for (int i = bytes.Length - pkcs7Length; i < bytes.Length; i++)
                 {
-                    if (b[i] != pkcs7Length)
+                    if (bytes[i] != pkcs7Length)
                         return tlv;
                 }
                 return tlv.Substring(0, tlv.Length - pkcs7Length * 2);
