@@ -72,9 +72,9 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       var filereader = new StringReader(fileText);
       var reader = new PemReader(filereader);
       RsaPrivateCrtKeyParameters key = null;
-      var obj = reader.ReadObject();
-      if (obj is AsymmetricCipherKeyPair)
-        key = (RsaPrivateCrtKeyParameters)((AsymmetricCipherKeyPair)obj).Private;
+      var pemObject = reader.ReadObject();
+      if (pemObject is AsymmetricCipherKeyPair)
+        key = (RsaPrivateCrtKeyParameters)((AsymmetricCipherKeyPair)pemObject).Private;
       return key;
     }
 
@@ -84,15 +84,15 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       using (System.IO.FileStream fs = System.IO.File.OpenRead(filename))
       {
         byte[] data = new byte[fs.Length];
-        byte[] res = data;
+        byte[] certificateBytes = data;
         fs.Read(data, 0, data.Length);
         // 0x30 is the ASN.1 SEQUENCE tag that opens any DER structure, so anything else is taken
         // as PEM text.
         if (data[0] != 0x30)
         {
-          res = GetPem("CERTIFICATE", data);
+          certificateBytes = GetPem("CERTIFICATE", data);
         }
-        return new X509Certificate2(res);
+        return new X509Certificate2(certificateBytes);
       }
     }
 
@@ -161,8 +161,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
     public static string PrivateKeyDecXml()
     {
       var privatekey = DecodeRsaPrivateKey("ca_private.der");
-      var wired = privatekey?.ToXmlString(true);
-      return wired;
+      return privatekey?.ToXmlString(true);
     }
 
 
@@ -289,18 +288,18 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
     /// </summary>
     public static X509Certificate2 GetX509Certificate2() {
 
-      var publicKey = new X509Certificate2(_caPem);
-      var fs2 = new FileInfo(_caPrivateDer).OpenRead();
-      byte[] data = new byte[fs2.Length];
-      fs2.Read(data, 0, Convert.ToInt32(fs2.Length));
-      fs2.Close();
+      var certificate = new X509Certificate2(_caPem);
+      var keyStream = new FileInfo(_caPrivateDer).OpenRead();
+      byte[] data = new byte[keyStream.Length];
+      keyStream.Read(data, 0, Convert.ToInt32(keyStream.Length));
+      keyStream.Close();
       RSACryptoServiceProvider privateRSA = new RSACryptoServiceProvider();
       privateRSA.PersistKeyInCsp = false;
       privateRSA.LoadPrivateKeyDER(data);
       var wired = privateRSA.ToXmlString(true);
-      publicKey.PrivateKey = privateRSA;
+      certificate.PrivateKey = privateRSA;
 
-      return publicKey;
+      return certificate;
     }
 
 
@@ -313,8 +312,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       var currentTime = new DateTime();
       TimeZone zone = TimeZone.CurrentTimeZone;
       var localTimeFromUtc = zone.ToLocalTime(new DateTime(1970, 1, 1));
-      var currentTimeFromUtc = localTimeFromUtc.AddMilliseconds(d);
-      return currentTimeFromUtc;
+      return localTimeFromUtc.AddMilliseconds(d);
     }
 
     /// <summary>
@@ -324,8 +322,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
     public static long ConvertDateTimeInt(DateTime time)
     {
       DateTime startTime = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1, 0, 0, 0, 0));
-      long t = (time.Ticks - startTime.Ticks) / 10000;
-      return t;
+      return (time.Ticks - startTime.Ticks) / 10000;
     }
 
     /// <summary>
@@ -339,20 +336,20 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       Pkcs10CertificationRequest csr = generateRequest(pair, CN);
 
       //load root certificate into CertificateEntry
-      var byte2 = Resources.ca;
+      var caCertificateBytes = Resources.ca;
       var parser = new X509CertificateParser();
       X509ContentType contentType = X509ContentType.Cert;
-      var certificate = new X509Certificate2(byte2);
+      var caCertificate = new X509Certificate2(caCertificateBytes);
       // Exporting through X509Certificate2 hands the parser DER whatever form the resource holds.
-      rootCertificate = parser.ReadCertificate(certificate.Export(contentType));
+      rootCertificate = parser.ReadCertificate(caCertificate.Export(contentType));
 
       //Load the root authority private key
-      var byte3 = Resources.ca_private;
+      var caPrivateKeyBytes = Resources.ca_private;
       string rsaPrivateKey;
       using (RSACryptoServiceProvider rsaprivkey = new RSACryptoServiceProvider())
       {
         rsaprivkey.PersistKeyInCsp = false;
-        rsaprivkey.LoadPrivateKeyDER(byte3);
+        rsaprivkey.LoadPrivateKeyDER(caPrivateKeyBytes);
         rsaPrivateKey = rsaprivkey.ToXmlString(true);
       }
 
@@ -389,12 +386,12 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
 
       // NotBefore is pushed back 1,000,000,000 ms, about 11.6 days, so clients whose clock lags
       // still accept the certificate. It stays valid for ten years from there.
-      var validityStartUtc = ConvertIntDateTime((long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - 1000000000);
-      var validityEndUtc = validityStartUtc.AddYears(10);
+      var validityStart = ConvertIntDateTime((long)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds - 1000000000);
+      var validityEnd = validityStart.AddYears(10);
 
 
-      certGenerator.SetNotBefore(validityStartUtc);
-      certGenerator.SetNotAfter(validityEndUtc);
+      certGenerator.SetNotBefore(validityStart);
+      certGenerator.SetNotAfter(validityEnd);
       certGenerator.SetSubjectDN(csr.GetCertificationRequestInfo().Subject);
       certGenerator.SetPublicKey(csr.GetPublicKey());
       certGenerator.SetSignatureAlgorithm("SHA256WithRSAEncryption");
@@ -408,9 +405,9 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       // makes GeneralName throw.
       certGenerator.AddExtension(X509Extensions.SubjectAlternativeName, false, new GeneralNames(new GeneralName(GeneralName.IPAddress, CN.Replace("CN=", ""))));
 
-      var certificate22 = certGenerator.Generate(rootPrivateKey);
+      var leafCertificate = certGenerator.Generate(rootPrivateKey);
 
-      return new X509Certificate[] { certificate22, rootCertificate };
+      return new X509Certificate[] { leafCertificate, rootCertificate };
 
     }
 
@@ -436,9 +433,9 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       // refuses a certificate entry under an alias that already holds a key.
       store.SetCertificateEntry("CA's Primary Certificate", rootCertificateEntry);
 
-      X509CertificateEntry[] chain2;
+      X509CertificateEntry[] chainEntries;
 
-      chain2 = new X509CertificateEntry[]{
+      chainEntries = new X509CertificateEntry[]{
                             clientCertificateEntry,
                             rootCertificateEntry
                         };
@@ -446,7 +443,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager {
       store.SetKeyEntry(
           "CA's Primary Certificate",
           new AsymmetricKeyEntry(keypair.Private),
-          chain2);
+          chainEntries);
 
 
 
