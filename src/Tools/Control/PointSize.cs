@@ -30,18 +30,18 @@ namespace FirstFloor.ModernUI.App.Tools.Control
     private static Size CalculateScreenSize()
     {
       // SystemParameters already gives WPF units, so no ratio applies.
-      double widthPix = SystemParameters.PrimaryScreenWidth;
-      double heightPix = SystemParameters.PrimaryScreenHeight;
-      return new Size(widthPix, heightPix);
+      double width = SystemParameters.PrimaryScreenWidth;
+      double height = SystemParameters.PrimaryScreenHeight;
+      return new Size(width, height);
     }
 
     private static Size CalculateOutTaskBarSize()
     {
       // WorkingArea is in device pixels and excludes the taskbar. At 150% scaling M11 is 1/1.5, so
       // a 1920 px working width becomes 1280.
-      double widthPix = SystemInformation.WorkingArea.Width * WidthRatio;
-      double heightPix = SystemInformation.WorkingArea.Height * HeightRatio;
-      return new Size(widthPix, heightPix);
+      double width = SystemInformation.WorkingArea.Width * WidthRatio;
+      double height = SystemInformation.WorkingArea.Height * HeightRatio;
+      return new Size(width, height);
     }
 
     public static Size OutTaskBarSize
