@@ -94,8 +94,7 @@ namespace FirstFloor.ModernUI.App
                 }
                 else
                 {
-                    // Same value as TestSerialNumber.
-                    SerialNumber = "WSC101608777777";
+                    SerialNumber = TestSerialNumber;
                 }
             }
         }

@@ -230,7 +230,7 @@ namespace FirstFloor.ModernUI.App.Tools
     public static int REQUEST_CODE_START_PAYMENT_ACTIVITY = 1011;
 
     /**
-     * @brief Requese code for login activity
+     * @brief Request code for login activity
      */
     public static int REQUEST_CODE_LOGIN_ACTIVITY = 1012;
 
