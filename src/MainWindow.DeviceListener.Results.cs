@@ -39,7 +39,7 @@ namespace FirstFloor.ModernUI.App {
                     if (UserConfig.ProductionMode)
                         UserConfig.SerialNumber = mainForm.DeviceInfo.serialNumber;
                     else
-                        UserConfig.SerialNumber = "WSC101608777777";
+                        UserConfig.SerialNumber = UserConfig.TestSerialNumber;
 
 
                     if (mainForm.UpdateSettingsResult == null)

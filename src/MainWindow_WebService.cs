@@ -481,24 +481,24 @@ namespace FirstFloor.ModernUI.App
         {
             SecureRandom secureRandom = new SecureRandom();
             byte[] aesKey = new byte[32];
-            byte[] aesHmacKey = new byte[16];
-            byte[] iv = new byte[16];
+            byte[] aesIv = new byte[16];
+            byte[] validationPrefix = new byte[16];
             secureRandom.NextBytes(aesKey);
-            secureRandom.NextBytes(aesHmacKey);
-            secureRandom.NextBytes(iv);
+            secureRandom.NextBytes(aesIv);
+            secureRandom.NextBytes(validationPrefix);
 
-            // The two session keys travel as one 48-byte block (32 + 16) wrapped with the RSA key
+            // The AES key and IV travel as one 48-byte block (32 + 16) wrapped with the RSA key
             // in key_0900.pem. KeyIdentifier below must name that same key.
-            string encryptionKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(aesKey, aesHmacKey), "key_0900.pem"));
+            string encryptionKey = Convert.ToBase64String(RSAOperation.Encrypt(concat(aesKey, aesIv), "key_0900.pem"));
 
-            // The validation plaintext is the 16 random iv bytes followed by the transport key
-            // bytes. Each card field after it is encrypted separately under the same session keys.
-            string encryptionValidation = Convert.ToBase64String(AESServer.aes256cbcEncrypt(concat(iv, Encoding.Default.GetBytes(transKey)), aesKey, aesHmacKey));
-            string encryptedAccountNumber = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(accountNumber), aesKey, aesHmacKey));
+            // The validation plaintext is the 16 random prefix bytes followed by the transport key
+            // bytes. Each card field after it is encrypted separately under the same key and IV.
+            string encryptionValidation = Convert.ToBase64String(AESServer.aes256cbcEncrypt(concat(validationPrefix, Encoding.Default.GetBytes(transKey)), aesKey, aesIv));
+            string encryptedAccountNumber = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(accountNumber), aesKey, aesIv));
             var expDateDigits = expDate.Replace("/", "");
-            string encryptedExpirationDate = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(expDateDigits), aesKey, aesHmacKey));
-            string encryptedCardSecurityCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(cardSecCode), aesKey, aesHmacKey));
-            string encryptedAvsStreetZipCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(zipCode), aesKey, aesHmacKey));
+            string encryptedExpirationDate = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(expDateDigits), aesKey, aesIv));
+            string encryptedCardSecurityCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(cardSecCode), aesKey, aesIv));
+            string encryptedAvsStreetZipCode = Convert.ToBase64String(AESServer.aes256cbcEncrypt(Encoding.Default.GetBytes(zipCode), aesKey, aesIv));
 
             var indicatorType = "";
             if (paymentMethod == "")
