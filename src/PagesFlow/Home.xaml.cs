@@ -43,11 +43,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     _mainWindow.Conneted = true;
                     TextBlockSelectDevice.FontFamily = new FontFamily("Segoe UI Semibold");
                     TextBlockSelectDevice.FontSize = 20;
-                    bool changcolor = false;
+                    bool changeColor = false;
                     if (_mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.Bluetooth)
                     {
                         TextBlockSelectDevice.Text = "BT Device Connected";
-                        if (changcolor) {
+                        if (changeColor) {
                             var image = new BitmapImage(new Uri("/Assets/images/icon/device/ic_chipperbt@2x.png", UriKind.Relative));
                             ImageSelectDevice.Source = image;
                         } else {
@@ -58,7 +58,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     if (_mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.USB)
                     {
                         TextBlockSelectDevice.Text = "USB Device Connected";
-                        if (changcolor) {
+                        if (changeColor) {
                             var image = new BitmapImage(new Uri("/Assets/images/icon/device/ic_chipper2x@2x.png", UriKind.Relative));
                             ImageSelectDevice.Source = image;
                         } else {
@@ -91,7 +91,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
         private void MainWindow_RetrieveTransactionDetailsEvent()
         {
-            Button_Click_2(null, null);
+            RetrieveOrderAndPay(null, null);
         }
 
         private void Home_Loaded(object sender, RoutedEventArgs e)
@@ -115,7 +115,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// with null arguments. The fetch itself runs on the calling thread, between two dispatcher
         /// calls.
         /// </summary>
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void RetrieveOrderAndPay(object sender, RoutedEventArgs e)
         {
             // The page is disabled while the order is fetched, so no second fetch can start from
             // it.

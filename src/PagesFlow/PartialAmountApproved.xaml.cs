@@ -15,7 +15,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public static bool IsPayResultPage = false;
         private DispatcherTimer autoClosePageDispatcherTimer;
 
-        MainWindow _mainwin = (MainWindow)Application.Current.MainWindow;
+        MainWindow _mainWindow = (MainWindow)Application.Current.MainWindow;
 
         public PartialAmountApproved()
         {
@@ -37,9 +37,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             // A new one-shot timer is created on each visit. It stops itself after returning home.
             autoClosePageDispatcherTimer = new DispatcherTimer();
-            autoClosePageDispatcherTimer.Tick += (sdispatcherTimerScreenTimeOut, edispatcherTimerScreenTimeOut) =>
+            autoClosePageDispatcherTimer.Tick += (timerSender, timerArgs) =>
             {
-                _mainwin.ShowHome();
+                _mainWindow.ShowHome();
                 autoClosePageDispatcherTimer.Stop();
             };
             // Applies only to the no-signature path, the only place the timer is started.
@@ -52,12 +52,12 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             // With no signature needed, the result goes to the POS immediately and the page closes
             // itself after 5 s. Otherwise the Confirm button leads to the signature screen.
-            if (_mainwin.isPartialAmountApprovedNeedSignature == false)
+            if (_mainWindow.isPartialAmountApprovedNeedSignature == false)
             {
                 ButtonConfirm.Visibility = Visibility.Collapsed;
                 TextBlockResult.Visibility = Visibility.Visible;
                 autoClosePageDispatcherTimer.Start();
-                _mainwin.ResponseWriteJSONOrXMLToPos(_mainwin.CurTransactionResultToPos, _mainwin.FlowResponse, null);
+                _mainWindow.ResponseWriteJSONOrXMLToPos(_mainWindow.CurTransactionResultToPos, _mainWindow.FlowResponse, null);
             }
 
             ParagraphSaleAmount.Inlines.Clear();
@@ -66,10 +66,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // Default decimal formatting, so the scale is whatever TotalAmount holds. For example,
             // 25.5m shows "$ 25.5".
             SetParagraphText(ParagraphSaleAmount, "$ " + MainWindow.TotalAmount.ToString());
-            SetParagraphText(ParagraphApprovedAmount, "$ " + Convert.ToDecimal(_mainwin.CurTransactionResultToPos.AmountApproved).ToString("#0.00"));
+            SetParagraphText(ParagraphApprovedAmount, "$ " + Convert.ToDecimal(_mainWindow.CurTransactionResultToPos.AmountApproved).ToString("#0.00"));
             // Sale total minus approved amount. For example, 25.00 with "10" approved shows "$
             // 15.00".
-            SetParagraphText(ParagraphAmountDue, "$ " + (MainWindow.TotalAmount - Convert.ToDecimal(_mainwin.CurTransactionResultToPos.AmountApproved)).ToString("#0.00"));
+            SetParagraphText(ParagraphAmountDue, "$ " + (MainWindow.TotalAmount - Convert.ToDecimal(_mainWindow.CurTransactionResultToPos.AmountApproved)).ToString("#0.00"));
         }
 
         public void OnNavigatingFrom(NavigatingCancelEventArgs e)
@@ -90,8 +90,8 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             // Cleared before leaving, so a later visit to this page takes the no-signature path:
             // it sends the result and closes itself.
-            _mainwin.isPartialAmountApprovedNeedSignature = false;
-            Dispatcher.Invoke(() => _mainwin.ShowSignature());
+            _mainWindow.isPartialAmountApprovedNeedSignature = false;
+            Dispatcher.Invoke(() => _mainWindow.ShowSignature());
         }
     }
 }

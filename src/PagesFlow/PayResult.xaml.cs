@@ -14,7 +14,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
     /// </summary>
     public partial class PayResult : UserControl, IContent
     {
-        private MainWindow _mainwin = (MainWindow)App.Current.MainWindow;
+        private MainWindow _mainWindow = (MainWindow)App.Current.MainWindow;
 
         /// <summary>
         /// Created on first navigation and reused, so the Tick handler is attached only once.
@@ -30,7 +30,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             // Stopping first keeps a pending tick from calling ShowHome a second time.
             autoClosePageDispatcherTimer.Stop();
-            _mainwin.ShowHome();
+            _mainWindow.ShowHome();
         }
 
         public void OnFragmentNavigation(FragmentNavigationEventArgs e)
@@ -46,16 +46,16 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public void OnNavigatedTo(NavigationEventArgs e)
         {
             Payment.StopScreenTimeout();
-            _mainwin.SetCloseButtonIsEnabled(true);
+            _mainWindow.SetCloseButtonIsEnabled(true);
 
             if (autoClosePageDispatcherTimer == null)
             {
                 autoClosePageDispatcherTimer = new DispatcherTimer();
                 // One-shot: each navigation here starts the timer, and the tick returns home and
                 // stops it.
-                autoClosePageDispatcherTimer.Tick += (sdispatcherTimerScreenTimeOut, edispatcherTimerScreenTimeOut) =>
+                autoClosePageDispatcherTimer.Tick += (timerSender, timerArgs) =>
                 {
-                    _mainwin.ShowHome();
+                    _mainWindow.ShowHome();
                     autoClosePageDispatcherTimer.Stop();
                 };
                 autoClosePageDispatcherTimer.Interval = TimeSpan.FromSeconds(3);
@@ -69,27 +69,27 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         () => {
                             try
                             {
-                                System.IO.DirectoryInfo theFolder = new System.IO.DirectoryInfo("Log");
+                                System.IO.DirectoryInfo logFolder = new System.IO.DirectoryInfo("Log");
                                 // The list is taken before NewLogFileName runs, so any file that
                                 // call creates is not in this batch.
-                                System.IO.FileInfo[] files = theFolder.GetFiles();
+                                System.IO.FileInfo[] files = logFolder.GetFiles();
                                 Log4netHelper.NewLogFileName(UserConfig.SerialNumber);
-                                SFTPHelper.SFTPOperation so = new SFTPHelper.SFTPOperation(UserConfig.SFTPIp,UserConfig.SFTPPort,UserConfig.SFTPUserName,UserConfig.SFTPPassword);
-                                if(so.Connect() == true)
+                                SFTPHelper.SFTPOperation sftp = new SFTPHelper.SFTPOperation(UserConfig.SFTPIp,UserConfig.SFTPPort,UserConfig.SFTPUserName,UserConfig.SFTPPassword);
+                                if(sftp.Connect() == true)
                                 {
-                                    so.CreateDirectory(UserConfig.SFTPRemotePath);
-                                    foreach(var x in files)
+                                    sftp.CreateDirectory(UserConfig.SFTPRemotePath);
+                                    foreach(var logFile in files)
                                     { 
                                         // The remote name is plain concatenation, so
                                         // SFTPRemotePath must end with a separator.
-                                        if(so.Put(x.FullName,UserConfig.SFTPRemotePath + x.Name))
+                                        if(sftp.Put(logFile.FullName,UserConfig.SFTPRemotePath + logFile.Name))
                                         {
                                             // Files are deleted only after a successful upload and
                                             // only in production mode; otherwise they stay and are
                                             // sent again next time.
                                             if(UserConfig.ProductionMode == true)
                                             {
-                                                System.IO.File.Delete(x.FullName);
+                                                System.IO.File.Delete(logFile.FullName);
                                             }
                                         }
                                         else
@@ -117,21 +117,21 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             string imageUri = "";
             string transactionStatus = "";
-            Obdator.Genius.Winform.Models.TransactionResult tresult = _mainwin.CurTransactionResultToPos;
+            Obdator.Genius.Winform.Models.TransactionResult transactionResult = _mainWindow.CurTransactionResultToPos;
 
-            string transactionType = tresult.TransactionType;
+            string transactionType = transactionResult.TransactionType;
             // The amount is shown only for APPROVED, compared case-insensitively.
             TextBlockAmount.Visibility = Visibility.Hidden;
-            if (!string.IsNullOrWhiteSpace(tresult.Status))
+            if (!string.IsNullOrWhiteSpace(transactionResult.Status))
             {
-                if (tresult.Status.ToUpper().Equals("APPROVED"))
+                if (transactionResult.Status.ToUpper().Equals("APPROVED"))
                 {
 
                     TextBlockAmount.Visibility = Visibility.Visible;
                     imageUri = "/Assets/images/img/status_success@2x.png";
                     transactionStatus = transactionType + " - Approved";
                 }
-                else if (tresult.Status.ToUpper().Equals("DECLINED"))
+                else if (transactionResult.Status.ToUpper().Equals("DECLINED"))
                 {
                     imageUri = "/Assets/images/img/status_fail@2x.png";
                     transactionStatus = transactionType + " - Declined";
@@ -140,7 +140,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     // An unknown status shows the fail image with its raw text.
                     imageUri = "/Assets/images/img/status_fail@2x.png";
-                    transactionStatus = transactionType + " - " + tresult.Status;
+                    transactionStatus = transactionType + " - " + transactionResult.Status;
                 }
             }
             else
@@ -148,14 +148,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 // A null or blank status also shows the fail image; a null status concatenates as
                 // empty.
                 imageUri = "/Assets/images/img/status_fail@2x.png";
-                transactionStatus = transactionType + " - " + tresult.Status;
+                transactionStatus = transactionType + " - " + transactionResult.Status;
             }
 
-            BitmapImage bi = new BitmapImage(new Uri(imageUri, UriKind.Relative));
-            ImageResult.Source = bi;
+            BitmapImage resultImage = new BitmapImage(new Uri(imageUri, UriKind.Relative));
+            ImageResult.Source = resultImage;
             TextBlockStatus.Text = transactionStatus;
             // Set even when hidden.
-            TextBlockAmount.Text = "$" + _mainwin.CurTransactionResultToPos.AmountApproved;
+            TextBlockAmount.Text = "$" + _mainWindow.CurTransactionResultToPos.AmountApproved;
 
         }
 

@@ -15,7 +15,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// The cast runs when the page is constructed, so the main window must already be a
         /// MainWindow.
         /// </summary>
-        private MainWindow _mainwin = (MainWindow)App.Current.MainWindow;
+        private MainWindow _mainWindow = (MainWindow)App.Current.MainWindow;
       
         public PaymentSummary()
         {
@@ -37,7 +37,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // transaction.
             if (ModernDialog.ShowConfirmMessage("Discard transaction?", "Cancel Transaction", MessageBoxButton.YesNo, "Discard", "Cancel") == MessageBoxResult.Yes)
             {
-                _mainwin.CancelTransaction();
+                _mainWindow.CancelTransaction();
             }
         }
 
@@ -48,12 +48,12 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
         private void ButtonAccept_Click(object sender, RoutedEventArgs e)
         {
-            _mainwin.ShowPayment();
+            _mainWindow.ShowPayment();
         }
 
         private void ButtonChange_Click(object sender, RoutedEventArgs e)
         {
-           _mainwin.ShowTip();
+           _mainWindow.ShowTip();
         }
 
         public void OnFragmentNavigation(FragmentNavigationEventArgs e)

@@ -19,8 +19,8 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             InitializeComponent();
 
             TextBlockPaymentType.Text = text;
-            BitmapImage bi = new BitmapImage(new Uri(imageUri, UriKind.Relative));
-            ImagePaymentType.Source = bi;
+            BitmapImage image = new BitmapImage(new Uri(imageUri, UriKind.Relative));
+            ImagePaymentType.Source = image;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
     public partial class SelectTipView : UserControl,IContent
     {
         readonly UpdateSettingsResult _updateSettingsResult;
-        MainWindow _mainwin = (MainWindow)Application.Current.MainWindow;
+        MainWindow _mainWindow = (MainWindow)Application.Current.MainWindow;
         private decimal _maxTip;
         public SelectTipView()
         {
@@ -71,9 +71,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // "10,15,20,50" gives 10%, 15% and 20% buttons and a $50 cap. A single entry sets only
             // the cap. An empty setting leaves the cap at decimal.MaxValue. A non-numeric entry
             // throws here.
-            if (!string.IsNullOrWhiteSpace(_mainwin.UpdateSettingsResult.Tip))
+            if (!string.IsNullOrWhiteSpace(_mainWindow.UpdateSettingsResult.Tip))
             {
-                var tips = _mainwin.UpdateSettingsResult.Tip.Split(',');
+                var tips = _mainWindow.UpdateSettingsResult.Tip.Split(',');
                 if (tips.Length > 0)
                 {
                     _maxTip = Convert.ToDecimal(tips[tips.Length - 1]);
@@ -164,7 +164,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             MainWindow.TipAmount = TypeConvert.MoneyKeepTwoDecimalsToDecimal(MainWindow.TipAmount);
             MainWindow.TotalAmount = MainWindow.SubAmount + MainWindow.TipAmount;
             MainWindow.TotalAmount = TypeConvert.MoneyKeepTwoDecimalsToDecimal(MainWindow.TotalAmount);
-            _mainwin.ShowPaymentSummary();
+            _mainWindow.ShowPaymentSummary();
         }
         #region 按钮操作
 
@@ -188,7 +188,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
         private void ButtonNext_OnClick(object sender, RoutedEventArgs e)
         {
-            _mainwin.ShowPayment();
+            _mainWindow.ShowPayment();
         }
         private void ButtonPercentage_OnClick(object sender, RoutedEventArgs e)
         {
@@ -227,7 +227,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
            
             if (ModernDialog.ShowConfirmMessage("Discard transaction?", "Cancel Transaction", MessageBoxButton.YesNo,"Discard","Cancel") == MessageBoxResult.Yes)
             {
-                _mainwin.CancelTransaction();
+                _mainWindow.CancelTransaction();
             }
         }
         #endregion

@@ -17,7 +17,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
     /// </summary>
     public partial class Settings : UserControl, IContent
     {
-        MainWindow _mainwin = (MainWindow)Application.Current.MainWindow;
+        MainWindow _mainWindow = (MainWindow)Application.Current.MainWindow;
         private UpdateSettingsResult UpdateSettingsResult;
         private DeviceInfo _deviceInfo;
         private bool _loaded;
@@ -26,7 +26,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             InitializeComponent();
 
-            _deviceInfo = _mainwin.DeviceInfo;
+            _deviceInfo = _mainWindow.DeviceInfo;
             
             // WPF raises Loaded each time the control re-enters the visual tree. OnLoaded
             // therefore guards itself with _loaded.
@@ -151,7 +151,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             SetParagraphText(ParagraphSerialNumber, UserConfig.SerialNumber);
 
             // Get update when get in the settings
-            UpdateSettingsResult = _mainwin.UpdateSettingsResult;
+            UpdateSettingsResult = _mainWindow.UpdateSettingsResult;
             // With no cached result, every cell except the serial number stays empty.
             if (UpdateSettingsResult == null)
             {
@@ -167,11 +167,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
                 // The callbacks go through Dispatcher.Invoke because WPF elements may only be
                 // touched on the UI thread.
-                _mainwin.UpdateSettings(() =>
+                _mainWindow.UpdateSettings(() =>
                 {
                     // The result is read again after the refresh, because the main window may now
                     // hold a different object.
-                    UpdateSettingsResult = _mainwin.UpdateSettingsResult;
+                    UpdateSettingsResult = _mainWindow.UpdateSettingsResult;
 
                     Dispatcher.Invoke(() =>
                     {
@@ -254,7 +254,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             string title = paragraph.Name.Replace("Paragraph", "");
             // A cell left empty has no Run to edit, and with no cached result there is nothing to
             // store an edit in.
-            if (paragraph.Inlines.FirstInline == null || _mainwin.UpdateSettingsResult == null) return;
+            if (paragraph.Inlines.FirstInline == null || _mainWindow.UpdateSettingsResult == null) return;
             // This relies on the single Run placed by SetParagraphText.
             string messageBoxText = ((Run)paragraph.Inlines.FirstInline).Text;
             string input = messageBoxText;
@@ -276,31 +276,31 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                                 {
                                     // Edits go to the main window's shared result object, not to a
                                     // copy.
-                                    x.SetValue(_mainwin.UpdateSettingsResult, input);
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, input);
                                 }
                                 else if (x.PropertyType == typeof (int) || x.PropertyType == typeof (int?))
                                 {
                                     // Parse throws on non-numeric input before the value or the cell
                                     // changes, and the catch below shows it. The int result also
                                     // fits an int? property.
-                                    x.SetValue(_mainwin.UpdateSettingsResult, Int32.Parse(input));
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, Int32.Parse(input));
                                 }
                                 else if (x.PropertyType == typeof(DateTime?) || x.PropertyType == typeof(DateTime))
                                 {
                                     // DateTime.Parse reads the input using the current culture.
-                                    x.SetValue(_mainwin.UpdateSettingsResult, DateTime.Parse(input));
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, DateTime.Parse(input));
                                 }
                                 else if (x.PropertyType == typeof (float))
                                 {
-                                    x.SetValue(_mainwin.UpdateSettingsResult, Single.Parse(input));
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, Single.Parse(input));
                                 }
                                 else if (x.PropertyType == typeof (double))
                                 {
-                                    x.SetValue(_mainwin.UpdateSettingsResult, Double.Parse(input));
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, Double.Parse(input));
                                 }
                                 else
                                 {
-                                    x.SetValue(_mainwin.UpdateSettingsResult, input);
+                                    x.SetValue(_mainWindow.UpdateSettingsResult, input);
                                 }
 
                                 ((Run) paragraph.Inlines.FirstInline).Text = input;
