@@ -18,7 +18,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         MainWindow _mainWindow = (MainWindow) Application.Current.MainWindow;
         private BBDeviceOTAController _otaController;
 
-        public FirmWareUpdate(ModernWindowDialog ModernWindowDialog)
+        public FirmWareUpdate(ModernWindowDialog dialog)
         {
             InitializeComponent();
 
@@ -33,7 +33,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             _otaController.setOTAServerURL(UserConfig.LORBETIX_OTA_SERVERURL);
 
             // Cancelling the dialog stops any OTA run that is not idle.
-            ModernWindowDialog.CancelButton.Click += CancelButton_Click;
+            dialog.CancelButton.Click += CancelButton_Click;
         }
 
         void CancelButton_Click(object sender, RoutedEventArgs e)

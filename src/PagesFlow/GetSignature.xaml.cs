@@ -80,18 +80,18 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             var stringPoints = new StringBuilder();
             if (InkCanvasSignature.Strokes.Count > 0)
             {
-                foreach (var tempy in InkCanvasSignature.Strokes)
+                foreach (var stroke in InkCanvasSignature.Strokes)
                 {
-                    for (var i = 0; i < tempy.StylusPoints.Count; i++)
+                    for (var i = 0; i < stroke.StylusPoints.Count; i++)
                     {
-                        var tempstyl = tempy.StylusPoints[i];
+                        var point = stroke.StylusPoints[i];
                         // Points with a negative X or Y are dropped; kept ones are truncated, so
                         // (12.7, 40.2) becomes "12,40^".
-                        if (tempstyl.X >= 0 && tempstyl.Y >= 0)
+                        if (point.X >= 0 && point.Y >= 0)
                         {
-                            stringPoints.AppendFormat("{0}", (int) tempstyl.X);
+                            stringPoints.AppendFormat("{0}", (int) point.X);
                             stringPoints.AppendFormat(",");
-                            stringPoints.AppendFormat("{0}", (int) tempstyl.Y);
+                            stringPoints.AppendFormat("{0}", (int) point.Y);
                             stringPoints.AppendFormat("^");
                         }
                     }

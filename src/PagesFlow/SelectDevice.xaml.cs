@@ -24,10 +24,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
         private bool _completeScan = false;
 
-        public SelectDevice(ModernWindowDialog ModernWindowDialog)
+        public SelectDevice(ModernWindowDialog dialog)
         {
             InitializeComponent();
-            ModernWindowDialog.Closing += ModernWindowDialog_Closing;
+            dialog.Closing += ModernWindowDialog_Closing;
             UserStatus.CurrentModuleEnum = ModuleEnum.SelectDevice;
 
             DataGridBluetooth.DataContext = _mainWindow.portInfos;
@@ -103,8 +103,8 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // Removed again when the dialog closes, so a later device-info report does not reach
             // this page.
             _mainWindow.OnReturnDeviceInfoEvent += MainWindow_OnReturnDeviceInfoEvent;
-            this.Initialized += SelectDevice1_Initialized;
-            this.Loaded += SelectDevice1_Loaded;
+            this.Initialized += SelectDevice_Initialized;
+            this.Loaded += SelectDevice_Loaded;
         }
 
 
@@ -132,7 +132,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// PART_Background is a Border inside TabButtonStyle's template. Its bottom border is the
         /// tab underline: 5 wide and red when selected, 2 wide and grey when not.
         /// </summary>
-        private void SelectDevice1_Initialized(object sender, EventArgs e)
+        private void SelectDevice_Initialized(object sender, EventArgs e)
         {
             // 重設底線動畫效果
             _borderButtonUsb = FindControl.GetChildObject<Border>(ButtonUSB, "PART_Background");
@@ -140,19 +140,19 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             _borderButtonUsb.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DF2F1E"));
         }
 
-        private void SelectDevice1_Loaded(object sender, RoutedEventArgs e)
+        private void SelectDevice_Loaded(object sender, RoutedEventArgs e)
         {
             // 重設底線動畫效果
             _borderButtonUsb = FindControl.GetChildObject<Border>(ButtonUSB, "PART_Background");
             _borderButtonUsb.BorderThickness = new Thickness(0, 0, 0, 5);
             _borderButtonUsb.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DF2F1E"));
-            _borderButtonUsb.Loaded += _borderButtonUsb_Loaded;
+            _borderButtonUsb.Loaded += BorderButtonUsb_Loaded;
             // Opens the page on the Bluetooth tab and starts a scan. That call also resets the USB
             // underline set above to grey.
             ButtonBluetooth_Click(null, null);
         }
 
-        private void _borderButtonUsb_Loaded(object sender, RoutedEventArgs e)
+        private void BorderButtonUsb_Loaded(object sender, RoutedEventArgs e)
         {
 
         }
@@ -184,7 +184,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 ConnectBusyIndicatorFullTransparent.Text = TextBlockConnect.Text.SentenceCapWords() + "ing...";
                 WpfApplication.DoEvents();
 
-                System.Threading.Thread myThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                System.Threading.Thread connectThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
                     try
                     {
@@ -240,10 +240,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         Log4netHelper.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().Name, "", ex);
                     }
                 }));
-                myThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                connectThread.SetApartmentState(System.Threading.ApartmentState.STA);
                 // A background thread does not keep the process alive when the app exits.
-                myThread.IsBackground = true;
-                myThread.Start();
+                connectThread.IsBackground = true;
+                connectThread.Start();
             }
         }
 
@@ -252,25 +252,25 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // 用來防fast double click
             ButtonBluetooth.IsEnabled = false;
 
-            // Preselect the connected device, if any. ShowConnectedDialog(false) then sets the
+            // Preselect the connected device, if any. UpdateConnectButton(false) then sets the
             // label for the Bluetooth tab.
             DataGridBluetooth.SelectedItem = _mainWindow.ConnectedPortInfo;
-            ShowConnectedDialog(false);
+            UpdateConnectButton(false);
 
             // 重設底線動畫效果
-            Border _borderButton = FindControl.GetChildObject<Border>(ButtonUSB, "PART_Background");
-            if (_borderButton != null)
+            Border borderButton = FindControl.GetChildObject<Border>(ButtonUSB, "PART_Background");
+            if (borderButton != null)
             {
-                _borderButton.BorderThickness = new Thickness(0, 0, 0, 2);
-                _borderButton.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DDDDDD"));
+                borderButton.BorderThickness = new Thickness(0, 0, 0, 2);
+                borderButton.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DDDDDD"));
             }
 
-            _borderButton = FindControl.GetChildObject<Border>(ButtonBluetooth, "PART_Background");
+            borderButton = FindControl.GetChildObject<Border>(ButtonBluetooth, "PART_Background");
 
-            if (_borderButton != null)
+            if (borderButton != null)
             {
-                _borderButton.BorderThickness = new Thickness(0, 0, 0, 5);
-                _borderButton.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DF2F1E"));
+                borderButton.BorderThickness = new Thickness(0, 0, 0, 5);
+                borderButton.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DF2F1E"));
             }
 
             _mainWindow.BBDeviceConnectType = MainWindow.ConnectType.Bluetooth;
@@ -298,7 +298,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             ImageUSB.Opacity = 0.24;
             _completeScan = false;
 
-            System.Threading.Thread myThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            System.Threading.Thread scanThread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 // A scan runs only while nothing is connected. Otherwise the current list is shown
                 // as it is. SearchBTDevice blocks, so it runs off the UI thread.
@@ -327,9 +327,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     }
                 }));
             }));
-            myThread.SetApartmentState(System.Threading.ApartmentState.STA);
-            myThread.IsBackground = true;
-            myThread.Start();
+            scanThread.SetApartmentState(System.Threading.ApartmentState.STA);
+            scanThread.IsBackground = true;
+            scanThread.Start();
         }
 
         private void ButtonUSB_Click(object sender, RoutedEventArgs e)
@@ -344,7 +344,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             if (sender != null)
             {
-                ShowConnectedDialog(true);
+                UpdateConnectButton(true);
             }
 
             // 重設底線動畫效果
@@ -354,9 +354,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 _borderButtonUsb.BorderThickness = new Thickness(0, 0, 0, 5);
                 _borderButtonUsb.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DF2F1E"));
 
-                Border _borderButtonPart = FindControl.GetChildObject<Border>(ButtonBluetooth, "PART_Background");
-                _borderButtonPart.BorderThickness = new Thickness(0, 0, 0, 2);
-                _borderButtonPart.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DDDDDD"));
+                Border borderButtonBluetooth = FindControl.GetChildObject<Border>(ButtonBluetooth, "PART_Background");
+                borderButtonBluetooth.BorderThickness = new Thickness(0, 0, 0, 2);
+                borderButtonBluetooth.BorderBrush = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#DDDDDD"));
             }
 
             _mainWindow.BBDeviceConnectType = MainWindow.ConnectType.USB;
@@ -385,7 +385,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// Shows DISCONNECT only when the live connection is of the tab's type. Otherwise it shows
         /// CONNECT. With no connection, it always shows CONNECT and enables the button.
         /// </summary>
-        private void ShowConnectedDialog(bool selectUSB)
+        private void UpdateConnectButton(bool selectUSB)
         {
             if (_mainWindow.Conneted)
             {
@@ -446,7 +446,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Border _borderButton = GetTemplateChild("PART_Background") as Border;
+            Border borderButton = GetTemplateChild("PART_Background") as Border;
         }
 
 
