@@ -40,7 +40,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// <summary>
         /// True while the list is scrolled to the bottom, so that new lines are followed.
         /// </summary>
-        private bool AutoScroll = true;
+        private bool _autoScroll = true;
         /// <summary>
         /// Links a visual line to the id the register uses to address it and to the last Product
         /// received for it.
@@ -106,7 +106,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             _orderTotal = TextBlockTotalAmount.Text;
         }
 
-        void MainWindow_EndOrderEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_EndOrderEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -124,13 +124,13 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             }
             else result.ResponseMessage = "";
 
-            this.Dispatcher.Invoke(() => _mainWindow.ResponseWriteJSONOrXMLToPos(result, httpClientContext, requstDictionary));
+            this.Dispatcher.Invoke(() => _mainWindow.ResponseWriteJSONOrXMLToPos(result, httpClientContext, requestDictionary));
         }
 
-        void MainWindow_OrderSummaryEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_OrderSummaryEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var req = requstDictionary["Order"].Value;
-            var ret = new Models.LID.OrderSummary
+            var orderNumber = requestDictionary["Order"].Value;
+            var summary = new Models.LID.OrderSummary
             {
                 Status = "Open",
                 ResponseMessage = "",
@@ -140,13 +140,13 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 TotalAmount = _orderTotal,
                 TaxAmount = _orderTax
             };
-            Dispatcher.Invoke(() => Manager.UI.MainWindow.ResponseWriteJSONOrXMLToPos(ret, httpClientContext, requstDictionary));
+            Dispatcher.Invoke(() => Manager.UI.MainWindow.ResponseWriteJSONOrXMLToPos(summary, httpClientContext, requestDictionary));
         }
 
-        void MainWindow_OrderSnapshotEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_OrderSnapshotEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var orderNumber = requstDictionary["Order"].Value;
-            var ret = new Models.LID.OrderSnapshot
+            var orderNumber = requestDictionary["Order"].Value;
+            var snapshot = new Models.LID.OrderSnapshot
             {
                 Status = "Success",
                 ResponseMessage = "",
@@ -157,10 +157,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 OrderTotal = _orderTotal
             };
             var items = new List<Models.LID.Item>();
-            foreach (var item in _productItemCells)
+            foreach (var cell in _productItemCells)
             {
-                var product = item.Product;
-                var i = new Models.LID.Item
+                var product = cell.Product;
+                var lidItem = new Models.LID.Item
                 {
                     ItemRequestType = "Add Item",
                     itemID = product.ItemID,
@@ -177,16 +177,16 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     DisplayOverride = product.DisplayOverride,
                     DisplayCustomSubTotal = product.DisplayCustomSubTotal
                 };
-                items.Add(i);
+                items.Add(lidItem);
             }
-            ret.Items = new Models.LID.Items();
-            ret.Items.Item = items.ToArray();
-            Dispatcher.Invoke(() => Manager.UI.MainWindow.ResponseWriteJSONOrXMLToPos(ret, httpClientContext, requstDictionary));
+            snapshot.Items = new Models.LID.Items();
+            snapshot.Items.Item = items.ToArray();
+            Dispatcher.Invoke(() => Manager.UI.MainWindow.ResponseWriteJSONOrXMLToPos(snapshot, httpClientContext, requestDictionary));
         }
 
-        void MainWindow_UpdateTotalEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_UpdateTotalEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
+            var product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
             // Both totals are checked before the screen is touched, so a rejected request leaves
             // the displayed totals unchanged.
             if (string.IsNullOrWhiteSpace(product.OrderTotal))
@@ -206,15 +206,15 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 SetAmount(product);
             });
-            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "");
+            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "");
         }
-        void MainWindow_UpdateItemEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_UpdateItemEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
+            var product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
             var targetItemId = product.TargetItemID;
             // A missing TargetItemID never matches, because every stored id is non-null, so it
             // gets "Item ID Does not Exist".
-            var targetItemProductCell = _productItemCells.Find(p => p.TargetItemId.ToString() == targetItemId);
+            var targetItemProductCell = _productItemCells.Find(p => p.TargetItemId == targetItemId);
             if (targetItemProductCell != null)
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -231,19 +231,19 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 });
             else
             {
-                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Error",
+                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Error",
                     "Item ID Does not Exist");
                 return;
             }
-            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "");
+            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "");
         }
         /// <summary>
         /// A discount adds a new line of its own and leaves the target line's quantity as it was.
         /// Its id comes from ItemID, or is generated when ItemID is empty.
         /// </summary>
-        void MainWindow_DiscountItemEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_DiscountItemEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
+            var product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
             var targetItemId = product.TargetItemID;
             if (string.IsNullOrWhiteSpace(targetItemId))
             {
@@ -251,10 +251,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     "Target Item Id is a required field.");
                 return;
             }
-            var productCell = _productItemCells.Find(p => p.TargetItemId.ToString() == targetItemId);
+            var productCell = _productItemCells.Find(p => p.TargetItemId == targetItemId);
             if (productCell == null)
             {
-                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Target ItemID not Exists", "",
+                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Target ItemID not Exists", "",
                     product.TargetItemID);
                 return;
             }
@@ -267,13 +267,13 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 var discountQty = Convert.ToInt32(product.Quantity);
                 if (productQty < discountQty)
                 {
-                    HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Quantity Exceeded Than Actual", "",
+                    HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Quantity Exceeded Than Actual", "",
                         product.TargetItemID);
                     return;
                 }
-                if (_productItemCells.Exists(p => p.TargetItemId.ToString().Equals(product.ItemID)))
+                if (_productItemCells.Exists(p => p.TargetItemId.Equals(product.ItemID)))
                 {
-                    HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "ItemID Already Exists", "",
+                    HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "ItemID Already Exists", "",
                         product.ItemID);
                     return;
                 }
@@ -311,25 +311,25 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     SetAmount(product);
                 });
 
-                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "", itemId);
+                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "", itemId);
             }
             catch (Exception)
             {
                 httpClientContext.Respond(HttpStatusCode.BadRequest, "");
             }
         }
-        void MainWindow_DeleteAllItemsEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_DeleteAllItemsEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
             // The request carries only the new totals. The cleared order shows those totals
             // instead of blanks.
-            var product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
+            var product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
             Application.Current.Dispatcher.Invoke(() =>
             {
                 StackPanelProducts.Children.Clear();
                 SetAmount(product);
             });
             _productItemCells.Clear();
-            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "");
+            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "");
         }
         /// <summary>
         /// This handler gets no HTTP context, so results go to the POS through the window's
@@ -352,7 +352,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             // Retrieval blocks, so it runs off the UI thread. IsBackground keeps the thread from
             // holding the process open at exit.
-            var th = new Thread(() =>
+            var retrieveThread = new Thread(() =>
             {
                 var error = _mainWindow.RetrieveTransactionDetails();
                 if (!string.IsNullOrWhiteSpace(error))
@@ -413,12 +413,12 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 IsBackground = true
             };
-            th.Start();
+            retrieveThread.Start();
         }
-        void MainWindow_DeleteItemEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_DeleteItemEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
-            var product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
-            var productCell = _productItemCells.Find(p => p.TargetItemId.ToString() == product.TargetItemID);
+            var product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
+            var productCell = _productItemCells.Find(p => p.TargetItemId == product.TargetItemID);
             if (productCell != null)
             {
                 Application.Current.Dispatcher.Invoke(() =>
@@ -430,19 +430,19 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             }
             else
             {
-                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Error", "Item ID Does not Exist");
+                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Error", "Item ID Does not Exist");
                 return;
             }
-            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "");
+            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "");
         }
-        void MainWindow_AddItemEvent(HttpClientContext httpClientContext, IHttpInput requstDictionary)
+        void MainWindow_AddItemEvent(HttpClientContext httpClientContext, IHttpInput requestDictionary)
         {
             Product product;
-            product = TypeConvert.DictionaryToObject<Product>(requstDictionary);
+            product = TypeConvert.DictionaryToObject<Product>(requestDictionary);
 
-            if (_productItemCells.Exists(p => p.TargetItemId.ToString().Equals(product.ItemID)))
+            if (_productItemCells.Exists(p => p.TargetItemId.Equals(product.ItemID)))
             {
-                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "ItemID Already Exists", "",
+                HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "ItemID Already Exists", "",
                     product.ItemID);
                 return;
             }
@@ -476,7 +476,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 SetAmount(product);
             });
 
-            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requstDictionary, "Success", "", itemId);
+            HttpServerResponse.LIDOrderResultResponse(httpClientContext, requestDictionary, "Success", "", itemId);
         }
 
 
@@ -521,15 +521,15 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 if (ScrollViewerProducts.VerticalOffset == ScrollViewerProducts.ScrollableHeight)
                 {
-                    AutoScroll = true;
+                    _autoScroll = true;
                 }
                 else
                 {
-                    AutoScroll = false;
+                    _autoScroll = false;
                 }
             }
             // Content grew while the view was at the bottom, so follow the newest line.
-            if (AutoScroll && e.ExtentHeightChange != 0)
+            if (_autoScroll && e.ExtentHeightChange != 0)
             {
                 ScrollViewerProducts.ScrollToVerticalOffset(ScrollViewerProducts.ExtentHeight);
             }
