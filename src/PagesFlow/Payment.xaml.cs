@@ -180,9 +180,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             ButtonConfirm.IsEnabled = false;
         }
 
-        private bool IsCorrentCardNumber()
+        private bool IsCorrectCardNumber()
         {
-            // An empty field counts as correct, so untouched fields show no error. Each IsCorrent*
+            // An empty field counts as correct, so untouched fields show no error. Each IsCorrect*
             // check shows its own hint before it returns false.
             if (TextBoxCardNumber.Text.Length == 0)
             {
@@ -201,7 +201,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             return true;
         }
 
-        private bool IsCorrentMMYY()
+        private bool IsCorrectMMYY()
         {
             if (TextBoxMMYY.Text.Length == 0)
             {
@@ -215,7 +215,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             return true;
         }
 
-        private bool IsCorrentCVV()
+        private bool IsCorrectCVV()
         {
             if (TextBoxCVV.Text.Length == 0)
             {
@@ -229,7 +229,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             return true;
         }
 
-        private bool IsCorrentZipCode()
+        private bool IsCorrectZipCode()
         {
             if (TextBoxZipCode.Text.Length == 0)
             {
@@ -331,7 +331,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 DispatcherTimerScreenTimeOut = new DispatcherTimer();
                 // The Tick handler is attached only once, when the static timer is first created.
                 // It reads the screenTimeOut setting on every tick, so a changed setting applies.
-                DispatcherTimerScreenTimeOut.Tick += (sdispatcherTimerScreenTimeOut, edispatcherTimerScreenTimeOut) =>
+                DispatcherTimerScreenTimeOut.Tick += (timerSender, timerArgs) =>
                 {
                     // Whole seconds are compared, so 30.9 s counts as 30. With screenTimeOut 30
                     // and a 1 s interval, the timeout fires on the first tick after 30 s have
@@ -399,14 +399,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 TextBlockResult.Text = "PROCESSING";
                 // The pending card action runs off the UI thread. It may be null, and in that case
                 // the thread does nothing.
-                Thread dothread = new Thread(() =>
+                Thread continueThread = new Thread(() =>
                 {
                     MainWindow.ContinuePayByCardAction?.Invoke();
                 })
                 {
                     IsBackground = true
                 };
-                dothread.Start();
+                continueThread.Start();
                 return;
             }
             else
@@ -441,15 +441,15 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 BusyIndicator.IsBusy = false;
                 TextBlockResult.Foreground = Brushes.Black;
                 //判断显示什么交易方式
-                Dictionary<string, string> dic = new Dictionary<string, string>();
-                dic.Add("ApplePay", MainWindow.UpdateSettingsResult.ShowApplePay);
-                dic.Add("Credit", MainWindow.UpdateSettingsResult.ShowCredit);
-                dic.Add("Debit", MainWindow.UpdateSettingsResult.ShowDebit);
-                dic.Add("Gift", MainWindow.UpdateSettingsResult.ShowGift);
-                dic.Add("Isis", MainWindow.UpdateSettingsResult.ShowIsis);
+                Dictionary<string, string> paymentTypeSettings = new Dictionary<string, string>();
+                paymentTypeSettings.Add("ApplePay", MainWindow.UpdateSettingsResult.ShowApplePay);
+                paymentTypeSettings.Add("Credit", MainWindow.UpdateSettingsResult.ShowCredit);
+                paymentTypeSettings.Add("Debit", MainWindow.UpdateSettingsResult.ShowDebit);
+                paymentTypeSettings.Add("Gift", MainWindow.UpdateSettingsResult.ShowGift);
+                paymentTypeSettings.Add("Isis", MainWindow.UpdateSettingsResult.ShowIsis);
 
                 // Debit is never offered on this page, whatever ShowDebit holds.
-                dic.Remove("Debit");
+                paymentTypeSettings.Remove("Debit");
                 // Without device info the device is disconnected and no payment buttons are
                 // rebuilt.
                 if (MainWindow.DeviceInfo == null)
@@ -461,28 +461,28 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 // the string "False" for NFC support.
                 if (MainWindow.UpdateSettingsResult.HwNFC == 0 || MainWindow.DeviceInfo.isSupportedNfc == "False")
                 {
-                    dic.Remove("ApplePay");
-                    dic.Remove("Isis");
+                    paymentTypeSettings.Remove("ApplePay");
+                    paymentTypeSettings.Remove("Isis");
                 }
 
                 // The values are compared as strings, not numbers. For example "10" sorts before
                 // "9", and "0" sorts before "1".
-                IOrderedEnumerable<KeyValuePair<string, string>> result = dic.OrderBy(objDic => objDic.Value);
+                IOrderedEnumerable<KeyValuePair<string, string>> sortedPaymentTypes = paymentTypeSettings.OrderBy(setting => setting.Value);
 
 
 
                 //显示可用支付按钮
-                bool isFirst = false;
+                bool hasFirstButton = false;
                 StackPanelPaymentType.Children.Clear();
-                foreach (KeyValuePair<string, string> kv in result)
+                foreach (KeyValuePair<string, string> paymentType in sortedPaymentTypes)
                 {
                     // Convert.ToInt32 turns a null value into 0, which hides the button. Any text
                     // that is not a number throws here.
-                    if (Convert.ToInt32(kv.Value) >= 1)
+                    if (Convert.ToInt32(paymentType.Value) >= 1)
                     {
                         string buttonContentPaymentType = "";
                         string buttonImagePath = "";
-                        if (kv.Key == "Isis")
+                        if (paymentType.Key == "Isis")
                         {
                             // The "Isis" setting is labelled GOOGLE PAY. The click handler matches
                             // on that label to call androidPay.
@@ -491,30 +491,30 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         }
                         else
                         {
-                            if (kv.Key == "ApplePay")
+                            if (paymentType.Key == "ApplePay")
                             {
                                 buttonImagePath = "/Assets/images/img/payment_type/badge_applepay@3x.png";
                             }
-                            else if (kv.Key == "Credit")
+                            else if (paymentType.Key == "Credit")
                             {
                                 buttonImagePath = "/Assets/images/img/payment_type/badge_creditcard@3x.png";
                             }
-                            else if (kv.Key == "Debit")
+                            else if (paymentType.Key == "Debit")
                             {
                                 buttonImagePath = "/Assets/images/img/payment_type/badge_debitcard@3x.png";
                             }
-                            else if (kv.Key == "Gift")
+                            else if (paymentType.Key == "Gift")
                             {
                                 buttonImagePath = "/Assets/images/img/payment_type/badge_gift@3x.png";
                             }
                             // The keys contain no "show", so the label is just the key in upper
                             // case, for example "Credit" becomes "CREDIT". The click handler below
                             // matches on this label, so the two must stay in step.
-                            buttonContentPaymentType = kv.Key.Replace("show", "").ToUpper();
+                            buttonContentPaymentType = paymentType.Key.Replace("show", "").ToUpper();
                         }
                         PaymentTypeButton paymentTypeButton = new PaymentTypeButton(buttonContentPaymentType, buttonImagePath);
                         paymentTypeButton.ButtonPaymentType.Click += ButtonPayment_Click;
-                        paymentTypeButton.ButtonPaymentType.Click += ((buttonPayment, ebuttonPayment) =>
+                        paymentTypeButton.ButtonPaymentType.Click += ((clickSender, clickArgs) =>
                         {
                             ObdatorStatus.IsDefaultPaymentType = false;
                             StartScreenTimeout();
@@ -543,9 +543,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         });
 
                         // The first button gets no left margin so the wrapped row stays centred.
-                        if (!isFirst)
+                        if (!hasFirstButton)
                         {
-                            isFirst = true;
+                            hasFirstButton = true;
                             paymentTypeButton.Margin = new Thickness(0, 20, 0, 0);
                         }
                         else
@@ -663,15 +663,15 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // when the page is shown again while Paymenting is true.
             MainWindow.ContinuePayByCardAction = new Action(() =>
             {
-                Dictionary<string, string> dic=null;
-                // The fields are read on the UI thread. Invoke blocks until it is done, so dic is
+                Dictionary<string, string> cardFields=null;
+                // The fields are read on the UI thread. Invoke blocks until it is done, so cardFields is
                 // filled before the thread below starts. DoEvents lets "PLEASE WAIT" paint first.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     TextBlockResult.Visibility = Visibility.Visible;
                     TextBlockResult.Text = "PLEASE WAIT";
                     WpfApplication.DoEvents();
-                     dic = new Dictionary<string, string>()
+                     cardFields = new Dictionary<string, string>()
                     {
                         {"accountNumber", TextBoxCardNumber.Text},
                         {"expDate", TextBoxMMYY.Text},
@@ -683,11 +683,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 
                 // This is set before KeyedEntry runs on its own thread.
                 MainWindow.AdditionalParameters.PaymentDataCaptured = "true";
-                Thread th = new Thread(() =>
+                Thread keyedEntryThread = new Thread(() =>
                 {
                     try
                     {
-                        MainWindow.KeyedEntry(dic);
+                        MainWindow.KeyedEntry(cardFields);
                     }
                     catch (Exception exception)
                     {
@@ -697,7 +697,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     IsBackground = true
                 };
-                th.Start();
+                keyedEntryThread.Start();
             });
             MainWindow.ShowTip();
         }
@@ -760,24 +760,24 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // The checks short-circuit, with the edited field checked first. Only the first
             // failing field shows its hint, so one message is shown at a time. The zip code is
             // checked last, unless the zip code itself changed; then the CVV is checked last.
-            if (sender == TextBoxCardNumber && IsCorrentCardNumber() && IsCorrentMMYY() && IsCorrentCVV())
+            if (sender == TextBoxCardNumber && IsCorrectCardNumber() && IsCorrectMMYY() && IsCorrectCVV())
             {
-                IsCorrentZipCode();
+                IsCorrectZipCode();
             }
 
-            if (sender == TextBoxCVV && IsCorrentCVV() && IsCorrentCardNumber() && IsCorrentMMYY())
+            if (sender == TextBoxCVV && IsCorrectCVV() && IsCorrectCardNumber() && IsCorrectMMYY())
             {
-                IsCorrentZipCode();
+                IsCorrectZipCode();
             }
 
-            if (sender == TextBoxMMYY && IsCorrentMMYY() && IsCorrentCardNumber() && IsCorrentCVV())
+            if (sender == TextBoxMMYY && IsCorrectMMYY() && IsCorrectCardNumber() && IsCorrectCVV())
             {
-                IsCorrentZipCode();
+                IsCorrectZipCode();
             }
 
-            if (sender == TextBoxZipCode && IsCorrentZipCode() && IsCorrentCardNumber() && IsCorrentMMYY())
+            if (sender == TextBoxZipCode && IsCorrectZipCode() && IsCorrectCardNumber() && IsCorrectMMYY())
             {
-                IsCorrentCVV();
+                IsCorrectCVV();
             }
         }
 
