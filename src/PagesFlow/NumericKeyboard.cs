@@ -15,11 +15,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public Action ActionCancel;
 
         /// <summary>
-        /// A lenth of 0 means no exact length is required. The maxValue default equals
+        /// A length of 0 means no exact length is required. The maxValue default equals
         /// decimal.MaxValue, so by default no upper limit applies.
         /// </summary>
-        public NumericKeyboard(string text, bool isEnableKeyDecimalPoint, int lenth = 0, int textMaxLenth = 0,decimal minValue = 0, decimal maxValue = 79228162514264337593543950335M, 
-            string hintInfo = "", bool isCardNumber = false,int textMinLenth = 0)
+        public NumericKeyboard(string text, bool isEnableKeyDecimalPoint, int length = 0, int textMaxLength = 0,decimal minValue = 0, decimal maxValue = decimal.MaxValue, 
+            string hintInfo = "", bool isCardNumber = false,int textMinLength = 0)
         {
             InitializeComponent();
 
@@ -31,7 +31,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 MathKeyBoard.keyDecimalPoint.Background = new SolidColorBrush(Colors.Gray);
             }
 
-            MathKeyBoard.TextMaxLenth = textMaxLenth;
+            MathKeyBoard.TextMaxLenth = textMaxLength;
             MathKeyBoard.input.Text = text;
             MathKeyBoard.input.Focus();
             // Put the caret after any preset text so that new keys append to it.
@@ -45,16 +45,16 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             MathKeyBoard.TextBlockHintInfo.Text = "";
 
-            if (lenth != 0)
+            if (length != 0)
             {
-                WaterMarkTextHelper.SetWatermarkText(MathKeyBoard.input, $"The length must be {lenth} characters");
+                WaterMarkTextHelper.SetWatermarkText(MathKeyBoard.input, $"The length must be {length} characters");
             }
 
             if (isCardNumber)
             {
                 // Later watermark calls replace earlier ones, so the card-number text wins over
                 // the exact-length text, which wins over hintInfo.
-                WaterMarkTextHelper.SetWatermarkText(MathKeyBoard.input, $"Must be at least {textMinLenth} characters long");
+                WaterMarkTextHelper.SetWatermarkText(MathKeyBoard.input, $"Must be at least {textMinLength} characters long");
             }
 
             MathKeyBoard.input.TextChanged += (inputSender, inputE) =>
@@ -71,21 +71,21 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     // Only the first failing check sets the hint. The amount is parsed only after
                     // every length and card check passes.
-                    if (MathKeyBoard.input.Text.Length < textMinLenth)
+                    if (MathKeyBoard.input.Text.Length < textMinLength)
                     {
-                        MathKeyBoard.TextBlockHintInfo.Text = $"Must be at least {textMinLenth} characters long";
+                        MathKeyBoard.TextBlockHintInfo.Text = $"Must be at least {textMinLength} characters long";
                         MathKeyBoard.keyOk.IsEnabled = false;
                         MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
                     }
-                    else if (textMaxLenth != 0 && MathKeyBoard.input.Text.Length > textMaxLenth)
+                    else if (textMaxLength != 0 && MathKeyBoard.input.Text.Length > textMaxLength)
                     {
-                        MathKeyBoard.TextBlockHintInfo.Text = $"Maximum length of {textMaxLenth} characters";
+                        MathKeyBoard.TextBlockHintInfo.Text = $"Maximum length of {textMaxLength} characters";
                         MathKeyBoard.keyOk.IsEnabled = false;
                         MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
                     }
-                    else if (MathKeyBoard.input.Text.Length != lenth && lenth != 0)
+                    else if (MathKeyBoard.input.Text.Length != length && length != 0)
                     {
-                        MathKeyBoard.TextBlockHintInfo.Text = $"The length must be {lenth} characters";
+                        MathKeyBoard.TextBlockHintInfo.Text = $"The length must be {length} characters";
                         MathKeyBoard.keyOk.IsEnabled = false;
                         MathKeyBoard.keyOk.Background = new SolidColorBrush(Colors.Gray);
                     }
@@ -159,27 +159,27 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         public bool CardNumberCheck(string cardNumber, bool isCardNumber)
         {
             if (!isCardNumber) return true;
-            int checkNum = cardNumber[cardNumber.Length - 1] - '0';
-            var maxNum = 0;
+            int checkDigit = cardNumber[cardNumber.Length - 1] - '0';
+            var sum = 0;
             for (var i = 0; i < cardNumber.Length - 1; i++)
             {
-                int num = cardNumber[i] - '0';
+                int digit = cardNumber[i] - '0';
                 // Starting from the digit just left of the check digit, every second digit is
                 // doubled, and 9 is subtracted from results above 9.
                 if ((cardNumber.Length - 2 - i) % 2 == 0)
                 {
-                    num *= 2;
-                    if (num > 9)
+                    digit *= 2;
+                    if (digit > 9)
                     {
-                        num -= 9;
+                        digit -= 9;
                     }
                 }
-                maxNum += num;
+                sum += digit;
             }
             // (sum*9) % 10 equals (10 - sum % 10) % 10, which is the expected check digit.
-            maxNum *= 9;
-            maxNum %= 10;
-            if (maxNum == checkNum)
+            sum *= 9;
+            sum %= 10;
+            if (sum == checkDigit)
             {
                 return true;
             }
@@ -188,31 +188,31 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         }
 
         /// <summary>
-        /// Recursively finds a Child of a given element whose name is 'childName'.
+        /// Recursively finds a Child of a given element whose name is 'name'.
         /// </summary>
-        /// <param name="obj">The parent DependancyObject.</param>
+        /// <param name="parent">The parent DependencyObject.</param>
         /// <param name="name">The Name of the child object.</param>
-        /// <returns>The object correcsponding with the name parameter or null if no object with the given name is found.</returns>
-        public T GetChildObject<T>(DependencyObject obj, string name)
+        /// <returns>The object corresponding with the name parameter or null if no object with the given name is found.</returns>
+        public T GetChildObject<T>(DependencyObject parent, string name)
         where T : FrameworkElement
         {
             DependencyObject childItem = null;
             // This is a depth-first search that returns the first match. An empty name matches the
             // first element of type T.
-            for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(obj) - 1; i++)
+            for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(parent) - 1; i++)
             {
-                childItem = VisualTreeHelper.GetChild(obj, i);
-                T tmp = null;
+                childItem = VisualTreeHelper.GetChild(parent, i);
+                T found = null;
                 if (childItem is T && (((T)childItem).Name == name | string.IsNullOrEmpty(name)))
                 {
                     return (T)childItem;
                 }
                 else
                 {
-                    tmp = GetChildObject<T>(childItem, name);
-                    if (tmp != null)
+                    found = GetChildObject<T>(childItem, name);
+                    if (found != null)
                     {
-                        return tmp;
+                        return found;
                     }
                 }
             }
