@@ -86,7 +86,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         btnTip.Width = 100;
                         btnTip.Height = 100;
                         btnTip.Background = Brushes.White;
-                        var text = new TextBlock
+                        var tipLabel = new TextBlock
                         {
                             FontSize = 34,
                             FontWeight = FontWeights.Bold,
@@ -95,7 +95,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                             Opacity = 0.66,
                             Text = Convert.ToDecimal(tips[i]).ToString("0.##") + "%"
                         };
-                        btnTip.Content = text;
+                        btnTip.Content = tipLabel;
                         btnTip.Click += BtnTip_Click;
                         btnTip.MouseEnter += BtnTip_MouseEnter;
                         btnTip.MouseLeave += BtnTip_MouseLeave;
@@ -179,10 +179,10 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         }
         private void BtnTip_Click(object sender, RoutedEventArgs e)
         {
-            var tb = (TextBlock)((Button)sender).Content;
+            var tipLabel = (TextBlock)((Button)sender).Content;
             // The percentage is read back from the button text, which "0.##" rounded to two
             // places. A subtotal of 40 with "12.5%" gives 40 * 12.5 / 100 = 5.
-            var tipAmount = MainWindow.SubAmount * Convert.ToDecimal(tb.Text.Replace("%", "")) / Convert.ToDecimal(100);
+            var tipAmount = MainWindow.SubAmount * Convert.ToDecimal(tipLabel.Text.Replace("%", "")) / 100m;
             NextPage(tipAmount);
         }
 
@@ -190,19 +190,19 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             _mainWindow.ShowPayment();
         }
-        private void ButtonPercentage_OnClick(object sender, RoutedEventArgs e)
+        private void ButtonOtherAmount_OnClick(object sender, RoutedEventArgs e)
         {
             global::ObdatorStatus.RunCurrentScreenEnum = global::CurrentScreenEnum.TipCustomScreen;
-            string strResult = null;
+            string enteredTip = null;
 
-            var result = ModernDialog.ShowMessageInput("Enter custom tip amount", "", string.Format("Tips must be less than or equal to ${0}", _maxTip), _maxTip,MessageBoxButton.YesNo,"Confirm","Cancel",out strResult);
-            if (result == MessageBoxResult.Yes)
+            var dialogResult = ModernDialog.ShowMessageInput("Enter custom tip amount", "", string.Format("Tips must be less than or equal to ${0}", _maxTip), _maxTip,MessageBoxButton.YesNo,"Confirm","Cancel",out enteredTip);
+            if (dialogResult == MessageBoxResult.Yes)
             {
                 try
                 {
                     // Any parse failure, including no text, lands in the empty catch, and the
                     // screen stays as it was.
-                    var tipAmount = strResult;
+                    var tipAmount = enteredTip;
                     //验证是不是数字
                     Convert.ToDecimal(tipAmount);
                     //删除最后一个点
@@ -291,7 +291,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 e.Handled = true;
                 return;
             }
-            if ((int)e.Key >= (int)Key.D0 && (int)e.Key <= (int)Key.D9)
+            if (e.Key >= Key.D0 && e.Key <= Key.D9)
             {
                 return;
             }
