@@ -247,7 +247,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// an UpdateSettingsResult property, ignoring case. For example, ParagraphHbInterval gives
         /// "HbInterval", which matches hbInterval, and ParagraphHwPinPad matches HwPinpad.
         /// </summary>
-        private void ParagraphSerialNumber_OnMouseDown(object sender, MouseButtonEventArgs e)
+        private void ParagraphValue_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
             Paragraph paragraph = sender as Paragraph;
 
@@ -268,39 +268,39 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     try
                     {
                         // Here typeof names the type, not the field of the same name.
-                        foreach (var x in typeof (UpdateSettingsResult).GetProperties())
+                        foreach (var property in typeof (UpdateSettingsResult).GetProperties())
                         {
-                            if (x.Name.ToLower().Equals(title.ToLower()))
+                            if (property.Name.ToLower().Equals(title.ToLower()))
                             {
-                                if (x.PropertyType == typeof (string))
+                                if (property.PropertyType == typeof (string))
                                 {
                                     // Edits go to the main window's shared result object, not to a
                                     // copy.
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, input);
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, input);
                                 }
-                                else if (x.PropertyType == typeof (int) || x.PropertyType == typeof (int?))
+                                else if (property.PropertyType == typeof (int) || property.PropertyType == typeof (int?))
                                 {
                                     // Parse throws on non-numeric input before the value or the cell
                                     // changes, and the catch below shows it. The int result also
                                     // fits an int? property.
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, Int32.Parse(input));
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, Int32.Parse(input));
                                 }
-                                else if (x.PropertyType == typeof(DateTime?) || x.PropertyType == typeof(DateTime))
+                                else if (property.PropertyType == typeof(DateTime?) || property.PropertyType == typeof(DateTime))
                                 {
                                     // DateTime.Parse reads the input using the current culture.
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, DateTime.Parse(input));
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, DateTime.Parse(input));
                                 }
-                                else if (x.PropertyType == typeof (float))
+                                else if (property.PropertyType == typeof (float))
                                 {
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, Single.Parse(input));
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, Single.Parse(input));
                                 }
-                                else if (x.PropertyType == typeof (double))
+                                else if (property.PropertyType == typeof (double))
                                 {
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, Double.Parse(input));
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, Double.Parse(input));
                                 }
                                 else
                                 {
-                                    x.SetValue(_mainWindow.UpdateSettingsResult, input);
+                                    property.SetValue(_mainWindow.UpdateSettingsResult, input);
                                 }
 
                                 ((Run) paragraph.Inlines.FirstInline).Text = input;
