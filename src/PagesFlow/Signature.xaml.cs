@@ -132,14 +132,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     for (int j = 0; j < stroke.StylusPoints.Count; j++)
                     {
-                        System.Windows.Input.StylusPoint pt = stroke.StylusPoints[j];
-                        if (pt.X < 0 || pt.Y < 0)
+                        System.Windows.Input.StylusPoint point = stroke.StylusPoints[j];
+                        if (point.X < 0 || point.Y < 0)
                         {
                             continue;
                         }
-                        sb.AppendFormat("{0}", (int) pt.X);
+                        sb.AppendFormat("{0}", (int) point.X);
                         sb.AppendFormat(",");
-                        sb.AppendFormat("{0}", (int) pt.Y);
+                        sb.AppendFormat("{0}", (int) point.Y);
                         sb.AppendFormat("^");
                     }
                     // Every stroke ends with the fixed pair "0,65535^". For example, points
@@ -154,11 +154,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             }
                 // The request is built on the UI thread before the worker starts, so the worker
                 // reads only the finished string and the token.
-                AdditionalRequestParametersForSignCapt AdditionalRequestParameters =
+                AdditionalRequestParametersForSignCapt additionalRequestParameters =
                     new AdditionalRequestParametersForSignCapt();
-                SignatureRequest SignatrueReqeust = new SignatureRequest();
-                SignatrueReqeust.ImageData = sb.ToString();
-                SignatrueReqeust.TransactionToken = _mainWindow.CurTransactionResultToPos.Token;
+                SignatureRequest signatureRequest = new SignatureRequest();
+                signatureRequest.ImageData = sb.ToString();
+                signatureRequest.TransactionToken = _mainWindow.CurTransactionResultToPos.Token;
                 // The gateway call runs off the UI thread. As a background thread it does not keep
                 // the process alive on exit.
                 new System.Threading.Thread(() =>
@@ -175,14 +175,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                           @"<SerialNumber>"+UserConfig.SerialNumberSha1+@"</SerialNumber>
       <TransportKey>***</TransportKey>
       <SignatureData>
-        <TransactionToken>"+SignatrueReqeust.TransactionToken+@"</TransactionToken>
-        <ImageData>"+SignatrueReqeust.ImageData+ @"</ImageData>
+        <TransactionToken>"+signatureRequest.TransactionToken+@"</TransactionToken>
+        <ImageData>"+signatureRequest.ImageData+ @"</ImageData>
       </SignatureData>
       <AdditionalParameters />"
                       );
 
-                        SignatureCaptureResult SignatureCaptureResult = TransactionsService.MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
-                            _mainWindow.TransportKey, SignatrueReqeust, AdditionalRequestParameters);
+                        SignatureCaptureResult signatureCaptureResult = TransactionsService.MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
+                            _mainWindow.TransportKey, signatureRequest, additionalRequestParameters);
 
                         Log4netHelper.WriteLog
                         (
@@ -191,7 +191,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                             "SignatureCaptureResponse",
                             null,
                             typeof(SignatureCaptureResult),
-                            SignatureCaptureResult
+                            signatureCaptureResult
                         );
 
                     }
