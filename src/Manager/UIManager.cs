@@ -25,19 +25,19 @@ namespace FirstFloor.ModernUI.App.Manager
         /// <summary>
         /// 主背景颜色
         /// </summary>
-        public static SolidColorBrush MainBackgroud = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EEEEEE"));
+        public static SolidColorBrush MainBackground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#EEEEEE"));
         /// <summary>
         /// 白色
         /// </summary>
-        public static SolidColorBrush WhiteBackgroud = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ffffff"));
+        public static SolidColorBrush WhiteBackground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#ffffff"));
         /// <summary>
         /// 透明背景色
         /// </summary>
-        public static SolidColorBrush TransparentBackgroud = new SolidColorBrush(Colors.Transparent);
+        public static SolidColorBrush TransparentBackground = new SolidColorBrush(Colors.Transparent);
         /// <summary>
         /// 不可用灰色
         /// </summary>
-        public static SolidColorBrush DisableBackgroud = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#d1d1d1"));
+        public static SolidColorBrush DisableBackground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#d1d1d1"));
         /// <summary>
         /// 主窗口
         /// </summary>

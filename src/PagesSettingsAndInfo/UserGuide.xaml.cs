@@ -27,7 +27,7 @@ namespace FirstFloor.ModernUI.App.Pages
                 // from BBCodeBlock would also keep its own background.
                 if (block.GetType() == typeof(BBCodeBlock))
                 {
-                    (block as BBCodeBlock).Background = (System.Windows.Media.Brush)UI.TransparentBackgroud;
+                    (block as BBCodeBlock).Background = UI.TransparentBackground;
                 }
             }
         }
