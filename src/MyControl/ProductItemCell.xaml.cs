@@ -84,11 +84,11 @@ namespace FirstFloor.ModernUI.App.MyControl
                             "";
                         TextBlockDescription.Inlines.Add(new Run(displayOverride.Substring(0, displayOverride.IndexOf("_r("))));
 
-                        string formatStr = displayOverride.Substring(displayOverride.IndexOf("_r("));
+                        string redText = displayOverride.Substring(displayOverride.IndexOf("_r("));
 
-                        formatStr = formatStr.Substring(0, formatStr.IndexOf(")"));
-                        formatStr = formatStr.Replace("_r(", "");
-                        var run = new Run(formatStr) { Foreground = Brushes.Red };
+                        redText = redText.Substring(0, redText.IndexOf(")"));
+                        redText = redText.Replace("_r(", "");
+                        var run = new Run(redText) { Foreground = Brushes.Red };
                         TextBlockDescription.Inlines.Add(run);
 
                         TextBlockDescription.Inlines.Add(new Run(displayOverride.Substring(displayOverride.IndexOf("_r(")).Substring(displayOverride.Substring(displayOverride.IndexOf("_r(")).IndexOf(")")+1)));
