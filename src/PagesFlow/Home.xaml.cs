@@ -25,11 +25,11 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             MainWindow.RetrieveTransactionDetailsEvent += MainWindow_RetrieveTransactionDetailsEvent;
 
-            _mainWindow.ActionShowHomeIndicator += str =>
+            _mainWindow.ActionShowHomeIndicator += busyText =>
             {
                 BusyIndicator.Margin = new Thickness(0, -100, 0, 0);
                 BusyIndicator.IsBusy = true;
-                BusyIndicator.Text = str;
+                BusyIndicator.Text = busyText;
             };
             _mainWindow.ActionHideHomeIndicator += () => { BusyIndicator.IsBusy = false; };
             // Assigned with "=", so this replaces any earlier handler. Dispatcher.Invoke runs the

@@ -125,7 +125,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             // Each point is written as "x,y^" with its coordinates truncated to int. Points with a
             // negative coordinate are skipped.
-            StringBuilder sb = new StringBuilder();
+            StringBuilder signaturePoints = new StringBuilder();
             if (InkCanvasSignature.Strokes.Count > 0)
             {
                 foreach (System.Windows.Ink.Stroke stroke in InkCanvasSignature.Strokes)
@@ -137,19 +137,19 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         {
                             continue;
                         }
-                        sb.AppendFormat("{0}", (int) point.X);
-                        sb.AppendFormat(",");
-                        sb.AppendFormat("{0}", (int) point.Y);
-                        sb.AppendFormat("^");
+                        signaturePoints.AppendFormat("{0}", (int) point.X);
+                        signaturePoints.AppendFormat(",");
+                        signaturePoints.AppendFormat("{0}", (int) point.Y);
+                        signaturePoints.AppendFormat("^");
                     }
                     // Every stroke ends with the fixed pair "0,65535^". For example, points
                     // (12.7,40.2) and (13.1,41.9) in one stroke give "12,40^13,41^0,65535^~".
-                    sb.AppendFormat(string.Format("{0},{1}^", 0, 0xFFFF));
+                    signaturePoints.AppendFormat(string.Format("{0},{1}^", 0, 0xFFFF));
 
                 }
                 // "~" is appended only when there is at least one stroke. With no strokes the
                 // request is still sent.
-                sb.Append("~");
+                signaturePoints.Append("~");
                 
             }
                 // The request is built on the UI thread before the worker starts, so the worker
@@ -157,7 +157,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 AdditionalRequestParametersForSignCapt additionalRequestParameters =
                     new AdditionalRequestParametersForSignCapt();
                 SignatureRequest signatureRequest = new SignatureRequest();
-                signatureRequest.ImageData = sb.ToString();
+                signatureRequest.ImageData = signaturePoints.ToString();
                 signatureRequest.TransactionToken = _mainWindow.CurTransactionResultToPos.Token;
                 // The gateway call runs off the UI thread. As a background thread it does not keep
                 // the process alive on exit.
@@ -203,7 +203,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     
                     // This runs whether or not the gateway call succeeded, so the till always
                     // receives the signature data.
-                    _mainWindow.CurTransactionResultToPos.AdditionalParameters.SignatureData = sb.ToString();
+                    _mainWindow.CurTransactionResultToPos.AdditionalParameters.SignatureData = signaturePoints.ToString();
                     _mainWindow.ResponseWriteJSONOrXMLToPos(_mainWindow.CurTransactionResultToPos,
                         _mainWindow.FlowResponse);
 
