@@ -22,7 +22,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
     public partial class SelectTipView : UserControl,IContent
     {
         readonly UpdateSettingsResult _updateSettingsResult;
-        MainWindow _mainwin = (MainWindow)Application.Current.MainWindow;
+        MainWindow _mainWindow = (MainWindow)Application.Current.MainWindow;
         private decimal _maxTip;
         public SelectTipView()
         {
@@ -71,9 +71,9 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // "10,15,20,50" gives 10%, 15% and 20% buttons and a $50 cap. A single entry sets only
             // the cap. An empty setting leaves the cap at decimal.MaxValue. A non-numeric entry
             // throws here.
-            if (!string.IsNullOrWhiteSpace(_mainwin.UpdateSettingsResult.Tip))
+            if (!string.IsNullOrWhiteSpace(_mainWindow.UpdateSettingsResult.Tip))
             {
-                var tips = _mainwin.UpdateSettingsResult.Tip.Split(',');
+                var tips = _mainWindow.UpdateSettingsResult.Tip.Split(',');
                 if (tips.Length > 0)
                 {
                     _maxTip = Convert.ToDecimal(tips[tips.Length - 1]);
@@ -86,7 +86,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                         btnTip.Width = 100;
                         btnTip.Height = 100;
                         btnTip.Background = Brushes.White;
-                        var text = new TextBlock
+                        var tipLabel = new TextBlock
                         {
                             FontSize = 34,
                             FontWeight = FontWeights.Bold,
@@ -95,7 +95,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                             Opacity = 0.66,
                             Text = Convert.ToDecimal(tips[i]).ToString("0.##") + "%"
                         };
-                        btnTip.Content = text;
+                        btnTip.Content = tipLabel;
                         btnTip.Click += BtnTip_Click;
                         btnTip.MouseEnter += BtnTip_MouseEnter;
                         btnTip.MouseLeave += BtnTip_MouseLeave;
@@ -164,7 +164,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             MainWindow.TipAmount = TypeConvert.MoneyKeepTwoDecimalsToDecimal(MainWindow.TipAmount);
             MainWindow.TotalAmount = MainWindow.SubAmount + MainWindow.TipAmount;
             MainWindow.TotalAmount = TypeConvert.MoneyKeepTwoDecimalsToDecimal(MainWindow.TotalAmount);
-            _mainwin.ShowPaymentSummary();
+            _mainWindow.ShowPaymentSummary();
         }
         #region 按钮操作
 
@@ -179,30 +179,30 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         }
         private void BtnTip_Click(object sender, RoutedEventArgs e)
         {
-            var tb = (TextBlock)((Button)sender).Content;
+            var tipLabel = (TextBlock)((Button)sender).Content;
             // The percentage is read back from the button text, which "0.##" rounded to two
             // places. A subtotal of 40 with "12.5%" gives 40 * 12.5 / 100 = 5.
-            var tipAmount = MainWindow.SubAmount * Convert.ToDecimal(tb.Text.Replace("%", "")) / Convert.ToDecimal(100);
+            var tipAmount = MainWindow.SubAmount * Convert.ToDecimal(tipLabel.Text.Replace("%", "")) / 100m;
             NextPage(tipAmount);
         }
 
         private void ButtonNext_OnClick(object sender, RoutedEventArgs e)
         {
-            _mainwin.ShowPayment();
+            _mainWindow.ShowPayment();
         }
-        private void ButtonPercentage_OnClick(object sender, RoutedEventArgs e)
+        private void ButtonOtherAmount_OnClick(object sender, RoutedEventArgs e)
         {
             global::ObdatorStatus.RunCurrentScreenEnum = global::CurrentScreenEnum.TipCustomScreen;
-            string strResult = null;
+            string enteredTip = null;
 
-            var result = ModernDialog.ShowMessageInput("Enter custom tip amount", "", string.Format("Tips must be less than or equal to ${0}", _maxTip), _maxTip,MessageBoxButton.YesNo,"Confirm","Cancel",out strResult);
-            if (result == MessageBoxResult.Yes)
+            var dialogResult = ModernDialog.ShowMessageInput("Enter custom tip amount", "", string.Format("Tips must be less than or equal to ${0}", _maxTip), _maxTip,MessageBoxButton.YesNo,"Confirm","Cancel",out enteredTip);
+            if (dialogResult == MessageBoxResult.Yes)
             {
                 try
                 {
                     // Any parse failure, including no text, lands in the empty catch, and the
                     // screen stays as it was.
-                    var tipAmount = strResult;
+                    var tipAmount = enteredTip;
                     //验证是不是数字
                     Convert.ToDecimal(tipAmount);
                     //删除最后一个点
@@ -227,7 +227,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
            
             if (ModernDialog.ShowConfirmMessage("Discard transaction?", "Cancel Transaction", MessageBoxButton.YesNo,"Discard","Cancel") == MessageBoxResult.Yes)
             {
-                _mainwin.CancelTransaction();
+                _mainWindow.CancelTransaction();
             }
         }
         #endregion
@@ -291,7 +291,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 e.Handled = true;
                 return;
             }
-            if ((int)e.Key >= (int)Key.D0 && (int)e.Key <= (int)Key.D9)
+            if (e.Key >= Key.D0 && e.Key <= Key.D9)
             {
                 return;
             }

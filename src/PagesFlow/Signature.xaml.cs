@@ -125,40 +125,40 @@ namespace FirstFloor.ModernUI.App.PagesFlow
 
             // Each point is written as "x,y^" with its coordinates truncated to int. Points with a
             // negative coordinate are skipped.
-            StringBuilder sb = new StringBuilder();
+            StringBuilder signaturePoints = new StringBuilder();
             if (InkCanvasSignature.Strokes.Count > 0)
             {
                 foreach (System.Windows.Ink.Stroke stroke in InkCanvasSignature.Strokes)
                 {
                     for (int j = 0; j < stroke.StylusPoints.Count; j++)
                     {
-                        System.Windows.Input.StylusPoint pt = stroke.StylusPoints[j];
-                        if (pt.X < 0 || pt.Y < 0)
+                        System.Windows.Input.StylusPoint point = stroke.StylusPoints[j];
+                        if (point.X < 0 || point.Y < 0)
                         {
                             continue;
                         }
-                        sb.AppendFormat("{0}", (int) pt.X);
-                        sb.AppendFormat(",");
-                        sb.AppendFormat("{0}", (int) pt.Y);
-                        sb.AppendFormat("^");
+                        signaturePoints.AppendFormat("{0}", (int) point.X);
+                        signaturePoints.AppendFormat(",");
+                        signaturePoints.AppendFormat("{0}", (int) point.Y);
+                        signaturePoints.AppendFormat("^");
                     }
                     // Every stroke ends with the fixed pair "0,65535^". For example, points
                     // (12.7,40.2) and (13.1,41.9) in one stroke give "12,40^13,41^0,65535^~".
-                    sb.AppendFormat(string.Format("{0},{1}^", 0, 0xFFFF));
+                    signaturePoints.AppendFormat(string.Format("{0},{1}^", 0, 0xFFFF));
 
                 }
                 // "~" is appended only when there is at least one stroke. With no strokes the
                 // request is still sent.
-                sb.Append("~");
+                signaturePoints.Append("~");
                 
             }
                 // The request is built on the UI thread before the worker starts, so the worker
                 // reads only the finished string and the token.
-                AdditionalRequestParametersForSignCapt AdditionalRequestParameters =
+                AdditionalRequestParametersForSignCapt additionalRequestParameters =
                     new AdditionalRequestParametersForSignCapt();
-                SignatureRequest SignatrueReqeust = new SignatureRequest();
-                SignatrueReqeust.ImageData = sb.ToString();
-                SignatrueReqeust.TransactionToken = _mainWindow.CurTransactionResultToPos.Token;
+                SignatureRequest signatureRequest = new SignatureRequest();
+                signatureRequest.ImageData = signaturePoints.ToString();
+                signatureRequest.TransactionToken = _mainWindow.CurTransactionResultToPos.Token;
                 // The gateway call runs off the UI thread. As a background thread it does not keep
                 // the process alive on exit.
                 new System.Threading.Thread(() =>
@@ -175,14 +175,14 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                           @"<SerialNumber>"+UserConfig.SerialNumberSha1+@"</SerialNumber>
       <TransportKey>***</TransportKey>
       <SignatureData>
-        <TransactionToken>"+SignatrueReqeust.TransactionToken+@"</TransactionToken>
-        <ImageData>"+SignatrueReqeust.ImageData+ @"</ImageData>
+        <TransactionToken>"+signatureRequest.TransactionToken+@"</TransactionToken>
+        <ImageData>"+signatureRequest.ImageData+ @"</ImageData>
       </SignatureData>
       <AdditionalParameters />"
                       );
 
-                        SignatureCaptureResult SignatureCaptureResult = TransactionsService.MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
-                            _mainWindow.TransportKey, SignatrueReqeust, AdditionalRequestParameters);
+                        SignatureCaptureResult signatureCaptureResult = TransactionsService.MustangSoapClient.SignatureCapture(UserConfig.SerialNumberSha1,
+                            _mainWindow.TransportKey, signatureRequest, additionalRequestParameters);
 
                         Log4netHelper.WriteLog
                         (
@@ -191,7 +191,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                             "SignatureCaptureResponse",
                             null,
                             typeof(SignatureCaptureResult),
-                            SignatureCaptureResult
+                            signatureCaptureResult
                         );
 
                     }
@@ -203,7 +203,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     
                     // This runs whether or not the gateway call succeeded, so the till always
                     // receives the signature data.
-                    _mainWindow.CurTransactionResultToPos.AdditionalParameters.SignatureData = sb.ToString();
+                    _mainWindow.CurTransactionResultToPos.AdditionalParameters.SignatureData = signaturePoints.ToString();
                     _mainWindow.ResponseWriteJSONOrXMLToPos(_mainWindow.CurTransactionResultToPos,
                         _mainWindow.FlowResponse);
 
