@@ -65,10 +65,10 @@ namespace FirstFloor.ModernUI.App
 
                     lock (MainWindow.completeTransactionLock)
                     {
-                        mainForm.CompleteTransactionCout = mainForm.CompleteTransactionCout + 1;
-                        if (mainForm.CompleteTransactionCout == 2)
+                        mainForm.CompleteTransactionCount = mainForm.CompleteTransactionCount + 1;
+                        if (mainForm.CompleteTransactionCount == 2)
                         {
-                            mainForm.CompleteTransactionCout = 0;
+                            mainForm.CompleteTransactionCount = 0;
                             mainForm.CompleteTransaction();
                         }
                     }

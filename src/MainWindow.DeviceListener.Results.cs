@@ -659,10 +659,10 @@ namespace FirstFloor.ModernUI.App {
                         }
                         lock (MainWindow.completeTransactionLock)
                         {
-                            mainForm.CompleteTransactionCout++;
-                            if (mainForm.CompleteTransactionCout == 2)
+                            mainForm.CompleteTransactionCount++;
+                            if (mainForm.CompleteTransactionCount == 2)
                             {
-                                mainForm.CompleteTransactionCout = 0;
+                                mainForm.CompleteTransactionCount = 0;
                                 mainForm.CompleteTransaction();
                             }
                         }

@@ -137,7 +137,7 @@ namespace FirstFloor.ModernUI.App
                 mainForm.BBDeviceConnectedType = ConnectType.Bluetooth;
                 ActionDeviceState?.Invoke("Bluetooth connected.");
 
-                mainForm.Conneted = true;
+                mainForm.Connected = true;
                 // ActionConnected is invoked without a null check, unlike ActionDeviceState, so it
                 // must be assigned before any connect or disconnect callback.
                 mainForm.ActionConnected.Invoke(true);
@@ -148,7 +148,7 @@ namespace FirstFloor.ModernUI.App
                 setStatus("SDK CALLBACK (" + getCurrentTime() + ") [onBTDisconnected]");
                 setStatus("Bluetooth disconnected");
                 // When the form asked for a disconnect before closing, the process exits here.
-                // Conneted and ActionConnected are then never updated.
+                // Connected and ActionConnected are then never updated.
                 if (mainForm.IsDisconnectBtBeforeCloseForm)
                 {
                     Environment.Exit(0);
@@ -156,7 +156,7 @@ namespace FirstFloor.ModernUI.App
 
                 ActionDeviceState?.Invoke("Bluetooth disconnected.");
 
-                mainForm.Conneted = false;
+                mainForm.Connected = false;
                 mainForm.ActionConnected.Invoke(false);
             }
 
@@ -169,7 +169,7 @@ namespace FirstFloor.ModernUI.App
                 mainForm.BBDeviceConnectedType = ConnectType.USB;
                 ActionDeviceState?.Invoke("USB connected.");
 
-                mainForm.Conneted = true;
+                mainForm.Connected = true;
                 mainForm.ActionConnected.Invoke(true);
             }
 
@@ -185,7 +185,7 @@ namespace FirstFloor.ModernUI.App
                 }
                 ActionDeviceState?.Invoke("USB disconnected.");
 
-                mainForm.Conneted = false;
+                mainForm.Connected = false;
                 mainForm.ActionConnected.Invoke(false);
             }
 

@@ -741,7 +741,7 @@ namespace FirstFloor.ModernUI.App
                 FirstFloor.ModernUI.App.Log.Log4netHelper.WriteLog(MethodInfo.GetCurrentMethod().Name, "", err);
             }
         }
-        public void ResponseWrite1(String msg, IHttpResponse response, string type = "text/plain")
+        public void ResponseWriteAppend(String msg, IHttpResponse response, string type = "text/plain")
         {
             try
             {

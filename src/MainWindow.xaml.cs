@@ -113,7 +113,7 @@ namespace FirstFloor.ModernUI.App
         public Action<bool> ActionConnected;
         public ConnectType BBDeviceConnectType;
         public FirstFloor.ModernUI.App.Models.DeviceInfo DeviceInfo;
-        public bool Conneted;
+        public bool Connected;
         public bool IsDisconnectBtBeforeCloseForm;
         public string TransportKey;
         public TransactionsWebService.UpdateSettingsResult UpdateSettingsResult;
@@ -186,7 +186,7 @@ namespace FirstFloor.ModernUI.App
             }
         }
 
-        public int CompleteTransactionCout { get; set; }
+        public int CompleteTransactionCount { get; set; }
 
         public TransportWebService.TransportResponse TransportResponse { get; set; }
 

@@ -74,7 +74,7 @@ namespace FirstFloor.ModernUI.App
             TipAmount = 0.00M;
             TotalAmount = 0.00M;
             SubAmount = 0.00M;
-            CompleteTransactionCout = 0;
+            CompleteTransactionCount = 0;
             ObdatorStatus.RunTransactionStatus = TransactionStatus.TransactionStatusNotStart;
             PartialAmountApproved.IsPayResultPage = false;
         }

@@ -40,7 +40,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                 {
                     // If the connect type is neither Bluetooth nor Usb, only the flag and font
                     // change; the text and image keep their previous values.
-                    _mainWindow.Conneted = true;
+                    _mainWindow.Connected = true;
                     TextBlockSelectDevice.FontFamily = new FontFamily("Segoe UI Semibold");
                     TextBlockSelectDevice.FontSize = 20;
                     bool changeColor = false;
@@ -72,7 +72,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                     // Device info and the connected flag are cleared before the prompt to pick a
                     // device is shown.
                     _mainWindow.DeviceInfo = null;
-                    _mainWindow.Conneted = false;
+                    _mainWindow.Connected = false;
                     var image = new BitmapImage(new Uri("/Assets/images/icon_white/device/ic_add_device.png", UriKind.Relative));
                     ImageSelectDevice.Source = image;
                     TextBlockSelectDevice.Text = "No Device.Please select device";

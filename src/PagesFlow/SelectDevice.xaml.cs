@@ -161,7 +161,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         {
             // The button label holds the pending action. "DISCONNECT" means the chosen device is
             // the connected one, so a connect attempt only reports what is already connected.
-            if (_mainWindow.Conneted && TextBlockConnect.Text != "DISCONNECT")
+            if (_mainWindow.Connected && TextBlockConnect.Text != "DISCONNECT")
             {
                 if (_mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.Bluetooth)
                 {
@@ -215,7 +215,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
                                 // for Bluetooth.
                                 _mainWindow.ConnectingPortInfo = _mainWindow.portInfos[DataGridBluetooth.SelectedIndex];
                                 MainWindow.PortInfo currentPortInfo = (MainWindow.PortInfo)DataGridBluetooth.SelectedItem;
-                                if (_mainWindow.ConnectedPortInfo != null && _mainWindow.Conneted)
+                                if (_mainWindow.ConnectedPortInfo != null && _mainWindow.Connected)
                                 {
                                     // 如果現在選的跟上次連線的是一樣的話，就執行斷線
                                     if (currentPortInfo.deviceName == _mainWindow.ConnectedPortInfo.deviceName)
@@ -302,7 +302,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             {
                 // A scan runs only while nothing is connected. Otherwise the current list is shown
                 // as it is. SearchBTDevice blocks, so it runs off the UI thread.
-                if (_mainWindow.BBDeviceConnectType == MainWindow.ConnectType.Bluetooth && !_mainWindow.Conneted)
+                if (_mainWindow.BBDeviceConnectType == MainWindow.ConnectType.Bluetooth && !_mainWindow.Connected)
                 {
                     _mainWindow.SearchBTDevice();
                 }
@@ -337,7 +337,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // Hides the search overlay only. A scan already running still finishes and refreshes
             // the Bluetooth grid behind the USB panel.
             BusyIndicatorFullTransparent.IsBusy = false;
-            if (_mainWindow.Conneted && _mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.USB)
+            if (_mainWindow.Connected && _mainWindow.BBDeviceConnectedType == MainWindow.ConnectType.USB)
             {
                 TextBlockConnect.Text = "DISCONNECT";
             }
@@ -387,7 +387,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
         /// </summary>
         private void UpdateConnectButton(bool selectUSB)
         {
-            if (_mainWindow.Conneted)
+            if (_mainWindow.Connected)
             {
                 if (selectUSB)
                 {
@@ -434,7 +434,7 @@ namespace FirstFloor.ModernUI.App.PagesFlow
             // Defaults to CONNECT. It switches to DISCONNECT only when the row's deviceName
             // matches the live connection.
             TextBlockConnect.Text = "CONNECT";
-            if (_mainWindow.ConnectedPortInfo != null && _mainWindow.Conneted)
+            if (_mainWindow.ConnectedPortInfo != null && _mainWindow.Connected)
             {
                 if (currentPortInfo.deviceName == _mainWindow.ConnectedPortInfo.deviceName)
                 {

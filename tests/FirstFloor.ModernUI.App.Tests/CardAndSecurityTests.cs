@@ -11,7 +11,7 @@ namespace FirstFloor.ModernUI.App.Tests
 {
     public class CardAndSecurityTests
     {
-        internal static byte[] Hex(string hex) => TripleDES.String2Hex(hex);
+        internal static byte[] Hex(string hex) => TripleDES.HexToBytes(hex);
 
         [Theory]
         [InlineData("4111 1111-1111 1111", true, CreditCard.CardType.VISA)]
@@ -35,7 +35,7 @@ namespace FirstFloor.ModernUI.App.Tests
             var iv = Hex("000102030405060708090A0B0C0D0E0F");
             var plain = Hex("6BC1BEE22E409F96E93D7E117393172A");
             var cipher = AESServer.aes256cbcEncrypt(plain, key, iv);
-            Assert.Equal("F58C4C04D6E5F1BA779EABFB5F7BFBD6", TripleDES.Hex2String(cipher).Substring(0, 32).ToUpperInvariant());
+            Assert.Equal("F58C4C04D6E5F1BA779EABFB5F7BFBD6", TripleDES.BytesToHex(cipher).Substring(0, 32).ToUpperInvariant());
             Assert.Equal(plain, AESServer.aes256cbcDecrypt(cipher, key, iv));
         }
 
@@ -46,8 +46,8 @@ namespace FirstFloor.ModernUI.App.Tests
             // initial key 6AC292FAA1315B4D 858AB3A3D7D5933A, each half one 3DES encryption.
             var bdk = Hex("0123456789ABCDEFFEDCBA9876543210");
             var block = Hex("FFFF9876543210E0");
-            Assert.Equal("6AC292FAA1315B4D", TripleDES.Hex2String(TripleDES.encrypt(block, bdk)).ToUpperInvariant());
-            Assert.Equal("858AB3A3D7D5933A", TripleDES.Hex2String(TripleDES.encrypt(block, Hex("C1E385A789ABCDEF3E1C7A5876543210"))).ToUpperInvariant());
+            Assert.Equal("6AC292FAA1315B4D", TripleDES.BytesToHex(TripleDES.encrypt(block, bdk)).ToUpperInvariant());
+            Assert.Equal("858AB3A3D7D5933A", TripleDES.BytesToHex(TripleDES.encrypt(block, Hex("C1E385A789ABCDEF3E1C7A5876543210"))).ToUpperInvariant());
             Assert.Equal(block, TripleDES.decrypt(Hex("6AC292FAA1315B4D"), bdk));
 
             // CBC chains: the second block is encrypted after xor with the first cipher block.
@@ -57,7 +57,7 @@ namespace FirstFloor.ModernUI.App.Tests
             block.CopyTo(plain, 0);
             second.CopyTo(plain, 8);
             var cipher = TripleDES.encrypt_CBC(plain, bdk, new byte[8]);
-            Assert.Equal("6AC292FAA1315B4D6AC292FAA1315B4D", TripleDES.Hex2String(cipher).ToUpperInvariant());
+            Assert.Equal("6AC292FAA1315B4D6AC292FAA1315B4D", TripleDES.BytesToHex(cipher).ToUpperInvariant());
             Assert.Equal(plain, TripleDES.decrypt_CBC(cipher, bdk));
         }
 

@@ -19,14 +19,14 @@ namespace FirstFloor.ModernUI.App.Tests
         const string Bdk = "0123456789ABCDEFFEDCBA9876543210";
         const string Ksn = "FFFF9876543210E00001";
 
-        static string Hex(byte[] data) => TripleDES.Hex2String(data).ToUpper();
+        static string Hex(byte[] data) => TripleDES.BytesToHex(data).ToUpper();
 
         // What the reader does: PKCS#7 padding, then 3DES-CBC under the DUKPT data key.
         static string Encrypt(byte[] plain)
         {
             int pad = 8 - plain.Length % 8;
             var padded = plain.Concat(Enumerable.Repeat((byte)pad, pad)).ToArray();
-            return Hex(TripleDES.encrypt_CBC(padded, TripleDES.String2Hex(DUKPTServer.GetDataKey(Ksn, Bdk))));
+            return Hex(TripleDES.encrypt_CBC(padded, TripleDES.HexToBytes(DUKPTServer.GetDataKey(Ksn, Bdk))));
         }
 
         [Fact]
@@ -35,12 +35,12 @@ namespace FirstFloor.ModernUI.App.Tests
             // ANSI X9.24-1 Annex A: PIN encryption keys, and PIN 1234 / PAN 4012345678909 at counter 1.
             Assert.Equal("042666B49184CF5C68DE9628D0397B36", DUKPTServer.GetPinKeyVar(Ksn, Bdk));
             Assert.Equal("0DF3D9422ACA561A47676D07AD6BAD05", DUKPTServer.GetPinKeyVar("FFFF9876543210E00003", Bdk));
-            Assert.Equal("1B9C1845EB993A7A", Hex(TripleDES.encrypt(TripleDES.String2Hex("041274EDCBA9876F"), TripleDES.String2Hex(DUKPTServer.GetPinKeyVar(Ksn, Bdk)))));
+            Assert.Equal("1B9C1845EB993A7A", Hex(TripleDES.encrypt(TripleDES.HexToBytes("041274EDCBA9876F"), TripleDES.HexToBytes(DUKPTServer.GetPinKeyVar(Ksn, Bdk)))));
 
             // The data keys come from the same current key: only the variant differs, and the data
             // encryption key is each half of the variant key encrypted under itself.
-            var pin = TripleDES.String2Hex(DUKPTServer.GetPinKeyVar(Ksn, Bdk));
-            var data = TripleDES.String2Hex(DUKPTServer.GetDataKeyVar(Ksn, Bdk));
+            var pin = TripleDES.HexToBytes(DUKPTServer.GetPinKeyVar(Ksn, Bdk));
+            var data = TripleDES.HexToBytes(DUKPTServer.GetDataKeyVar(Ksn, Bdk));
             Assert.Equal("0000000000FF00FF0000000000FF00FF", Hex(pin.Select((b, i) => (byte)(b ^ data[i])).ToArray()));
             Assert.Equal(Hex(TripleDES.encrypt(data, data)), DUKPTServer.GetDataKey(Ksn, Bdk));
         }
@@ -85,7 +85,7 @@ namespace FirstFloor.ModernUI.App.Tests
             const string tlv = "5A08476173900101001057134761739001010010D29121010000000000000F9F2701809F3704123456788407A0000000031010";
             var decodeData = new Dictionary<string, string>
             {
-                { "C0", Ksn }, { "C2", Encrypt(TripleDES.String2Hex(tlv)) }, { "C1", Ksn }, { "99", "950A4B38E1A9B36F" },
+                { "C0", Ksn }, { "C2", Encrypt(TripleDES.HexToBytes(tlv)) }, { "C1", Ksn }, { "99", "950A4B38E1A9B36F" },
             };
             Assert.Equal(new[] { tlv, "950A4B38E1A9B36F", Ksn }, ProcessPaymentHelper.DecryptTLVData(decodeData));
 

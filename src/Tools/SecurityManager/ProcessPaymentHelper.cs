@@ -30,7 +30,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
                 if (decodeData.ContainsKey(key) && decodeData[key] != "")
                 {
                     string hex = Decrypt(decodeData[key], decodeData["ksn"]);
-                    track += Encoding.ASCII.GetString(TripleDES.String2Hex(hex));
+                    track += Encoding.ASCII.GetString(TripleDES.HexToBytes(hex));
                 }
             }
             return new string[] { track, MaskTrack(track) };

@@ -186,10 +186,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static string encrypt(string data, string key)
         {
-            byte[] dataBytes = String2Hex(data);
-            byte[] keyBytes = String2Hex(key);
+            byte[] dataBytes = HexToBytes(data);
+            byte[] keyBytes = HexToBytes(key);
 
-            return Hex2String(encrypt(dataBytes, keyBytes));
+            return BytesToHex(encrypt(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -200,10 +200,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static string decrypt(string data, string key)
         {
-            byte[] dataBytes = String2Hex(data);
-            byte[] keyBytes = String2Hex(key);
+            byte[] dataBytes = HexToBytes(data);
+            byte[] keyBytes = HexToBytes(key);
 
-            return Hex2String(decrypt(dataBytes, keyBytes));
+            return BytesToHex(decrypt(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -214,10 +214,10 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>加密后数据</returns>
         public static string encrypt_CBC(string data, string key)
         {
-            byte[] dataBytes = String2Hex(data);
-            byte[] keyBytes = String2Hex(key);
+            byte[] dataBytes = HexToBytes(data);
+            byte[] keyBytes = HexToBytes(key);
 
-            return Hex2String(encrypt_CBC(dataBytes, keyBytes));
+            return BytesToHex(encrypt_CBC(dataBytes, keyBytes));
         }
 
         /// <summary>
@@ -228,13 +228,13 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
         /// <returns>解密后数据</returns>
         public static string decrypt_CBC(string data, string key)
         {
-            byte[] dataBytes = String2Hex(data);
-            byte[] keyBytes = String2Hex(key);
+            byte[] dataBytes = HexToBytes(data);
+            byte[] keyBytes = HexToBytes(key);
 
-            return Hex2String(decrypt_CBC(dataBytes, keyBytes));
+            return BytesToHex(decrypt_CBC(dataBytes, keyBytes));
         }
 
-        public static string Hex2String(byte[] data)
+        public static string BytesToHex(byte[] data)
         {
             string buff = "";
             for (int i = 0; i < data.Length; i++)
@@ -246,7 +246,7 @@ namespace FirstFloor.ModernUI.App.Tools.SecurityManager
             }
             return buff;
         }
-        public static byte[] String2Hex(string hex)
+        public static byte[] HexToBytes(string hex)
         {
             byte[] data = new byte[hex.Length / 2];
             for (int i = 0; i < data.Length; i++)

@@ -11,9 +11,9 @@ namespace FirstFloor.ModernUI.App.Tools.WindowsManager
     /// </summary>
     public static class DUKPTServer
     {
-        private static readonly byte[] KEY_MASK = TripleDES.String2Hex("C0C0C0C000000000C0C0C0C000000000");
-        private static readonly byte[] PIN_VARIANT = TripleDES.String2Hex("00000000000000FF00000000000000FF");
-        private static readonly byte[] DATA_VARIANT = TripleDES.String2Hex("0000000000FF00000000000000FF0000");
+        private static readonly byte[] KEY_MASK = TripleDES.HexToBytes("C0C0C0C000000000C0C0C0C000000000");
+        private static readonly byte[] PIN_VARIANT = TripleDES.HexToBytes("00000000000000FF00000000000000FF");
+        private static readonly byte[] DATA_VARIANT = TripleDES.HexToBytes("0000000000FF00000000000000FF0000");
 
         /// <summary>
         /// Data encryption key: each half of the data variant key encrypted under that variant key.
@@ -23,17 +23,17 @@ namespace FirstFloor.ModernUI.App.Tools.WindowsManager
             byte[] key = Xor(GetCurrentKey(ksn, bdk), DATA_VARIANT);
             byte[] left = TripleDES.encrypt(Sub(key, 0, 8), key);
             byte[] right = TripleDES.encrypt(Sub(key, 8, 8), key);
-            return TripleDES.Hex2String(Concat(left, right)).ToUpper();
+            return TripleDES.BytesToHex(Concat(left, right)).ToUpper();
         }
 
         public static string GetDataKeyVar(string ksn, string bdk)
         {
-            return TripleDES.Hex2String(Xor(GetCurrentKey(ksn, bdk), DATA_VARIANT)).ToUpper();
+            return TripleDES.BytesToHex(Xor(GetCurrentKey(ksn, bdk), DATA_VARIANT)).ToUpper();
         }
 
         public static string GetPinKeyVar(string ksn, string bdk)
         {
-            return TripleDES.Hex2String(Xor(GetCurrentKey(ksn, bdk), PIN_VARIANT)).ToUpper();
+            return TripleDES.BytesToHex(Xor(GetCurrentKey(ksn, bdk), PIN_VARIANT)).ToUpper();
         }
 
         private static byte[] GetIpek(byte[] ksn, byte[] bdk)
@@ -49,8 +49,8 @@ namespace FirstFloor.ModernUI.App.Tools.WindowsManager
         /// </summary>
         private static byte[] GetCurrentKey(string ksnHex, string bdkHex)
         {
-            byte[] ksn = TripleDES.String2Hex(ksnHex);
-            byte[] key = GetIpek(ksn, TripleDES.String2Hex(bdkHex));
+            byte[] ksn = TripleDES.HexToBytes(ksnHex);
+            byte[] key = GetIpek(ksn, TripleDES.HexToBytes(bdkHex));
             byte[] reg = Sub(ksn, 2, 8);
             int counter = ((reg[5] & 0x1F) << 16) | (reg[6] << 8) | reg[7];
             reg[5] &= 0xE0;
